@@ -1,0 +1,12 @@
+namespace dorviVo.App.Models
+{
+    internal static class StaticTestClass
+    {
+        private static bool Init()
+        {
+            return true;
+        }
+
+        public static bool IsInitialized = Init();
+    }
+}

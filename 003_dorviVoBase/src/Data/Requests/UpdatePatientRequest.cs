@@ -1,0 +1,36 @@
+using Communicator.Response;
+
+namespace dorviVo.Base.Data.Requests
+{
+    /// <summary>
+    /// Request zum Aktualisieren der Daten eines Patienten auf dem Server.
+    /// </summary>
+    /// Es ist, auf <see cref="RequestFunctions"/> zurückgreifend, ein Objekt vom
+    /// Typ <see cref="UpdatePatientResponse"/> als Antwort zu erwarten. Der Request aktualisiert, basierend auf den
+    /// übergebenen Daten, auf dem Server in der Datenbank einen bestehenden Patienten. Auf Client- Seite können diese
+    /// wahlweise mit den zurückgelieferten Daten befüllt oder mittels einer nachfolgenden GetPatients- Anforderung bei
+    /// Bedarf aktualisiert werden.
+    /// Im Falle einer fehlgeschlagenen Anforderung wird über die Response der Grund (<see cref="UpdatePatientResponse.ResponseState"/>) angegeben.
+    public class UpdatePatientRequest : BaseRequest
+    {
+        private string mSessionKey;
+        private PatientBO mPatient;
+
+        /// <summary>
+        /// Aktualisieren eines Patienten.
+        /// </summary>
+        /// <param name="sessionKey">Der vom Server zur Validierung bereitgestellte 
+        /// <see cref="RequestFunctions.SESSION_KEY_LENGTH">Sitzungsschlüssel</see>.</param>
+        /// <param name="patient">Das zu benutzende <see cref="PatientBO">Patientenobjekt</see>.</param>
+        public UpdatePatientRequest(string sessionKey, PatientBO patient)
+        {
+            mSessionKey = sessionKey;
+            mPatient = patient;
+        }
+        
+        public override IResponse ProcessRequest()
+        {
+            return RequestFunctions.UpdatePatient(mSessionKey, mPatient);
+        }
+    }
+}

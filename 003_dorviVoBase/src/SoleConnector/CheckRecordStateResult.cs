@@ -1,0 +1,10 @@
+namespace dorviVo.Base.SoleConnector
+{
+    public enum CheckRecordStateResult
+    {
+        Incomplete,
+        Mismatch,
+        Match,
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace dorviVo.Base.SoleConnector
+{
+    public interface ISoleDeviceModuleStatus
+    {
+        bool? IsActive { get; }
+    }
+}

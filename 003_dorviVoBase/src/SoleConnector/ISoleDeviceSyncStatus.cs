@@ -1,0 +1,7 @@
+namespace dorviVo.Base.SoleConnector
+{
+    public interface ISoleDeviceSyncStatus
+    {
+        bool? IsSyncing { get; }
+    }
+}

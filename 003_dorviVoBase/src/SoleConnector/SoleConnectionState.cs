@@ -1,0 +1,7 @@
+namespace dorviVo.Base.SoleConnector
+{
+    public enum SoleConnectionState
+    {
+        Connecting, Connected, Reconnecting, Disconnected
+    }
+}

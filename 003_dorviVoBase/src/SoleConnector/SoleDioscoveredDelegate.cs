@@ -1,0 +1,4 @@
+namespace dorviVo.Base.SoleConnector
+{
+    public delegate void SoleDioscoveredDelegate(ISoleDevice soleDevice);
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace dorviVo.SoleConnector.Adapter
+{
+    public class SerialPortOpeningException : Exception
+    {
+        public SerialPortOpeningException()
+        {
+        }
+    }
+}

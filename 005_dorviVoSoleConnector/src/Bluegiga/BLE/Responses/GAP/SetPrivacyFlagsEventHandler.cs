@@ -1,0 +1,7 @@
+/*
+ * Delegate signature for handlers taking a sender and SetPrivacyFlagsEventArgs.
+ */
+namespace dorviVo.SoleConnector.Bluegiga.BLE.Responses.GAP
+{
+    public delegate void SetPrivacyFlagsEventHandler(object sender, SetPrivacyFlagsEventArgs e);
+}

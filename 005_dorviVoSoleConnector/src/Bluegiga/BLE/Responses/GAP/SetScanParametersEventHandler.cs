@@ -1,0 +1,7 @@
+/*
+ * Delegate signature for handlers taking a sender and SetScanParametersEventArgs.
+ */
+namespace dorviVo.SoleConnector.Bluegiga.BLE.Responses.GAP
+{
+    public delegate void SetScanParametersEventHandler(object sender, SetScanParametersEventArgs e);
+}

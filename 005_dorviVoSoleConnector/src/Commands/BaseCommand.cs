@@ -1,0 +1,8 @@
+namespace dorviVo.SoleConnector.Commands
+{
+	internal abstract class BaseCommand
+	{
+		public virtual void SetRejected()
+		{ }
+	}
+}

@@ -1,0 +1,8 @@
+namespace dorviVo.SoleConnector.Commands
+{
+	internal class ConnectFailedCommand : BaseCommand
+	{
+		public ConnectFailedCommand()
+		{ }
+	}
+}

@@ -1,0 +1,8 @@
+namespace dorviVo.SoleConnector.Commands
+{
+	internal class ConnectionLostCommand : BaseCommand
+	{
+		public ConnectionLostCommand()
+		{ }
+	}
+}

@@ -1,0 +1,6 @@
+namespace dorviVo.SoleConnector.Commands
+{
+	internal class ReconnectCommand : BaseCommand
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using DrariDex;
+
+namespace dorviVo.SoleConnector.Controller
+{
+    public interface IGyroDataController : IDataController
+    {
+        GyroDataReceivedDelegate GetGyroDataReceivedDelegate();
+    }
+}

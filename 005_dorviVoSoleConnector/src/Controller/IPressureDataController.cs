@@ -1,0 +1,9 @@
+using DrariDex;
+
+namespace dorviVo.SoleConnector.Controller
+{
+    public interface IPressureDataController : IDataController
+    {
+        PressureDataReceivedDelegate GetPressureDataReceivedDelegate();
+    }
+}
