@@ -76,5 +76,6 @@ public enum Way
 {
     Unset,
     Forth,
-    ForthAndBack
+    ForthAndBack,
+    Barefoot
 }

@@ -101,7 +101,7 @@ namespace dorviVo.Database.DTOs
         /// <summary>
         /// Same mapping in the other direction, with the same exception for undefined values.
         /// </summary>
-        public static PatientDTO.GenderEnum Gender(PatientBO.GenderEnum boGender)
+        public static PatientDTO.GenderEnum Gender(this PatientBO.GenderEnum boGender)
         {
             switch (boGender)
             {
