@@ -93,6 +93,7 @@ namespace dorviVo.Database
                         {
                             dbContext.Patient.Attach(testDto.Patient);
                         }
+                        testDto.User = test.User == null ? null : dbContext.User.Find(test.User.Id);
                         dbContext.Test.Add(testDto);
                         dbContext.SaveChanges();
 
@@ -245,7 +246,7 @@ namespace dorviVo.Database
                             return new BaseResponse(ResponseState.UnknownSession);
                         }
 
-                        var testDto = dbContext.Test.Where(t => t.Id == test.Id).FirstOrDefault();
+                        var testDto = dbContext.Test.Where(t => t.Id == test.Id).Include("Patient").Include("User").FirstOrDefault();
                         if (testDto == null)
                         {
                             return new BaseResponse(ResponseState.InvalidData);
@@ -392,7 +393,7 @@ namespace dorviVo.Database
                         patientDto.FirstName = patient.FirstName;
                         patientDto.LastName = patient.LastName;
                         patientDto.SSN = patient.SSN;
-                        foreach (TestBO testBo in patient.TestBO)
+                        foreach (TestBO testBo in patient.TestBO ?? Enumerable.Empty<TestBO>())
                         {
                             TestDTO testDto = new TestDTO { Id = testBo.Id };
                             dbContext.Test.Attach(testDto);
@@ -427,11 +428,12 @@ namespace dorviVo.Database
                             return new BaseResponse(ResponseState.UnknownSession);
                         }
 
-                        var patientDto = dbContext.Patient.Where(p => p.Id == patient.Id).FirstOrDefault();
+                        var patientDto = dbContext.Patient.Where(p => p.Id == patient.Id).Include("Tests").FirstOrDefault();
                         if (patientDto == null)
                         {
                             return new BaseResponse(ResponseState.InvalidData);
                         }
+                        dbContext.Test.RemoveRange(patientDto.Tests);
                         dbContext.Remove(patientDto);
                         dbContext.SaveChanges();
 
@@ -562,7 +564,7 @@ namespace dorviVo.Database
 
                         if (!(string.Compare(userDto.LoginName, user.LoginName, StringComparison.InvariantCulture) == 0))
                         {
-                            var existingUser = dbContext.User.Where(u => u.LoginName == user.LoginName).FirstOrDefault();
+                            var existingUser = dbContext.User.Where(u => !u.IsDeleted && u.LoginName == user.LoginName).FirstOrDefault();
                             if (existingUser != null)
                             {
                                 return new BaseResponse(ResponseState.UsernameTaken);

@@ -58,15 +58,15 @@ namespace dorviVo.Database
                     Id = 1,
                     LoginName = "garrovan",
                     DisplayName = "garrovan User",
-                    PasswordHash = "<PASSWORD_HASH_PLACEHOLDER>",
+                    PasswordHash = "PASSWORD_HASH_PLACEHOLDER_1",
                     IsAdmin = true,
                 },
                 new UserDTO()
                 {
                     Id = 2,
-                    LoginName = "demo",
-                    DisplayName = "Demo Test User",
-                    PasswordHash = "<PASSWORD_HASH_PLACEHOLDER>",
+                    LoginName = "partner",
+                    DisplayName = "Partner Test User",
+                    PasswordHash = "PASSWORD_HASH_PLACEHOLDER_2",
                     IsAdmin = true,
                     IsDeleted = true,
                 }

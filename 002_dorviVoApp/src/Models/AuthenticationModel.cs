@@ -40,17 +40,15 @@ namespace dorviVo.App.Models
 
             switch (response.State.Code)
             {
-                case (int) LoginResponse.ResponseState.Success:
+                case (int) LoginResponse.ResponseState.NoError:
                     User = ((LoginResponse) response).User;
                     break;
 
-                case (int) LoginResponse.ResponseState.FailureInvalidArgument:
-                case (int) LoginResponse.ResponseState.FailureAgentNotMappedToGroup:
-                case (int) LoginResponse.ResponseState.FailureDatabaseError:
+                case (int) LoginResponse.ResponseState.DatabaseError:
                     User = null;
                     throw new Exception(response.State.Code.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
-                case (int) LoginResponse.ResponseState.FailureInvalidCredentials:
+                case (int) LoginResponse.ResponseState.InvalidCredentials:
                     User = null;
                     throw new InvalidCredentialsException();
 
@@ -68,14 +66,12 @@ namespace dorviVo.App.Models
 
             switch (response.State.Code)
             {
-                case (int) LogoutResponse.ResponseState.Success:
+                case (int) LogoutResponse.ResponseState.NoError:
                     User = null;
                     break;
 
-                case (int) LogoutResponse.ResponseState.FailureInvalidArgument:
-                case (int) LogoutResponse.ResponseState.FailureAgentNotMappedToGroup:
-                case (int) LogoutResponse.ResponseState.FailureDatabaseError:
-                case (int) LogoutResponse.ResponseState.FailureNoSuchSessionKey:
+                case (int) LogoutResponse.ResponseState.DatabaseError:
+                case (int) LogoutResponse.ResponseState.InvalidSessionKey:
                     throw new Exception(response.State.Code.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
                 default:

@@ -37,7 +37,7 @@ namespace dorviVo.App.Models
 
             var retval = CreateResultEnum.Success;
 
-            if (response.State.Code == (int) CreatePatientResponse.ResponseState.Success)
+            if (response.State.Code == (int) CreatePatientResponse.ResponseState.NoError)
             {
                 PatientsChanged?.Invoke(patient);
             }
@@ -45,15 +45,11 @@ namespace dorviVo.App.Models
             {
                 switch ((CreatePatientResponse.ResponseState) response.State.Code)
                 {
-                    case CreatePatientResponse.ResponseState.FailureInvalidArgument:
-                    case CreatePatientResponse.ResponseState.FailureInvalidDateOfBirth:
-                    case CreatePatientResponse.ResponseState.FailureInvalidGender:
-                    case CreatePatientResponse.ResponseState.FailureInvalidlastName:
-                    case CreatePatientResponse.ResponseState.FailureInvalidSocialSecurityNumber:
+                    case CreatePatientResponse.ResponseState.PatientDataMissing:
                         retval = CreateResultEnum.OtherError;
                         break;
 
-                    case CreatePatientResponse.ResponseState.FailureSocialSecurityNumberAlreadyExists:
+                    case CreatePatientResponse.ResponseState.PatientAlreadyExists:
                         retval = CreateResultEnum.SsnAlreadyExists;
                         break;
 
@@ -73,14 +69,12 @@ namespace dorviVo.App.Models
                 .RunCommandAsync(new GetPatientsRequest(SimpleIoc.Default.GetInstance<AuthenticationModel>()?.User?.SessionKey))
                 .ConfigureAwait(false);
 
-            if (response.State.Code != (int) GetPatientsResponse.ResponseState.Success)
+            if (response.State.Code != (int) GetPatientsResponse.ResponseState.NoError)
             {
                 switch ((GetPatientsResponse.ResponseState) response.State.Code)
                 {
-                    case GetPatientsResponse.ResponseState.FailureInvalidArgument:
-                    case GetPatientsResponse.ResponseState.FailureAgentNotMappedToGroup:
-                    case GetPatientsResponse.ResponseState.FailureDatabaseError:
-                    case GetPatientsResponse.ResponseState.FailureNoPatientsInSystem:
+                    case GetPatientsResponse.ResponseState.DatabaseError:
+                    case GetPatientsResponse.ResponseState.InvalidSessionKey:
                         break;
 
                     default:
@@ -102,19 +96,15 @@ namespace dorviVo.App.Models
 
             var retval = UpdateResultEnum.Success;
 
-            if (response.State.Code != (int) UpdatePatientResponse.ResponseState.Success)
+            if (response.State.Code != (int) UpdatePatientResponse.ResponseState.NoError)
             {
                 switch ((UpdatePatientResponse.ResponseState) response.State.Code)
                 {
-                    case UpdatePatientResponse.ResponseState.FailureInvalidArgument:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidDateOfBirth:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidGender:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidlastName:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidSocialSecurityNumber:
+                    case UpdatePatientResponse.ResponseState.PatientNotFound:
                         retval = UpdateResultEnum.OtherError;
                         break;
 
-                    case UpdatePatientResponse.ResponseState.FailureSocialSecurityNumberAlreadyExists:
+                    case UpdatePatientResponse.ResponseState.SsnAlreadyExists:
                         retval = UpdateResultEnum.SsnAlreadyExists;
                         break;
 
@@ -136,7 +126,7 @@ namespace dorviVo.App.Models
 
             var retval = UpdateResultEnum.Success;
 
-            if (response.State.Code == (int) UpdatePatientResponse.ResponseState.Success)
+            if (response.State.Code == (int) UpdatePatientResponse.ResponseState.NoError)
             {
                 PatientsChanged?.Invoke(patient);
             }
@@ -144,15 +134,11 @@ namespace dorviVo.App.Models
             {
                 switch ((UpdatePatientResponse.ResponseState) response.State.Code)
                 {
-                    case UpdatePatientResponse.ResponseState.FailureInvalidArgument:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidDateOfBirth:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidGender:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidlastName:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidSocialSecurityNumber:
+                    case UpdatePatientResponse.ResponseState.PatientNotFound:
                         retval = UpdateResultEnum.OtherError;
                         break;
 
-                    case UpdatePatientResponse.ResponseState.FailureSocialSecurityNumberAlreadyExists:
+                    case UpdatePatientResponse.ResponseState.SsnAlreadyExists:
                         retval = UpdateResultEnum.SsnAlreadyExists;
                         break;
 
@@ -174,19 +160,15 @@ namespace dorviVo.App.Models
 
             var result = UpdateResultEnum.Success;
 
-            if (response.State.Code != (int) UpdatePatientResponse.ResponseState.Success)
+            if (response.State.Code != (int) UpdatePatientResponse.ResponseState.NoError)
             {
                 switch ((UpdatePatientResponse.ResponseState) response.State.Code)
                 {
-                    case UpdatePatientResponse.ResponseState.FailureInvalidArgument:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidDateOfBirth:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidGender:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidlastName:
-                    case UpdatePatientResponse.ResponseState.FailureInvalidSocialSecurityNumber:
+                    case UpdatePatientResponse.ResponseState.PatientNotFound:
                         result = UpdateResultEnum.OtherError;
                         break;
 
-                    case UpdatePatientResponse.ResponseState.FailureSocialSecurityNumberAlreadyExists:
+                    case UpdatePatientResponse.ResponseState.SsnAlreadyExists:
                         result = UpdateResultEnum.SsnAlreadyExists;
                         break;
 

@@ -1,3 +1,4 @@
+using Communicator.Response;
 using GalaSoft.MvvmLight.Ioc;
 using dorviVo.App.Utils;
 using dorviVo.Base.BusinessObjects;
@@ -30,7 +31,7 @@ namespace dorviVo.App.Models
         public PatientBO Patient { get; set; } = null;
         public int Rating { get; set; } = -1;
         public string Comment { get; set; } = string.Empty;
-        public Aides Aides { get; set; } = null;
+        public Aides? Aides { get; set; } = null;
     }
 
     public class SideMenuStates
@@ -79,19 +80,11 @@ namespace dorviVo.App.Models
         {
             // create test
             IResponse response = await RequestWrapper.RunCommandAsync(new CreateTestRequest(SimpleIoc.Default.GetInstance<AuthenticationModel>()?.User?.SessionKey, test)).ConfigureAwait(false);
-            if (response.State.Code != (int)Responses.CreateTestResponse.ResponseState.Ok)
+            if (response.State.Code != (int)Responses.CreateTestResponse.ResponseState.NoError)
             {
                 switch ((Responses.CreateTestResponse.ResponseState)response.State.Code)
                 {
-                    case Responses.CreateTestResponse.ResponseState.PatientIdMissing:
-                        break;
-                    case Responses.CreateTestResponse.ResponseState.UserIdMissing:
-                        break;
-                    case Responses.CreateTestResponse.ResponseState.ExamConductionModeIdMissing:
-                        break;
-                    case Responses.CreateTestResponse.ResponseState.ExamConstellationIdMissing:
-                        break;
-                    case Responses.CreateTestResponse.ResponseState.UpdateFailed:
+                    case Responses.CreateTestResponse.ResponseState.DatabaseError:
                         break;
                     default:
                         System.Diagnostics.Trace.TraceError($@"Unhandled response code: {response.State.Code}");
@@ -110,19 +103,11 @@ namespace dorviVo.App.Models
         {
             // Delete test
             IResponse response = await RequestWrapper.RunCommandAsync(new DeleteTestRequest(SimpleIoc.Default.GetInstance<AuthenticationModel>()?.User?.SessionKey, test)).ConfigureAwait(false);
-            if (response.State.Code != (int)Responses.DeleteTestResponse.ResponseState.Ok)
+            if (response.State.Code != (int)Responses.DeleteTestResponse.ResponseState.NoError)
             {
                 switch ((Responses.DeleteTestResponse.ResponseState)response.State.Code)
                 {
-                    case Responses.DeleteTestResponse.ResponseState.PatientIdMissing:
-                        break;
-                    case Responses.DeleteTestResponse.ResponseState.UserIdMissing:
-                        break;
-                    case Responses.DeleteTestResponse.ResponseState.ExamConductionModeIdMissing:
-                        break;
-                    case Responses.DeleteTestResponse.ResponseState.ExamConstellationIdMissing:
-                        break;
-                    case Responses.DeleteTestResponse.ResponseState.UpdateFailed:
+                    case Responses.DeleteTestResponse.ResponseState.DatabaseError:
                         break;
                     default:
                         System.Diagnostics.Trace.TraceError($@"Unhandled response code: {response.State.Code}");
@@ -151,19 +136,11 @@ namespace dorviVo.App.Models
         {
             // load test
             IResponse response = await RequestWrapper.RunCommandAsync(new GetTestsRequest(SimpleIoc.Default.GetInstance<AuthenticationModel>()?.User?.SessionKey, null)).ConfigureAwait(false);
-            if (response.State.Code != (int)Base.Data.Responses.GetTestsResponse.ResponseState.Ok)
+            if (response.State.Code != (int)Base.Data.Responses.GetTestsResponse.ResponseState.NoError)
             {
                 switch ((Responses.GetTestsResponse.ResponseState)response.State.Code)
                 {
-                    case Responses.GetTestsResponse.ResponseState.PatientIdMissing:
-                        break;
-                    case Responses.GetTestsResponse.ResponseState.UserIdMissing:
-                        break;
-                    case Responses.GetTestsResponse.ResponseState.ExamConductionModeIdMissing:
-                        break;
-                    case Responses.GetTestsResponse.ResponseState.ExamConstellationIdMissing:
-                        break;
-                    case Responses.GetTestsResponse.ResponseState.UpdateFailed:
+                    case Responses.GetTestsResponse.ResponseState.DatabaseError:
                         break;
                     default:
                         System.Diagnostics.Trace.TraceError($@"Unhandled response code: {response.State.Code}");
@@ -179,19 +156,11 @@ namespace dorviVo.App.Models
         {
             // load details of test
             IResponse response = await RequestWrapper.RunCommandAsync(new LoadTestDetailsRequest(SimpleIoc.Default.GetInstance<AuthenticationModel>()?.User?.SessionKey, test)).ConfigureAwait(false);
-            if (response.State.Code != (int)Base.Data.Responses.LoadTestDetailsResponse.ResponseState.Ok)
+            if (response.State.Code != (int)Base.Data.Responses.LoadTestDetailsResponse.ResponseState.NoError)
             {
                 switch ((Responses.LoadTestDetailsResponse.ResponseState)response.State.Code)
                 {
-                    case Responses.LoadTestDetailsResponse.ResponseState.PatientIdMissing:
-                        break;
-                    case Responses.LoadTestDetailsResponse.ResponseState.UserIdMissing:
-                        break;
-                    case Responses.LoadTestDetailsResponse.ResponseState.ExamConductionModeIdMissing:
-                        break;
-                    case Responses.LoadTestDetailsResponse.ResponseState.ExamConstellationIdMissing:
-                        break;
-                    case Responses.LoadTestDetailsResponse.ResponseState.UpdateFailed:
+                    case Responses.LoadTestDetailsResponse.ResponseState.DatabaseError:
                         break;
                     default:
                         System.Diagnostics.Trace.TraceError($@"Unhandled response code: {response.State.Code}");
@@ -208,23 +177,13 @@ namespace dorviVo.App.Models
         {
             // update test
             IResponse response = await RequestWrapper.RunCommandAsync(new UpdateTestRequest(SimpleIoc.Default.GetInstance<AuthenticationModel>()?.User?.SessionKey, test)).ConfigureAwait(false);
-            if (response.State.Code != (int)Base.Data.Responses.UpdateTestResponse.ResponseState.Ok)
+            if (response.State.Code != (int)Base.Data.Responses.UpdateTestResponse.ResponseState.NoError)
             {
                 switch ((Responses.UpdateTestResponse.ResponseState)response.State.Code)
                 {
-                    case Responses.UpdateTestResponse.ResponseState.PatientIdMissing:
-                        break;
-                    case Responses.UpdateTestResponse.ResponseState.UserIdMissing:
-                        break;
-                    case Responses.UpdateTestResponse.ResponseState.ExamConductionModeIdMissing:
-                        break;
-                    case Responses.UpdateTestResponse.ResponseState.ExamConstellationIdMissing:
-                        break;
-                    case Responses.UpdateTestResponse.ResponseState.TestIdMissing:
-                        break;
                     case Responses.UpdateTestResponse.ResponseState.TestNotFound:
                         break;
-                    case Responses.UpdateTestResponse.ResponseState.UpdateFailed:
+                    case Responses.UpdateTestResponse.ResponseState.DatabaseError:
                         break;
                     default:
                         System.Diagnostics.Trace.TraceError($@"Unhandled response code: {response.State.Code}");

@@ -23,7 +23,7 @@ namespace dorviVo.App.Models
 
             // create user
             var response = await RequestWrapper.RunCommandAsync(new CreateUserRequest(authModel?.User?.SessionKey, user)).ConfigureAwait(false);
-            if (response.State.Completion != Communicator.Response.ResponseState.CompletionType.OK)
+            if (response.State.Code != 0)
             {
                 return null;
             }
@@ -50,14 +50,14 @@ namespace dorviVo.App.Models
             // update user details in this app
             authModel?.RefreshUserDetails(user);
 
-            return response.State.Completion == Communicator.Response.ResponseState.CompletionType.OK;
+            return response.State.Code == 0;
         }
 
         public async Task<bool> DeleteAsync(UserBO user)
         {
             var response = await RequestWrapper.RunCommandAsync(new DeleteUserRequest(SimpleIoc.Default.GetInstance<AuthenticationModel>()?.User?.SessionKey, user)).ConfigureAwait(false);
 
-            return response.State.Completion == Communicator.Response.ResponseState.CompletionType.OK;
+            return response.State.Code == 0;
         }
     }
 }

@@ -190,6 +190,7 @@ namespace dorviVo.Database.DTOs
                 SoleAddressSec = bo.SoleAddressSec,
                 Uid = bo.Uid,
                 VideoStartTime = bo.VideoStartTime,
+                VideoOffset = bo.VideoOffset,
                 FirmwareVersionLeft = bo.FirmwareVersionLeft,
                 FirmwareVersionRight = bo.FirmwareVersionRight,
                 VideoPlaybackRatio = bo.VideoPlaybackRatio,
