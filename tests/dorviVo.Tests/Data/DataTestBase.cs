@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+using Communicator.Request;
+using Communicator.Response;
+using dorviVo.Base.BusinessObjects;
+using dorviVo.Base.Data;
+using dorviVo.Base.Data.Requests;
+using dorviVo.Base.Data.Responses;
+using dorviVo.Base.FileOperator;
+using dorviVo.Data;
+using dorviVo.Database;
+using GalaSoft.MvvmLight.Ioc;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace dorviVo.Tests.Data
+{
+    /// <summary>
+    /// The data tests share SimpleIoc's IFileOperator and IRequestFunctions, so they run alone.
+    /// </summary>
+    [CollectionDefinition("Data", DisableParallelization = true)]
+    public class DataCollection
+    {
+    }
+
+    /// <summary>
+    /// An IFileOperator that answers only GetAppStoragePath, with the test's temporary folder.
+    /// </summary>
+    public class TempStorageFileOperator : DispatchProxy
+    {
+        public string StoragePath;
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            if (targetMethod.Name == nameof(IFileOperator.GetAppStoragePath))
+                return StoragePath;
+            throw new NotSupportedException(targetMethod.Name);
+        }
+    }
+
+    /// <summary>
+    /// Each test gets a fresh data.db in its own temporary folder, migrated by DatabaseRequestFunctions
+    /// as the app does at start-up, and the seeded admin with a known hash (the operator's first step).
+    /// </summary>
+    public abstract class DataTestBase : IDisposable
+    {
+        protected const string ADMIN = "garrovan";
+        protected const string ADMIN_HASH = "4F2C-admin-hash";
+
+        protected readonly string mFolder = Path.Combine(Path.GetTempPath(), "dorviVo-data-" + Guid.NewGuid().ToString("N"));
+
+        protected DataTestBase()
+        {
+            Directory.CreateDirectory(mFolder);
+            var fo = DispatchProxy.Create<IFileOperator, TempStorageFileOperator>();
+            ((TempStorageFileOperator) (object) fo).StoragePath = mFolder;
+            SimpleIoc.Default.Unregister<IFileOperator>();
+            SimpleIoc.Default.Register(() => fo);
+            SimpleIoc.Default.Unregister<IRequestFunctions>();
+            SimpleIoc.Default.Register<IRequestFunctions>(() => new DatabaseRequestFunctions());
+            SimpleIoc.Default.GetInstance<IRequestFunctions>();
+
+            using (var context = new DorviVoContext())
+            {
+                context.User.Find(1).PasswordHash = ADMIN_HASH;
+                context.SaveChanges();
+            }
+        }
+
+        public void Dispose()
+        {
+            SimpleIoc.Default.Unregister<IRequestFunctions>();
+            SimpleIoc.Default.Unregister<IFileOperator>();
+            SqliteConnection.ClearAllPools();
+            Directory.Delete(mFolder, true);
+        }
+
+        protected static Task<IResponse> Run(IRequestDecorator request)
+        {
+            return RequestWrapper.RunCommandAsync(request);
+        }
+
+        protected static async Task<string> LoginAsync(string loginName = ADMIN, string hash = ADMIN_HASH)
+        {
+            var response = await Run(new LoginRequest(loginName, hash));
+            Assert.Equal((int) LoginResponse.ResponseState.NoError, response.State.Code);
+            return ((LoginResponse) response).User.SessionKey;
+        }
+
+        protected static async Task<UserBO> CreateUserAsync(string session, string loginName)
+        {
+            var user = new UserBO { LoginName = loginName, DisplayName = loginName + " D.", PasswordHash = loginName + "-hash" };
+            var response = await Run(new CreateUserRequest(session, user));
+            Assert.Equal((int) CreateUserResponse.ResponseState.NoError, response.State.Code);
+            return user;
+        }
+
+        protected static async Task<PatientBO> CreatePatientAsync(string session, string ssn)
+        {
+            var patient = new PatientBO { FirstName = "Eva", LastName = "Roth", SSN = ssn, Birthday = new DateTime(1970, 3, 4), Gender = PatientBO.GenderEnum.Female };
+            var response = await Run(new CreatePatientRequest(session, patient));
+            Assert.Equal((int) CreatePatientResponse.ResponseState.NoError, response.State.Code);
+            return patient;
+        }
+
+        protected static async Task<TestBO> CreateTestAsync(string session, PatientBO patient, UserBO user)
+        {
+            var test = new TestBO { Patient = patient, User = user, Date = new DateTime(2024, 5, 6, 7, 8, 9), Uid = Guid.NewGuid(), Comment = "walk", VideoOffset = 1.25, Aides = Aides.Rollator, Distance = 12.5 };
+            var response = await Run(new CreateTestRequest(session, test));
+            Assert.Equal((int) CreateTestResponse.ResponseState.NoError, response.State.Code);
+            return test;
+        }
+    }
+}
