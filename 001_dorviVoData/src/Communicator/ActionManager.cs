@@ -23,6 +23,8 @@ namespace Communicator.Action
             mThread.Start();
         }
 
+        public bool IsDisposed => mQueue.IsAddingCompleted;
+
         public void Enqueue(System.Action work)
         {
             mQueue.Add(work);
@@ -38,7 +40,7 @@ namespace Communicator.Action
     }
 
     /// <summary>
-    /// Hands out the named actions, each created on first use.
+    /// Hands out the named actions, each created on first use and again after it was disposed.
     /// </summary>
     public class ActionManager
     {
@@ -50,7 +52,7 @@ namespace Communicator.Action
         {
             lock (mActions)
             {
-                if (!mActions.TryGetValue(name, out var action))
+                if (!mActions.TryGetValue(name, out var action) || action.IsDisposed)
                     mActions[name] = action = new RequestAction(name);
                 return action;
             }
