@@ -1327,7 +1327,7 @@ namespace dorviVo.IxlaLio
                     
                     MeanSDDoubleSupportDuration =  bothGaitCycleData.double_support_duration_stdev,
                     MeanSDDoubleSupportRatio = bothGaitCycleData.double_support_ratio_stdev,
-                    MeanSDGroundPressureSymmetryBoth = bothGaitCycleData.ground_pressure_symmetry,
+                    MeanSDGroundPressureSymmetryBoth = bothGaitCycleData.ground_pressure_symmetry_stdev,
                     MeanSDGaitCycleDurationBoth = bothGaitCycleData.gait_cycle_duration_stdev,
                     MeanSDGroundContactDurationBoth = bothGaitCycleData.ground_contact_duration_stdev,
                     MeanSDStrideAirDurationBoth = bothGaitCycleData.stride_air_duration_stdev,
