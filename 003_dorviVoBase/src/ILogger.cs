@@ -30,7 +30,18 @@ namespace dorviVo.Base
         Trace,
         /// <summary> Everything is recorded, no filter! </summary>
         All, 
+
+        Exception = Error,
+        ERROR = Error,
+        Warn = Warning,
+        WARN = Warning,
+        INFO = Info,
+        DEBUG = Debug,
+        Verbose = Trace,
+        VERBOSE = Trace,
+        DEBUG4 = Trace,
     };
+    [Flags]
     public enum LogTag
     {
         None,
@@ -52,5 +63,30 @@ namespace dorviVo.Base
         RecordView,
         WindowsBleConnectionController,
         SoleConnector,
+        BLE,
+        BLEController,
+        Bluegiga,
+        CONNECTION,
+        CameraModel,
+        DEBUG_QUEUE,
+        Device,
+        Document,
+        ERROR,
+        EVENTS,
+        EXCEPTIONS,
+        Export,
+        GARROVANINTERFACE,
+        General,
+        LIVEDATA,
+        OSC,
+        PATIENT,
+        SOLECONNECTOR,
+        SOLEDEVICECONNECTOR,
+        SOLEHelper,
+        Soles,
+
+        /// <summary> Output sinks, combined with | </summary>
+        FILE = 0x10000,
+        CONSOLE = 0x20000,
     }
 }

@@ -570,6 +570,21 @@ namespace dorviVo.SoleConnector
             }
         }
 
+        /// <summary>
+        /// Serial port of the USB dongle, set by the app from its settings.
+        /// </summary>
+        public static string PortName { get; set; }
+
+        public ISoleConnection Connect(ISoleDevice device, Action connectionLostHandler, Action connectionEstablishedHandler, Action<ISoleDeviceStatus> deviceStatusHandler)
+        {
+            return Connect(PortName, device, connectionLostHandler, connectionEstablishedHandler, deviceStatusHandler);
+        }
+
+        public Task<bool> StartScanningAsync(Action<ISoleDevice> soleDiscoveredCallback, Action<string> onSoleRemoved)
+        {
+            return StartScanningAsync(PortName, soleDiscoveredCallback);
+        }
+
         public async Task<bool> StartScanningAsync(String portName, Action<ISoleDevice> soleDiscoveredCallback)
         {
             if (mFSMState != FSMState.Idle)

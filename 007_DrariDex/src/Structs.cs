@@ -79,6 +79,62 @@ namespace DrariDex
         [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I1)] byte[] data
     );
     /// <summary>
+    /// String data delegate
+    /// </summary>
+    /// <param name="data">Data</param>
+    public delegate void DataReceivedDelegate(
+        [MarshalAs(UnmanagedType.LPStr)] string data
+    );
+
+    /// <summary>
+    /// Accelerometer string data delegate
+    /// </summary>
+    /// <param name="data">Data</param>
+    public delegate void AccelDataReceivedDelegate(
+        [MarshalAs(UnmanagedType.LPStr)] string data
+    );
+
+    /// <summary>
+    /// Accelerometer data delegate
+    /// </summary>
+    /// <param name="data">Data</param>
+    public delegate void AccelFileReceivedDelegate(
+        [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I1)] byte[] data
+    );
+
+    /// <summary>
+    /// Accelerometer CSV data delegate
+    /// </summary>
+    /// <param name="data">CSV Data</param>
+    public delegate void AccelCsvFileReceivedDelegate(
+        [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I1)] byte[] data
+    );
+
+    /// <summary>
+    /// Gyroscope string data delegate
+    /// </summary>
+    /// <param name="data">Data</param>
+    public delegate void GyroDataReceivedDelegate(
+        [MarshalAs(UnmanagedType.LPStr)] string data
+    );
+
+    /// <summary>
+    /// Gyroscope data delegate
+    /// </summary>
+    /// <param name="data">Data</param>
+    public delegate void GyroFileReceivedDelegate(
+        [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I1)] byte[] data
+    );
+
+    /// <summary>
+    /// Gyroscope CSV data delegate
+    /// </summary>
+    /// <param name="data">CSV Data</param>
+    public delegate void GyroCsvFileReceivedDelegate(
+        [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I1)] byte[] data
+    );
+
+    /// <summary>
     /// Sync data delegate
     /// </summary>
     /// <param name="data">Data</param>

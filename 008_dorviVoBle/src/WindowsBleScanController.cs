@@ -61,7 +61,7 @@ namespace dorviVo.Ble
                 var addressHex = e.Properties["System.Devices.Aep.DeviceAddress"].ToString();
                 var addessBytes = addressHex.Split(':').Select(x => Byte.Parse(x, NumberStyles.HexNumber)).ToList();
 
-                var device = new BleSoleDevice(id: id, name: name, mac: addessBytes, gen: 0, role: 0);
+                var device = new BleSoleDevice(id, name, addessBytes, 0, 0);
                 this.mSoleDiscoveredCallback?.Invoke(device);
             }
         }

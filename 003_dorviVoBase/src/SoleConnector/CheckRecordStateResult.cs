@@ -5,6 +5,15 @@ namespace dorviVo.Base.SoleConnector
         Incomplete,
         Mismatch,
         Match,
+        Unexpected,
 
+        Unknown = Incomplete,
+        NoResult = Incomplete,
+        Undefined = Incomplete,
+        NotOK = Mismatch,
+        SoleRecording = Mismatch,
+        Recording = Mismatch,
+        OK = Match,
+        DataAvailable = Match,
     }
 }

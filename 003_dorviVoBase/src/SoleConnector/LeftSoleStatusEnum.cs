@@ -21,5 +21,16 @@ namespace dorviVo.Base.SoleConnector
         /// Left sole value not set on device (hasn't connected since app reset / installation)
         /// </summary>
         NoMacAddressStored,
+
+        SecondaryConnected = Connected,
+        SecondaryDisconnected = Disconnected,
+        NoAddress = NoMacAddressStored,
+
+        /// <summary>
+        /// Activity codes the secondary sole reports in its status; a sole that reports one is connected
+        /// </summary>
+        Idle = Connected,
+        BeingWorn = Connected,
+        ChargingCradle = Connected,
     }
 }

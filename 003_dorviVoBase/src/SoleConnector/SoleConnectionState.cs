@@ -2,6 +2,7 @@ namespace dorviVo.Base.SoleConnector
 {
     public enum SoleConnectionState
     {
-        Connecting, Connected, Reconnecting, Disconnected
+        Connecting, Connected, Reconnecting, Disconnected, NotAvailable, ConnectionError,
+        CONNECTED = Connected
     }
 }

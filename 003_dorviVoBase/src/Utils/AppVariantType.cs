@@ -12,5 +12,32 @@ namespace dorviVo.Base.Utils
         Therapy,
         Trainer,
         Physio,
+
+        /// <summary>
+        /// Editions of other product lines, named by shared code; no edition of this program equals them
+        /// </summary>
+        PROF,
+        Special,
+        RawDataExport,
+        Web,
+        Mobile,
+        Cymeno,
+        Master,
+        Basic,
+        Demo,
+        ElviNix,
+        ZensaTo,
+        Garrovan,
+        DORVIVO_WISSENSCHAFT,
+        DORVIVO_UNI,
+        GARROVAN_CANADA,
+
+        DataLogger = PROF,
+        Unknown = Invalid,
+        RESEARCH = Research,
+        MEDICAL = Medical,
+        THERAPY = Therapy,
+        TRAINER = Trainer,
+        PHYSIO = Physio,
     }
 }

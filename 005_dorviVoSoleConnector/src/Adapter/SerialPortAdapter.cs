@@ -14,7 +14,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using dorviVo.SoleConnector.ExceptionHandling;
 
 namespace dorviVo.SoleConnector.Adapter
 {

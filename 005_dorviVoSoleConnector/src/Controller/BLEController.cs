@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using dorviVo.Base;
 using dorviVo.Base.SoleConnector;
 using dorviVo.Base.Utils;
+using dorviVo.Ble;
 using dorviVo.SoleConnector.Bluegiga.BLE.Events.ATTClient;
 using dorviVo.SoleConnector.Bluegiga.BLE.Events.Connection;
 using dorviVo.SoleConnector.Bluegiga.BLE.Events.GAP;
@@ -17,6 +18,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -516,12 +518,12 @@ namespace dorviVo.SoleConnector.Controller
 
                     if (length == 0)
                     {
-                        if (data[0] == (byte)TypeFlags.Data_Field_ManufacturerSpecificData)    // Data field Type
+                        if (data[0] == BLEConstants.MANUFACTURER_SPECIFIC_DATA)    // Data field Type
                         {
                             advert.Add(data.Skip(1).Take(2).ToArray());      // Manufacturer ID
                             advert.Add(data.Skip(3).Take(6).Reverse().ToArray());    // Mac address
                         }
-                        else if (data[0] == (byte)TypeFlags.Data_Field_CompleteName)       // Data field Type
+                        else if (data[0] == BLEConstants.LOCAL_NAME)       // Data field Type
                         {
                             advert.Add(data.Skip(1).Take(9).ToArray());      // Device name
                         }
@@ -533,7 +535,7 @@ namespace dorviVo.SoleConnector.Controller
 
             if (advert.Count >= 3 && advert[0].SequenceEqual(GarrovanConfig.Company_ID) && advert[2].Take(3).SequenceEqual(GarrovanConfig.Sole_Identify_Right))
             {
-                mSoleDiscoveredCallback?.Invoke(new SoleDevice(advert[2].ToArray(), advert[1].ToList(), scanResponseArgs.address_type, scanResponseArgs.rssi));
+                mSoleDiscoveredCallback?.Invoke(new BleSoleDevice("dongle-" + string.Join(":", advert[1].Reverse().Select(b => b.ToString("x2"))), Encoding.ASCII.GetString(advert[2]), advert[1].ToList(), scanResponseArgs.address_type, scanResponseArgs.rssi));
             }
         }
 

@@ -6,11 +6,6 @@ using dorviVo.Base;
 
 namespace dorviVo.SoleConnector.Controller
 {
-    public interface IMagnDataController : IDataController
-    {
-
-    }
-
     public class MagnDataController : DataController, IMagnDataController
     {
         private readonly object latestMagnDataLeftLock = new object();
@@ -36,7 +31,7 @@ namespace dorviVo.SoleConnector.Controller
             return null;
         }
 
-        protected override (bool isLeftFoot, long timestamp, int[] data)? UpdateLatestData(string jsonData)
+        protected override (bool rightSole, long timestamp, int[] data)? UpdateLatestData(string jsonData)
         {
             var jsonReader = new JsonTextReader(new StringReader(jsonData));
 
