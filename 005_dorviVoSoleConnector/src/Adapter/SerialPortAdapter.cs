@@ -344,7 +344,6 @@ namespace dorviVo.SoleConnector.Adapter
                         // rebuilt, and the adapter reports not ready.
                         if (!openThread.Join(3000))
                         {
-                            openThread.Abort();
                             openThread.Interrupt();
                             openThread.Join();
                             SerialPort.Dispose();

@@ -812,7 +812,7 @@ namespace dorviVo.SoleConnector.Controller
                 mLogger.Log("[Connect]: Start step 5", LogTag.BLEController);
                 mFirmwareVersionCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<(int[] mcuVersion, int[] bleVersion)>("FirmwareVersion");
                 mSIController.QueryFirmwareInfo();
-                CompleteTask(mFirmwareVersionCompletion.Task);
+                await CompleteTask(mFirmwareVersionCompletion.Task);
 
                 mSoleDevice.SetFirmwareVersion(mFirmwareVersionCompletion.Task.Result);
                 mLogger.Log($"[Connect]: Step 5 completed ({sw.Elapsed.TotalMilliseconds}ms)", LogTag.BLEController);
@@ -825,7 +825,7 @@ namespace dorviVo.SoleConnector.Controller
 
                 try
                 {
-                    CompleteTask(mSecondaryInfoCompletion.Task);
+                    await CompleteTask(mSecondaryInfoCompletion.Task);
                     mSoleDevice.SetSecondaryMacAddress(mSecondaryInfoCompletion.Task.Result);
                     mLogger.Log($"[Connect]: Step 6 completed ({sw.Elapsed.TotalMilliseconds}ms)", LogTag.BLEController);
                 }
@@ -857,7 +857,7 @@ namespace dorviVo.SoleConnector.Controller
 
         // For Connect
         // Throws Exception on disconnects
-        private async void CompleteTask(Task taskToComplete)
+        private async Task CompleteTask(Task taskToComplete)
         {
             if (mDisconnectedCompletion == null)
             {
@@ -2130,7 +2130,7 @@ namespace dorviVo.SoleConnector.Controller
                 {
                     mSoleRightEraseStatus = right;
                 }
-                if (mSoleRightEraseStatus == true)
+                if (mSoleRightEraseStatus == true && mSoleLeftEraseStatus == true)
                 {
                     mFlashEraseStatusCompletion?.TrySetResult(null);
                 }

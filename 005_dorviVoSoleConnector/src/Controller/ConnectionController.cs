@@ -29,7 +29,8 @@ namespace dorviVo.SoleConnector.Controller
     {
         private readonly BGLib mBglib = new BGLib();
         private readonly ILogger mLogger;
-        private SerialPortAdapter mSerialPortAdapter;
+        private IAdapter mSerialPortAdapter;
+        private string mPortName;
         private TaskCompletionSource<bool> mBlockingCharacteristicValueCompletion;
 
         private TaskCompletionSource<StatusEventArgs> mConnectionStatusCompletion;
@@ -77,6 +78,12 @@ namespace dorviVo.SoleConnector.Controller
         }
         public BlockingCollection<AttributeValueEventArgs> ChannelRxQueue { get; set; }
 
+        /// <summary>
+        /// Creates the adapter of the dongle for a port name; the program makes a <see cref="SerialPortAdapter"/>.
+        /// </summary>
+        public Func<string, IAdapter> AdapterFactory { get; set; } = portName => new SerialPortAdapter(
+            portName, 115200, 8, Parity.None, StopBits.One, TimeSpan.FromMilliseconds(10));
+
         public BlockingCollection<ScanResponseEventArgs> ScanResponseQueue { get; set; }
 
         public TaskCompletionSource<ProcedureCompletedEventArgs> ProcedureStatusCompletion { get; set; }
@@ -90,7 +97,7 @@ namespace dorviVo.SoleConnector.Controller
 
         public bool VerifySerialPort(string portName)
         {
-            if (mSerialPortAdapter != null && mSerialPortAdapter.PortName != portName)
+            if (mSerialPortAdapter != null && mPortName != portName)
             {
                 mSerialPortAdapter?.Dispose();
                 mSerialPortAdapter = null;
@@ -99,8 +106,8 @@ namespace dorviVo.SoleConnector.Controller
 
             if (mSerialPortAdapter == null)
             { 
-                mSerialPortAdapter = new SerialPortAdapter(
-                    portName, 115200, 8, Parity.None, StopBits.One, TimeSpan.FromMilliseconds(10));
+                mSerialPortAdapter = AdapterFactory(portName);
+                mPortName = portName;
                 mSerialPortAdapter.DataReceived += OnSerialPortAdapterDataReceived;
                 return false;
             }
@@ -181,7 +188,7 @@ namespace dorviVo.SoleConnector.Controller
                 await Task.Delay(500);
                 try
                 {
-                    var portName = mSerialPortAdapter.PortName;
+                    var portName = mPortName;
                     mSerialPortAdapter.Dispose();
                     mSerialPortAdapter = null;
                     VerifySerialPort(portName);
@@ -285,7 +292,7 @@ namespace dorviVo.SoleConnector.Controller
             return await mConnectionStatusCompletion.Task;
         }
 
-        public async void CompleteTask(Task taskToComplete)
+        public async Task CompleteTask(Task taskToComplete)
         {
             var completedTask = await Task.WhenAny(
                 taskToComplete, mDisconnectedCompletion.Task).ConfigureAwait(false);
@@ -302,7 +309,7 @@ namespace dorviVo.SoleConnector.Controller
             mBlockingCharacteristicValueCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<bool>("BlockingCharacteristicValue");
             var cmd = mBglib.BLECommandATTClientReadByHandle(connection, handle_RX_primary_blocking);
             SendBGCommand(cmd);
-            CompleteTask(mBlockingCharacteristicValueCompletion.Task);
+            await CompleteTask(mBlockingCharacteristicValueCompletion.Task);
             return await mBlockingCharacteristicValueCompletion.Task;
         }
 
@@ -323,7 +330,7 @@ namespace dorviVo.SoleConnector.Controller
             mLogger.Log("bleSendCommand: ConnectAsync -> BLECommandSMEncryptStart", LogTag.CONNECTION);
             SendBGCommand(cmd);
 
-            CompleteTask(mSMEncryptStartCompletion.Task);
+            await CompleteTask(mSMEncryptStartCompletion.Task);
             return await mSMEncryptStartCompletion.Task;
         }
         public async Task<DeleteBondingEventArgs> SMDeleteBonding()
@@ -335,7 +342,7 @@ namespace dorviVo.SoleConnector.Controller
             mLogger.Log("bleSendCommand: ConnectAsync -> BLECommandSMDeleteBonding", LogTag.CONNECTION);
             SendBGCommand(cmd);
 
-            CompleteTask(mSmDeleteBondingCompletion.Task);
+            await CompleteTask(mSmDeleteBondingCompletion.Task);
             return await mSmDeleteBondingCompletion.Task;
         }
 
@@ -344,7 +351,7 @@ namespace dorviVo.SoleConnector.Controller
             ReadyCharacteristicValueCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<bool>("ReadyCharacteristicValue");
             var cmd = mBglib.BLECommandATTClientReadByHandle(connection, handle_RX_primary_rdy);
             SendBGCommand(cmd);
-            CompleteTask(ReadyCharacteristicValueCompletion.Task);
+            await CompleteTask(ReadyCharacteristicValueCompletion.Task);
             return await ReadyCharacteristicValueCompletion.Task;
         }
 
@@ -367,7 +374,7 @@ namespace dorviVo.SoleConnector.Controller
         public void DelegatedSendData(byte[] data, byte length, byte connectionHandle, ushort att_handle_TX_primary_data)
         {
             mLogger.Log("Queue SendData: " + BitConverter.ToString(data ?? Array.Empty<byte>()) + " / Len: " + length, LogTag.CONNECTION, LogLevel.DEBUG);
-            var cmd = mBglib.BLECommandATTClientAttributeWrite(connectionHandle, att_handle_TX_primary_data, data);
+            var cmd = mBglib.BLECommandATTClientAttributeWrite(connectionHandle, att_handle_TX_primary_data, data.Take(length).ToArray());
             SendBGCommand(cmd);
         }
 

@@ -24,7 +24,7 @@ namespace dorviVo.SoleConnector.Controller
         Task<DisconnectEventArgs> CloseHandle(byte handle);
         Task<StatusEventArgs> CompleteConnectionStatusTask();
         Task<ProcedureCompletedEventArgs> CompleteProcedureStatusTask();
-        void CompleteTask(Task taskToComplete);
+        Task CompleteTask(Task taskToComplete);
         Task<SetScanParametersEventArgs> ConfigScanParameter();
         Task<StatusEventArgs> ConnectToTarget(byte[] address, byte addressType);
         void DelegatedSendData(byte[] data, byte length, byte connectionHandle, ushort att_handle_TX_primary_data);
