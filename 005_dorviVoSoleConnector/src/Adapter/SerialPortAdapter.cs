@@ -14,7 +14,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using dorviVo.SoleConnector.ExceptionHandling;
 
 namespace dorviVo.SoleConnector.Adapter
 {
@@ -345,7 +344,6 @@ namespace dorviVo.SoleConnector.Adapter
                         // rebuilt, and the adapter reports not ready.
                         if (!openThread.Join(3000))
                         {
-                            openThread.Abort();
                             openThread.Interrupt();
                             openThread.Join();
                             SerialPort.Dispose();
