@@ -25,6 +25,7 @@ namespace IxlaLioLibCLI
         readonly Foot[] mFeet;
         ulong mFrom;
         ulong mTo = ulong.MaxValue;
+        List<Frame> mFrames;
 
         internal PressureDataSelector(IxlaLio owner, Foot left, Foot right)
         {
@@ -36,10 +37,18 @@ namespace IxlaLioLibCLI
         {
             mFrom = start;
             mTo = end;
+            mFrames = null;
         }
 
+        /// <summary>
+        /// The frames of the range, built once per range.
+        /// </summary>
         List<Frame> Frames()
         {
+            if (mFrames != null)
+            {
+                return mFrames;
+            }
             var frames = new List<Frame>();
             var next = new int[mFeet.Length];
             var latest = new ushort[mFeet.Length][];
@@ -55,7 +64,7 @@ namespace IxlaLioLibCLI
                 }
                 if (t == ulong.MaxValue)
                 {
-                    return frames;
+                    return mFrames = frames;
                 }
                 for (int f = 0; f < mFeet.Length; f++)
                 {
@@ -414,7 +423,7 @@ namespace IxlaLioLibCLI
 
             return new GaitCycleStatSelection
             {
-                stride_count = steps.Count,
+                stride_count = (uint)steps.Count,
                 gait_cycle_duration = Ms(Mean(cycle)),
                 double_support_duration = Ms(Mean(doubleSupport)),
                 ground_contact_duration = Ms(Mean(contact)),

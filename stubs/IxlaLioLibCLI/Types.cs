@@ -124,7 +124,7 @@ namespace IxlaLioLibCLI
     /// </summary>
     public class GaitCycleStatSelection
     {
-        public int stride_count;
+        public uint stride_count;
         public ulong gait_cycle_duration;
         public ulong double_support_duration;
         public ulong ground_contact_duration;

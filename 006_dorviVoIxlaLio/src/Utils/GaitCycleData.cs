@@ -33,7 +33,7 @@ namespace dorviVo.IxlaLio.Utils
         public double GroundPressureSymmetryBackFrontLeft { get; set; }
         public double GroundPressureSymmetryBackFrontRight { get; set; }
 
-        public int StrideCount { get; set; }
+        public uint StrideCount { get; set; }
         public double StrideLength { get; set; }
         public double StrideSpeed { get; set; }
         /// <summary>

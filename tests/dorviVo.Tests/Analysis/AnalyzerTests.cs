@@ -139,7 +139,7 @@ namespace dorviVo.Tests.Analysis
             Assert.Equal(6, analyzer.GetSegments(Analyzer.SoleSelection.Both).Count);
 
             var gait = analyzer.GetGaitCycleData(0, 5000);
-            Assert.Equal(6, gait.StrideCount);
+            Assert.Equal(6u, gait.StrideCount);
             // Five step intervals over 2500 ms.
             Assert.Equal(120, gait.Cadence, 6);
             Assert.Equal(TimeSpan.FromMilliseconds(1000), gait.GaitCycleDuration);
@@ -167,7 +167,7 @@ namespace dorviVo.Tests.Analysis
             var gait = Load(WriteWalk()).GetGaitCycleData(900, 2700);
 
             // Right steps at 1000 and 2000, the left one at 1500.
-            Assert.Equal(3, gait.StrideCount);
+            Assert.Equal(3u, gait.StrideCount);
             Assert.Equal(120, gait.Cadence, 6);
             Assert.Equal(1800ul, gait.TestDuration);
         }
@@ -222,7 +222,7 @@ namespace dorviVo.Tests.Analysis
             Assert.Empty(analyzer.GetSegments(Analyzer.SoleSelection.Both));
             Assert.Equal(TimeSpan.Zero, analyzer.GetBothBalanceData(0).Timestamp);
             Assert.Equal(0, analyzer.GetPressureAggregatedAt(0, Analyzer.SoleSelection.Left));
-            Assert.Equal(0, analyzer.GetGaitCycleData(0, 1000).StrideCount);
+            Assert.Equal(0u, analyzer.GetGaitCycleData(0, 1000).StrideCount);
         }
 
         [Fact]
