@@ -1,0 +1,119 @@
+using System;
+using System.Reflection;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Ioc;
+using dorviVo.Base;
+using dorviVo.Base.SoleConnector;
+using dorviVo.Base.Utils;
+using dorviVo.SoleConnector.Controller;
+using DrariDex;
+using Xunit;
+using Connector = dorviVo.SoleConnector.SoleConnector;
+
+namespace dorviVo.Tests.Device
+{
+    /// <summary>
+    /// The program's device chain as the app builds it (SoleConnector → BLEController → ConnectionController →
+    /// BGLib), with the dongle stand-in handed in through ConnectionController.AdapterFactory.
+    /// </summary>
+    internal sealed class DeviceRig : IDisposable
+    {
+        public readonly DongleStandIn.DongleStandIn Dongle = new DongleStandIn.DongleStandIn();
+        public readonly BLEController Ble;
+        public readonly Connector Connector;
+        public string OpenedPort;
+
+        public DeviceRig()
+        {
+            if (!SimpleIoc.Default.IsRegistered<ILogger>())
+            {
+                SimpleIoc.Default.Register<ILogger>(() => new NullLogger());
+            }
+            if (!SimpleIoc.Default.IsRegistered<IAppVariant>())
+            {
+                SimpleIoc.Default.Register<IAppVariant>(() => DispatchProxy.Create<IAppVariant, ResearchVariant>());
+            }
+            var log = new NullLogger();
+            var connection = new ConnectionController(log) { AdapterFactory = port => { OpenedPort = port; return Dongle; } };
+            Ble = new BLEController(log, new AcceleratorDataController(log), new PressureDataController(log), new GyroDataController(log),
+                new MagnDataController(log), WithoutHeatmapImages.Wrap(new GarrovanInterfaceController(log)), connection);
+            Connector = new Connector(Ble);
+            Connector.PortName = "COM7";
+        }
+
+        public async Task<ISoleDevice> ScanAsync()
+        {
+            var found = new TaskCompletionSource<ISoleDevice>();
+            Assert.True(await Connector.StartScanningAsync(d => found.TrySetResult(d), null));
+            Assert.Same(found.Task, await Task.WhenAny(found.Task, Task.Delay(5000)));
+            return found.Task.Result;
+        }
+
+        public async Task<ISoleConnection> ConnectAsync(Action lost = null, Action established = null)
+        {
+            var device = await ScanAsync();
+            await Connector.StopScanningAsync();
+            return await Task.Run(() => Connector.Connect(device, lost, established, null));
+        }
+
+        public void Dispose()
+        {
+            Connector.ShutdownAsync().Wait(5000);
+            Ble.Dispose();
+        }
+
+        internal sealed class NullLogger : ILogger
+        {
+            public void Log(string message, LogTag tag) { }
+            public void Log(string message, LogTag tag, LogLevel level) { }
+            public void Dispose() { }
+        }
+
+        /// <summary>An app variant that is the research edition.</summary>
+        public class ResearchVariant : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                return method.Name == nameof(IAppVariant.IsAppVariant) ? (object)((AppVariantType)args[0] == AppVariantType.Research) : null;
+            }
+        }
+
+        /// <summary>
+        /// Forwards to the program's GarrovanInterfaceController, except that Initialize sets up the interface without
+        /// loading the heatmap parameter images (Analyzer.LoadHeatmapParamMatrices needs WPF and System.Drawing).
+        /// </summary>
+        public class WithoutHeatmapImages : DispatchProxy
+        {
+            private GarrovanInterfaceController mTarget;
+
+            public static IGarrovanInterfaceController Wrap(GarrovanInterfaceController target)
+            {
+                var proxy = Create<IGarrovanInterfaceController, WithoutHeatmapImages>();
+                ((WithoutHeatmapImages)(object)proxy).mTarget = target;
+                return proxy;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name != nameof(IGarrovanInterfaceController.Initialize))
+                {
+                    try
+                    {
+                        return method.Invoke(mTarget, args);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        throw e.InnerException;
+                    }
+                }
+                var library = new GarrovanInterface();
+                library.setSendDataDelegate((SendDataDelegate)args[0]);
+                library.setDataReceivedDelegate((DataReceivedDelegate)args[1]);
+                library.setSyncDataReceivedDelegate((SyncDataReceivedDelegate)args[2]);
+                library.setLogMessageDelegate((LogMessageDelegate)args[3]);
+                typeof(GarrovanInterfaceController).GetField("mGarrovanInterface", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mTarget, library);
+                return null;
+            }
+        }
+    }
+}

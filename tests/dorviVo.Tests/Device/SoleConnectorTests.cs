@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using dorviVo.Base.SoleConnector;
+using dorviVo.SoleConnector.Utils;
+using Xunit;
+
+namespace dorviVo.Tests.Device
+{
+    /// <summary>
+    /// The sole connector's jobs against the dongle stand-in. The connect path stops short of
+    /// Analyzer.LoadHeatmapParamMatrices (WPF), see <see cref="DeviceRig.WithoutHeatmapImages"/>.
+    /// </summary>
+    public class SoleConnectorTests
+    {
+        private sealed class PressureConfig : IRecordConfiguration
+        {
+            public Action<bool, long, int[]> pressureDelegate { get; set; }
+            public Action<bool, long, int[]> accelDelegate { get; set; }
+            public Action<bool, long, int[]> gyroDelegate { get; set; }
+            public Action<bool, long, int[]> magnDelegate { get; set; }
+            public Action<bool, long, int, float, float, float> grfDelegate { get; set; }
+            public bool IsPressureActivated => true;
+            public bool IsAccelerationActivated => false;
+            public bool IsGyroActivated => false;
+            public bool IsMagnActivated => false;
+            public bool IsGRFActivated => false;
+            public ushort PressureSamplePeriod => 10;
+            public ushort AccelerationSamplePeriod => 10;
+            public ushort GyroSamplePeriod => 10;
+            public ushort MagnSamplePeriod => 10;
+        }
+
+        [Fact]
+        public async Task ScanFindsTheRightSoleOnTheSetPortWithAnIdTheAppParses()
+        {
+            using var rig = new DeviceRig();
+            var found = new ConcurrentQueue<ISoleDevice>();
+            Assert.True(await rig.Connector.StartScanningAsync(found.Enqueue, null));
+            await Task.Delay(300);
+
+            var sole = Assert.Single(found);
+            Assert.Equal("COM7", rig.OpenedPort);
+            Assert.Equal("S1RAABBCC", sole.Name);
+            Assert.Equal(DongleStandIn.DongleStandIn.RightMac.Reverse(), sole.Address);
+            // as SoleModel.OnSoleDiscovered checks a found sole
+            Assert.Equal(sole.Name.Remove(0, 3), string.Concat(sole.Id.Split('-')[1].Split(':').Skip(3)).ToUpperInvariant());
+        }
+
+        [Fact]
+        public async Task ConnectRunsTheBgapiStepsAndTheStatusGivesBatteryAndCharging()
+        {
+            using var rig = new DeviceRig();
+            rig.Dongle.BatteryRight = 81;
+            rig.Dongle.BatteryLeft = 62;
+            rig.Dongle.ChargingLeft = true;
+            var connection = await rig.ConnectAsync();
+
+            var steps = rig.Dongle.Commands.SkipWhile(c => c != "6/3").Distinct().Take(6);
+            Assert.Equal(new[] { "6/3", "4/1", "4/3", "4/4", "5/0", "4/5" }, steps);
+            Assert.Equal(new[] { 2, 1, 1, 4, 7 }, connection.Device.FirmwareVersionRight);
+            Assert.Equal(DongleStandIn.DongleStandIn.LeftMac, connection.Device.SecondaryAddress);
+
+            var status = await connection.RequestStatusAsync();
+            Assert.Equal(81, status.BatteryRight);
+            Assert.Equal(62, status.BatteryLeft);
+            Assert.False(status.IsChargingRight);
+            Assert.True(status.IsChargingLeft);
+            Assert.Equal(LeftSoleStatusEnum.SecondaryConnected, status.LeftSoleStatus);
+        }
+
+        [Theory]
+        [InlineData(",\"sole_status\":5", LeftSoleStatusEnum.SecondaryConnected)]
+        [InlineData(",\"sole_status\":20", LeftSoleStatusEnum.SecondaryConnected)]
+        [InlineData(",\"sole_status\":3", LeftSoleStatusEnum.SecondaryConnected)]
+        [InlineData("", LeftSoleStatusEnum.Unknown)]
+        public void StatusWithoutSoleStatusLeavesTheLeftSoleUnknown(string soleStatus, LeftSoleStatusEnum expected)
+        {
+            var json = "{\"status_dataset\":{\"interaction_state\":1,\"status_data_primary\":{\"battery\":50,\"is_charging\":false},"
+                + "\"status_data_secondary\":{\"battery\":40,\"is_charging\":false" + soleStatus + "}}}";
+            var reader = new JsonTextReader(new StringReader(json));
+            reader.Read();
+            reader.Read();
+
+            Assert.Equal(expected, AnalyzeDataHelper.AnalyzeStatusDataset(reader, true).LeftSoleStatus);
+        }
+
+        [Fact]
+        public async Task RecordingStartsAndStopsOnBothSoles()
+        {
+            using var rig = new DeviceRig();
+            var connection = await rig.ConnectAsync();
+            var config = new PressureConfig();
+
+            Assert.NotNull(await connection.StartRecordingAsync(config, null));
+            var status = await connection.RequestRecordStatusAsync();
+            Assert.Equal(CheckRecordStateResult.OK, status.CheckRecordStateRecording(config));
+            Assert.Equal(CheckRecordStateResult.Recording, status.CheckRecordStateStopped());
+
+            await connection.StopRecordingAsync(config);
+            status = await connection.RequestRecordStatusAsync();
+            Assert.Equal(CheckRecordStateResult.DataAvailable, status.CheckRecordStateStopped());
+        }
+
+        [Fact]
+        public async Task SyncHandsOverTheRecordingAsPressurePacketsOfBothSolesInTimeOrder()
+        {
+            using var rig = new DeviceRig();
+            var connection = await rig.ConnectAsync();
+            var config = new PressureConfig();
+            await connection.StartRecordingAsync(config, null);
+            await Task.Delay(300);
+            await connection.StopRecordingAsync(config);
+
+            await connection.StartDataCollectingAsync(config);
+            var finished = new TaskCompletionSource<bool>();
+            await connection.StartSyncAsync(Guid.NewGuid(), null, () => finished.TrySetResult(true), () => finished.TrySetResult(false));
+            Assert.Same(finished.Task, await Task.WhenAny(finished.Task, Task.Delay(5000)));
+            Assert.True(finished.Task.Result);
+            var data = await connection.StopDataCollectingAsync(config);
+
+            Assert.True(data.PressureData.Length >= 20 * 21);
+            Assert.Equal(0, data.PressureData.Length % 21);
+            var packets = data.PressureData.Chunk(21).ToList();
+            Assert.Equal(packets.Count / 2, packets.Count(p => (p[0] & 0xC0) == 0xC0));
+            Assert.All(packets, p => Assert.Equal(0x80, p[0] & 0x80));
+            var times = packets.Select(p => ((ulong)(p[0] & 0x3F) << 32) | (ulong)p[1] << 24 | (ulong)p[2] << 16 | (ulong)p[3] << 8 | p[4]).ToList();
+            Assert.Equal(times.OrderBy(t => t), times);
+            Assert.Null(data.PressureCsvData);
+            Assert.False((await connection.RequestSyncStatusAsync()).IsSyncing);
+        }
+
+        [Fact]
+        public async Task DiscardWaitsUntilTheLeftSoleHasErasedToo()
+        {
+            using var rig = new DeviceRig();
+            var connection = await rig.ConnectAsync();
+            rig.Dongle.LeftEraseMs = 300;
+
+            await connection.DiscardDataAsync();
+
+            Assert.True(rig.Dongle.LeftErased);
+        }
+
+        [Fact]
+        public async Task ConnectSucceedsWhenTheSecondaryInfoStaysUnanswered()
+        {
+            using var rig = new DeviceRig();
+            rig.Dongle.AnswersSecondaryInfo = false;
+
+            var connection = await rig.ConnectAsync();
+
+            Assert.Equal(new byte[6], connection.Device.SecondaryAddress);
+            Assert.Equal(80, (await connection.RequestStatusAsync()).BatteryRight);
+        }
+
+        [Fact]
+        public async Task LivePressureReachesTheRecordDelegateForBothSoles()
+        {
+            using var rig = new DeviceRig();
+            var connection = await rig.ConnectAsync();
+            var samples = new ConcurrentQueue<(bool right, int[] values)>();
+            var config = new PressureConfig { pressureDelegate = (right, time, values) => samples.Enqueue((right, values.ToArray())) };
+
+            await connection.StartLiveHeatmapAsync(h => { }, config);
+            for (int i = 0; i < 50 && samples.Select(s => s.right).Distinct().Count() < 2; i++)
+            {
+                await Task.Delay(50);
+            }
+            await connection.StopLiveHeatmapAsync(config);
+
+            Assert.Contains(samples, s => s.right);
+            Assert.Contains(samples, s => !s.right);
+            Assert.All(samples, s => Assert.Equal(12, s.values.Length));
+        }
+
+        [Fact]
+        public async Task DisconnectLeavesTheConnectorIdleWithoutReportingALoss()
+        {
+            using var rig = new DeviceRig();
+            bool lost = false;
+            var connection = await rig.ConnectAsync(() => lost = true);
+
+            await connection.DisconnectAsync();
+
+            Assert.Equal("3/0", rig.Dongle.Commands.Last());
+            Assert.False(lost);
+            Assert.NotNull(await rig.ScanAsync());
+        }
+
+        [Fact]
+        public async Task ALostConnectionIsReportedAndReestablished()
+        {
+            using var rig = new DeviceRig();
+            var lost = new TaskCompletionSource<bool>();
+            var back = new TaskCompletionSource<bool>();
+            var connection = await rig.ConnectAsync(() => lost.TrySetResult(true), () => back.TrySetResult(true));
+
+            rig.Dongle.LoseConnection();
+
+            Assert.Same(lost.Task, await Task.WhenAny(lost.Task, Task.Delay(3000)));
+            Assert.Same(back.Task, await Task.WhenAny(back.Task, Task.Delay(10000)));
+            Assert.Equal(LeftSoleStatusEnum.SecondaryConnected, (await connection.RequestStatusAsync()).LeftSoleStatus);
+        }
+    }
+}
