@@ -16,7 +16,7 @@ namespace dorviVo.Tests.Device
     /// The program's device chain as the app builds it (SoleConnector → BLEController → ConnectionController →
     /// BGLib), with the dongle stand-in handed in through ConnectionController.AdapterFactory.
     /// </summary>
-    internal sealed class DeviceRig : IDisposable
+    internal sealed class DeviceRig : IAsyncDisposable
     {
         public readonly DongleStandIn.DongleStandIn Dongle = new DongleStandIn.DongleStandIn();
         public readonly BLEController Ble;
@@ -56,9 +56,13 @@ namespace dorviVo.Tests.Device
             return await Task.Run(() => Connector.Connect(device, lost, established, null));
         }
 
-        public void Dispose()
+        /// <summary>
+        /// Awaited, not waited on: a test continues inside the completion of the connector's last command, so
+        /// blocking there would hold up the connector's command thread.
+        /// </summary>
+        public async ValueTask DisposeAsync()
         {
-            Connector.ShutdownAsync().Wait(5000);
+            await Connector.ShutdownAsync();
             Ble.Dispose();
         }
 

@@ -37,7 +37,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task ScanFindsTheRightSoleOnTheSetPortWithAnIdTheAppParses()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var found = new ConcurrentQueue<ISoleDevice>();
             Assert.True(await rig.Connector.StartScanningAsync(found.Enqueue, null));
             await Task.Delay(300);
@@ -53,7 +53,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task ConnectRunsTheBgapiStepsAndTheStatusGivesBatteryAndCharging()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             rig.Dongle.BatteryRight = 81;
             rig.Dongle.BatteryLeft = 62;
             rig.Dongle.ChargingLeft = true;
@@ -77,7 +77,7 @@ namespace dorviVo.Tests.Device
         [InlineData(",\"sole_status\":20", LeftSoleStatusEnum.SecondaryConnected)]
         [InlineData(",\"sole_status\":3", LeftSoleStatusEnum.SecondaryConnected)]
         [InlineData("", LeftSoleStatusEnum.Unknown)]
-        public void StatusWithoutSoleStatusLeavesTheLeftSoleUnknown(string soleStatus, LeftSoleStatusEnum expected)
+        public void StatusMapsTheSecondarySolesStatusCode(string soleStatus, LeftSoleStatusEnum expected)
         {
             var json = "{\"status_dataset\":{\"interaction_state\":1,\"status_data_primary\":{\"battery\":50,\"is_charging\":false},"
                 + "\"status_data_secondary\":{\"battery\":40,\"is_charging\":false" + soleStatus + "}}}";
@@ -91,7 +91,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task RecordingStartsAndStopsOnBothSoles()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
             var config = new PressureConfig();
 
@@ -108,7 +108,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task SyncHandsOverTheRecordingAsPressurePacketsOfBothSolesInTimeOrder()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
             var config = new PressureConfig();
             await connection.StartRecordingAsync(config, null);
@@ -136,7 +136,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task DiscardWaitsUntilTheLeftSoleHasErasedToo()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
             rig.Dongle.LeftEraseMs = 300;
 
@@ -148,7 +148,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task ConnectSucceedsWhenTheSecondaryInfoStaysUnanswered()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             rig.Dongle.AnswersSecondaryInfo = false;
 
             var connection = await rig.ConnectAsync();
@@ -160,7 +160,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task LivePressureReachesTheRecordDelegateForBothSoles()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
             var samples = new ConcurrentQueue<(bool right, int[] values)>();
             var config = new PressureConfig { pressureDelegate = (right, time, values) => samples.Enqueue((right, values.ToArray())) };
@@ -180,7 +180,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task DisconnectLeavesTheConnectorIdleWithoutReportingALoss()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             bool lost = false;
             var connection = await rig.ConnectAsync(() => lost = true);
 
@@ -194,7 +194,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task ALostConnectionIsReportedAndReestablished()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var lost = new TaskCompletionSource<bool>();
             var back = new TaskCompletionSource<bool>();
             var connection = await rig.ConnectAsync(() => lost.TrySetResult(true), () => back.TrySetResult(true));
