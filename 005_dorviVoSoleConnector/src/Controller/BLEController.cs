@@ -388,7 +388,7 @@ namespace dorviVo.SoleConnector.Controller
         }
 
         public void InitializeGarrovanInterface(
-            string heatmapPath
+            string heatmapPath = null
         )
         {
             mSIController.Initialize(DelegatedSendData, DelegatedDataReceived, DelegatedSyncDataReceived, DelegatedLogMessageReceived);
@@ -1800,7 +1800,7 @@ namespace dorviVo.SoleConnector.Controller
             mSIController.LoadDataContainerFile(containerBytes);
         }
 
-        public async Task<Tuple<string, ushort>> GetRecordMetadata()
+        public Tuple<string, ushort> GetRecordMetadata()
         {
             return mSIController.GetRecordMetadata();
         }
