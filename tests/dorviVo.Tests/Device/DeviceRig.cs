@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
@@ -84,7 +85,8 @@ namespace dorviVo.Tests.Device
 
         /// <summary>
         /// Forwards to the program's GarrovanInterfaceController, except that Initialize sets up the interface without
-        /// loading the heatmap parameter images (Analyzer.LoadHeatmapParamMatrices needs WPF and System.Drawing).
+        /// loading the heatmap parameter images (Analyzer.LoadHeatmapParamMatrices needs WPF and System.Drawing):
+        /// the heatmap gets flat 8 x 16 parameter matrices instead.
         /// </summary>
         public class WithoutHeatmapImages : DispatchProxy
         {
@@ -115,6 +117,12 @@ namespace dorviVo.Tests.Device
                 library.setDataReceivedDelegate((DataReceivedDelegate)args[1]);
                 library.setSyncDataReceivedDelegate((SyncDataReceivedDelegate)args[2]);
                 library.setLogMessageDelegate((LogMessageDelegate)args[3]);
+                for (byte id = 0; id < 12; id++)
+                {
+                    library.setHeatmapParam(id, Enumerable.Repeat(0x80, 8 * 16).ToArray(), 8, 16, 0);
+                }
+                library.setHeatmapBuffer(1, new byte[8 * 16 * 4]);
+                library.setHeatmapBuffer(2, new byte[8 * 16 * 4]);
                 typeof(GarrovanInterfaceController).GetField("mGarrovanInterface", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mTarget, library);
                 return null;
             }

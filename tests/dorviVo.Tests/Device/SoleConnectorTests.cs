@@ -158,15 +158,16 @@ namespace dorviVo.Tests.Device
         }
 
         [Fact]
-        public async Task LivePressureReachesTheRecordDelegateForBothSoles()
+        public async Task LivePressureAndHeatmapReachTheirDelegatesForBothSoles()
         {
             await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
             var samples = new ConcurrentQueue<(bool right, int[] values)>();
+            var heatmaps = new ConcurrentQueue<ISoleLiveHeatmapData>();
             var config = new PressureConfig { pressureDelegate = (right, time, values) => samples.Enqueue((right, values.ToArray())) };
 
-            await connection.StartLiveHeatmapAsync(h => { }, config);
-            for (int i = 0; i < 50 && samples.Select(s => s.right).Distinct().Count() < 2; i++)
+            await connection.StartLiveHeatmapAsync(heatmaps.Enqueue, config);
+            for (int i = 0; i < 50 && (samples.Select(s => s.right).Distinct().Count() < 2 || heatmaps.Select(h => h.IsPrimarySole).Distinct().Count() < 2); i++)
             {
                 await Task.Delay(50);
             }
@@ -175,6 +176,8 @@ namespace dorviVo.Tests.Device
             Assert.Contains(samples, s => s.right);
             Assert.Contains(samples, s => !s.right);
             Assert.All(samples, s => Assert.Equal(12, s.values.Length));
+            Assert.Contains(heatmaps, h => h.IsPrimarySole && h.Width == 8 && h.Height == 16 && h.ImageBytes.Length == 8 * 16 * 4);
+            Assert.Contains(heatmaps, h => !h.IsPrimarySole);
         }
 
         [Fact]
