@@ -44,7 +44,7 @@ namespace dorviVo.Tests.Device
 
         public async Task<ISoleDevice> ScanAsync()
         {
-            var found = new TaskCompletionSource<ISoleDevice>();
+            var found = new TaskCompletionSource<ISoleDevice>(TaskCreationOptions.RunContinuationsAsynchronously);
             Assert.True(await Connector.StartScanningAsync(d => found.TrySetResult(d), null));
             Assert.Same(found.Task, await Task.WhenAny(found.Task, Task.Delay(5000)));
             return found.Task.Result;

@@ -116,10 +116,12 @@ namespace dorviVo.Tests.Device
             await connection.StopRecordingAsync(config);
 
             await connection.StartDataCollectingAsync(config);
-            var finished = new TaskCompletionSource<bool>();
+            var finished = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             await connection.StartSyncAsync(Guid.NewGuid(), null, () => finished.TrySetResult(true), () => finished.TrySetResult(false));
             Assert.Same(finished.Task, await Task.WhenAny(finished.Task, Task.Delay(5000)));
             Assert.True(finished.Task.Result);
+            // answered on the thread that runs the finished callback, so it also waits for the sync's cleanup after it
+            Assert.False((await connection.RequestSyncStatusAsync()).IsSyncing);
             var data = await connection.StopDataCollectingAsync(config);
 
             Assert.True(data.PressureData.Length >= 20 * 21);
@@ -130,7 +132,6 @@ namespace dorviVo.Tests.Device
             var times = packets.Select(p => ((ulong)(p[0] & 0x3F) << 32) | (ulong)p[1] << 24 | (ulong)p[2] << 16 | (ulong)p[3] << 8 | p[4]).ToList();
             Assert.Equal(times.OrderBy(t => t), times);
             Assert.Null(data.PressureCsvData);
-            Assert.False((await connection.RequestSyncStatusAsync()).IsSyncing);
         }
 
         [Fact]
@@ -198,8 +199,8 @@ namespace dorviVo.Tests.Device
         public async Task ALostConnectionIsReportedAndReestablished()
         {
             await using var rig = new DeviceRig();
-            var lost = new TaskCompletionSource<bool>();
-            var back = new TaskCompletionSource<bool>();
+            var lost = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var back = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             var connection = await rig.ConnectAsync(() => lost.TrySetResult(true), () => back.TrySetResult(true));
 
             rig.Dongle.LoseConnection();
