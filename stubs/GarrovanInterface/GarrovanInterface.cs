@@ -373,7 +373,7 @@ namespace DrariDex
 
         /// <summary>
         /// Renders the 12 values as BGRA: each pixel is the sum of the values weighted by the parameter images
-        /// (their low byte, 0-255), scaled between the calibration minimum and maximum, blue (low) to red (high).
+        /// (ARGB pixels: grey level times alpha), scaled between the calibration minimum and maximum, blue (low) to red (high).
         /// </summary>
         private void RenderHeatmap(bool primary, int[] values)
         {
@@ -398,7 +398,8 @@ namespace DrariDex
                     double v = 0;
                     for (int k = 0; k < 12; k++)
                     {
-                        v += level[k] * (mHeatmapParams[k][pixel] & 0xFF) / 255.0;
+                        int p = mHeatmapParams[k][pixel];
+                        v += level[k] * ((p & 0xFF) + (p >> 8 & 0xFF) + (p >> 16 & 0xFF)) / 765.0 * (p >> 24 & 0xFF) / 255.0;
                     }
                     byte c = (byte)(Math.Min(1.0, v) * 255);
                     int o = y * stride + x * 4;
