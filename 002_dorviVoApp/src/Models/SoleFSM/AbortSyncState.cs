@@ -21,7 +21,7 @@ namespace dorviVo.App.Models.SoleFSM
             mSoleFSM.SoleConnection.CancelSyncAsync().Wait();
             (currentCommand as AbortSyncingCommand).SetCompleted();
 
-            mSoleFSM.SetNewState(typeof(FinishSyncState), NewStateCommand.DiscardOld);
+            mSoleFSM.SetNewState(typeof(FinishSyncState), NewStateCommand.KeepOld);
         }
     }
 }
