@@ -1,0 +1,73 @@
+/*
+ * Stand-in for LiveCharts.Wpf (the package is not served here): the line series the view models
+ * build, and the legend contract (IChartLegend, SeriesViewModel) a chart fills with its series.
+ */
+using System;
+using System.Collections.Generic;
+using System.Windows.Media;
+
+namespace LiveCharts.Wpf
+{
+    public abstract class Series : ISeriesView
+    {
+        public string Title { get; set; }
+        public IChartValues Values { get; set; }
+        public object Configuration { get; set; }
+        public SeriesCollection SeriesCollection { get; set; }
+        public Brush Stroke { get; set; }
+        public Brush Fill { get; set; }
+        public double StrokeThickness { get; set; } = 1.0;
+    }
+
+    /// <summary>
+    /// A series drawn as a line through its points.
+    /// </summary>
+    public class LineSeries : Series
+    {
+        public double LineSmoothness { get; set; }
+    }
+
+    /// <summary>
+    /// What a legend shows of one series.
+    /// </summary>
+    public class SeriesViewModel
+    {
+        public string Title { get; set; }
+        public Brush Stroke { get; set; }
+        public Brush Fill { get; set; }
+        public double StrokeThickness { get; set; }
+    }
+
+    /// <summary>
+    /// A legend the chart hands its series to.
+    /// </summary>
+    public interface IChartLegend
+    {
+        List<SeriesViewModel> Series { get; set; }
+    }
+
+    public enum LegendLocation
+    {
+        None,
+        Top,
+        Bottom,
+        Left,
+        Right
+    }
+
+    /// <summary>
+    /// An axis of a chart: fixed range (NaN = from the data), label text and title.
+    /// </summary>
+    public class Axis
+    {
+        public string Title { get; set; }
+        public Func<double, string> LabelFormatter { get; set; }
+        public double MinValue { get; set; } = double.NaN;
+        public double MaxValue { get; set; } = double.NaN;
+        public bool ShowLabels { get; set; } = true;
+    }
+
+    public class AxesCollection : List<Axis>
+    {
+    }
+}
