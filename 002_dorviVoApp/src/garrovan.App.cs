@@ -60,6 +60,7 @@ namespace dorviVo.App
             SimpleIoc.Default.Register<IAppVariant, Utils.AppVariant>();
 
             InitSettings();
+            SoleConnector.SoleConnector.PortName = dorviVo.App.Properties.Settings.Default.ComPort;
             SetAppLanguage(getAppLanguageFromConfig());
             FillIocContainer();
             InitModels();
@@ -73,6 +74,7 @@ namespace dorviVo.App
         {
             SimpleIoc.Default.Register<ILogger, Logger>();
             SimpleIoc.Default.Register<ISoleController, BLEController>();
+            SimpleIoc.Default.Register<IConnectionController, ConnectionController>();
             SimpleIoc.Default.Register<Base.SoleConnector.ISoleConnector, SoleConnector.SoleConnector>();
             SimpleIoc.Default.Register<IRequestFunctions, DatabaseRequestFunctions>();
             SimpleIoc.Default.Register<IFileOperator, FileOperator>();
@@ -158,28 +160,28 @@ namespace dorviVo.App
             if (string.IsNullOrWhiteSpace(dorviVo.App.Properties.Settings.Default.StoragePath))
             {
                 string subFolder = dorviVo.App.Properties.Resources.DefaultStorageSubPath;
-                // Example: the MEDICAL edition yields
+                // Example: the Medical edition yields
                 // Personal\<DefaultStorageSubPath>\<DefaultStorageSubPathMedical>, while an
                 // edition not listed keeps the bare DefaultStorageSubPath.
                 switch(SimpleIoc.Default.GetInstance<IAppVariant>().GetAppVariant())
                 {
-                    case AppVariantType.THERAPY:
+                    case AppVariantType.Therapy:
                         subFolder = Path.Combine(subFolder, dorviVo.App.Properties.Resources.DefaultStorageSubPathTherapy);
                         break;
 
-                    case AppVariantType.MEDICAL:
+                    case AppVariantType.Medical:
                         subFolder = Path.Combine(subFolder, dorviVo.App.Properties.Resources.DefaultStorageSubPathMedical);
                         break;
 
-                    case AppVariantType.RESEARCH:
+                    case AppVariantType.Research:
                         subFolder = Path.Combine(subFolder, dorviVo.App.Properties.Resources.DefaultStorageSubPathResearch);
                         break;
 
-                    case AppVariantType.TRAINER:
+                    case AppVariantType.Trainer:
                         subFolder = Path.Combine(subFolder, dorviVo.App.Properties.Resources.DefaultStorageSubPathTrainer);
                         break;
 
-                    case AppVariantType.PHYSIO:
+                    case AppVariantType.Physio:
                         subFolder = Path.Combine(subFolder, dorviVo.App.Properties.Resources.DefaultStorageSubPathPhysio);
                         break;
                 }
@@ -193,11 +195,11 @@ namespace dorviVo.App
             // starts skip this block.
             if (dorviVo.App.Properties.Settings.Default.VisSettingVersion < 1)
             {
-                // Gated by IsNotAppVariantAny(THERAPY, TRAINER); when it returns true, the three
+                // Gated by IsNotAppVariantAny(Therapy, Trainer); when it returns true, the three
                 // COP overlay flags are switched off.
                 if (SimpleIoc.Default.GetInstance<IAppVariant>().IsNotAppVariantAny(
-                        AppVariantType.THERAPY,
-                        AppVariantType.TRAINER))
+                        AppVariantType.Therapy,
+                        AppVariantType.Trainer))
                 {
                     dorviVo.App.Properties.Settings.Default.IsLeftCOPVisible = false;
                     dorviVo.App.Properties.Settings.Default.IsRightCOPVisible = false;

@@ -40,6 +40,14 @@ namespace dorviVo.App.Models
 
         public bool CouldBeInAir { get; set; }
 
+        /// <summary>
+        /// A copy with the same values.
+        /// </summary>
+        public COPModel Clone()
+        {
+            return (COPModel)MemberwiseClone();
+        }
+
         public void CalcBalanceValue()
         {
             double PmaxAvg = this.PmaxAvg;

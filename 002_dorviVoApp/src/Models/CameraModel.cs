@@ -77,6 +77,7 @@ namespace dorviVo.App.Models
         private BlockingCollection<(StreamControlCommandEnum command, DirectShowCamera camera)> mStreamCommandQueue;
         private Thread mStreamControlThread;
         private Thread mStreamGrabThread;
+        private volatile bool mIsGrabStopRequested;
         private void InitStreamControl()
         {
             mStreamCommandQueue = new BlockingCollection<(StreamControlCommandEnum command, DirectShowCamera camera)>();
@@ -93,7 +94,7 @@ namespace dorviVo.App.Models
         {
             void Stop()
             {
-                mStreamGrabThread?.Abort();
+                mIsGrabStopRequested = true;
                 mStreamGrabThread?.Join();
                 if (mStreamCamera != null && mStreamCamera.IsOpened())
                     mStreamCamera.Release();
@@ -108,11 +109,12 @@ namespace dorviVo.App.Models
                         {
                             mStreamCamera = new VideoCapture(c.camera.ID);
                             IsStreamActive = mStreamCamera.IsOpened();
-                            StreamWidth = mStreamCamera.Get(CaptureProperty.FrameWidth);
-                            StreamHeight = mStreamCamera.Get(CaptureProperty.FrameHeight);
+                            StreamWidth = mStreamCamera.Get(VideoCaptureProperties.FrameWidth);
+                            StreamHeight = mStreamCamera.Get(VideoCaptureProperties.FrameHeight);
                             StreamStateChanged?.Invoke();
                             if (IsStreamActive)
                             {
+                                mIsGrabStopRequested = false;
                                 mStreamGrabThread = new Thread(new ThreadStart(StreamGrabThreadMethod))
                                 {
                                     Name = "StreamGrabThread",
@@ -140,7 +142,7 @@ namespace dorviVo.App.Models
 
             try
             {
-                while (true)
+                while (!mIsGrabStopRequested)
                 {
                     try
                     {
@@ -158,7 +160,7 @@ namespace dorviVo.App.Models
                         frameReadExceptions++;
                         ILogger logger = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<ILogger>();
                         string message = frameReadExceptions.ToString() + "-->" + Exception.ToString();
-                        logger?.Log(message, LogTag.CameraModel, LogLevel.Exception);
+                        logger?.Log(message, LogTag.CameraModel, Base.LogLevel.Error);
                         GC.Collect();
                         NewStreamFrame?.Invoke(oldMat);
                         if (frameReadExceptions >= MAX_FRAMEREAD_EXCEPTIONS) throw;
@@ -168,10 +170,6 @@ namespace dorviVo.App.Models
             catch (OpenCVException Exception)
             {
                 GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<ExceptionObservable>().Notify(Exception);
-            }
-            catch (ThreadAbortException)
-            {
-
             }
         }
 

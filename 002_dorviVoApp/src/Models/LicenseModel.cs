@@ -63,8 +63,12 @@ namespace dorviVo.App.Models
 
         public void Activate(string licensePath)
         {
-            File.Delete(GetLicensePath());
-            File.Copy(licensePath, GetLicensePath());
+            // Overwritten in one step, so the active licence is not deleted before the new one is
+            // copied; the active file itself needs no copy.
+            if (Path.GetFullPath(licensePath) != Path.GetFullPath(GetLicensePath()))
+            {
+                File.Copy(licensePath, GetLicensePath(), true);
+            }
 
             bool activated = ScanForActivatedLicense();
             if (!activated)

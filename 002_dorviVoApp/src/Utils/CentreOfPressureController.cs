@@ -1,9 +1,6 @@
 using System;
 using dorviVo.App.Models;
 using System.Linq;
-using Rug.Osc;
-using GalaSoft.MvvmLight.Ioc;
-using dorviVo.App.Utils.StateManager;
 
 namespace dorviVo.App.Utils
 {
@@ -23,6 +20,10 @@ namespace dorviVo.App.Utils
 
 		public void HandleNewLivePressureData(bool isPrimaryInsole, int[] pressureData)
 		{
+			// New instances for every frame, so a consumer that compares references sees each update.
+			this.RightCOP = this.RightCOP.Clone();
+			this.LeftCOP = this.LeftCOP.Clone();
+
 			if (isPrimaryInsole)
 			{
 				this.stepRight = this.CalibrateAndUpdateCOP(isPrimaryInsole, this.RightCOP, this.stepRight, pressureData);
@@ -42,9 +43,10 @@ namespace dorviVo.App.Utils
 
 			lock (this.CenterCOPLock)
 			{
-				this.CenterCOP = new COPModel(this.RightCOP, this.LeftCOP);
+				this.CenterCOP = calcCenterCOP(this.RightCOP, this.LeftCOP);
 			}
-			LeftBalanceValue = (int)Math.Round((this.LeftCOP.BalanceValue / (this.RightCOP.BalanceValue + this.LeftCOP.BalanceValue)) * 100);
+			double balanceSum = this.RightCOP.BalanceValue + this.LeftCOP.BalanceValue;
+			LeftBalanceValue = balanceSum > 0 ? (int)Math.Round((this.LeftCOP.BalanceValue / balanceSum) * 100) : 50;
 			RightBalanceValue = nPMinMaxAvgSamples - LeftBalanceValue;
 		}
 		#region Ctor

@@ -169,11 +169,11 @@ namespace MigraDoc.DocumentObjectModel
 
             if (_gdiFont == null)
             {
-                var fontStyle = XFontStyle.Regular;
+                var fontStyle = XFontStyleEx.Regular;
                 if (_font.Bold)
-                    fontStyle |= XFontStyle.Bold;
+                    fontStyle |= XFontStyleEx.Bold;
                 if (_font.Italic)
-                    fontStyle |= XFontStyle.Italic;
+                    fontStyle |= XFontStyleEx.Italic;
                 _gdiFont = new XFont(_font.Name, _font.Size, fontStyle);
             }
             return _graphics;

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Ioc;
 using dorviVo.App.Properties;
-using dorviVo.App.Utils.DataExport;
 using dorviVo.Base;
 using dorviVo.Base.FileOperator;
 using dorviVo.Base.SoleConnector;
@@ -91,7 +90,7 @@ namespace dorviVo.App.Utils.FileOperators
                         catch (Exception fileDeletionException)
                         {
                             SimpleIoc.Default.GetInstance<ILogger>()?.Log("Failed to delete temp file: " + file.Name,
-                                LogTag.FileOperator, LogLevel.Warn);
+                                LogTag.FileOperator, LogLevel.Warning);
                             SimpleIoc.Default.GetInstance<ILogger>()?.Log(fileDeletionException.ToString(),
                                 LogTag.FileOperator, LogLevel.Error);
                         }
@@ -106,7 +105,7 @@ namespace dorviVo.App.Utils.FileOperators
                         catch (Exception dirDeletionException)
                         {
                             SimpleIoc.Default.GetInstance<ILogger>()?.Log("Failed to delete temp folder: " + dir.Name,
-                                LogTag.FileOperator, LogLevel.Warn);
+                                LogTag.FileOperator, LogLevel.Warning);
                             SimpleIoc.Default.GetInstance<ILogger>()?.Log(dirDeletionException.ToString(),
                                 LogTag.FileOperator, LogLevel.Error);
                         }

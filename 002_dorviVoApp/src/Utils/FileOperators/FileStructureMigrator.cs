@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using System.Diagnostics;
 
 namespace dorviVo.App.Utils.FileOperators
 {
@@ -21,8 +20,9 @@ namespace dorviVo.App.Utils.FileOperators
             }
             if(currentVersion > 1)
             {
-                // This data folder is newer than what this version of the application can handle.
-                Debugger.Break();
+                // This data folder is newer than what this version of the application can handle,
+                // so it is left as it is.
+                return;
             }
             if(currentVersion < 0)
             {
@@ -31,6 +31,12 @@ namespace dorviVo.App.Utils.FileOperators
             }
 
             IList<TestBO> allTests = await tm.LoadReallyAllStoredTestsAsync().ConfigureAwait(false);
+            if(allTests == null)
+            {
+                // The tests could not be loaded; the migration runs again at the next login.
+                return;
+            }
+            bool isDestinationExisting = false;
             foreach(TestBO test in allTests)
             {
                 // Fix file paths.
@@ -53,7 +59,10 @@ namespace dorviVo.App.Utils.FileOperators
                 {
                     if(Directory.Exists(targetFolderPath))
                     {
-                        throw new Exception(Properties.Resources.Error_Migration_DestinationExists);
+                        // Left where it is; the error is reported once the version is written, so
+                        // later logins do not fail on it again.
+                        isDestinationExisting = true;
+                        continue;
                     }
                     Directory.CreateDirectory(targetFolderPathWithoutTest);
                     Directory.Move(currentFoldername, targetFolderPath);
@@ -61,6 +70,10 @@ namespace dorviVo.App.Utils.FileOperators
             }
 
             fo.SetFolderInfoVersion(1);
+            if(isDestinationExisting)
+            {
+                throw new Exception(Properties.Resources.Error_Migration_DestinationExists);
+            }
         }
 
         private static string MigrateLocationInfo(string info, ref bool isChanged)

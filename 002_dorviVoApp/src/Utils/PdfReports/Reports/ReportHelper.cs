@@ -117,7 +117,7 @@ namespace dorviVo.App.Utils.PdfReports.Reports
                 var usernameTextFrame = table[0, 1].AddTextFrame();
                 usernameTextFrame.Left = ShapePosition.Left;
 
-                (XSize fullNameTextSize, List<string> fullNameTextBlockParts) = tmHeader.MeasureTextBlock(test.User.DisplayName, width: fullNameTextFrameWidth, topMargin: userDisplayNameLinesMax * lineHeightCm + lineHeightCm / 4, UnitType.Centimeter);
+                (XSize fullNameTextSize, List<string> fullNameTextBlockParts) = tmHeader.MeasureTextBlock(test.User.DisplayName, width: fullNameTextFrameWidth, height: userDisplayNameLinesMax * lineHeightCm + lineHeightCm / 4, UnitType.Centimeter);
                 double fullNameTextFrameHeight = fullNameTextSize.Height;
                 Console.WriteLine($"Username Textblock size: {fullNameTextSize.Width} x {fullNameTextSize.Height}");
 
@@ -286,11 +286,12 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 		public static void AddTestResult(PdfData data, CultureInfo culture, Table tTable, string gaitTestText, string testResultText, string durationText, string strideSpeedText)
 		{
             double durationSeconds = 0;
+            double stride_speed = 0;
             if(data.GaitCycle != null)
             {
                 durationSeconds = data.GaitCycle.TestDuration / 1000.0;
+                stride_speed = data.GaitCycle.StrideSpeed;
             }
-            var stride_speed = data.GaitCycle.StrideSpeed;
 
 			tTable.AddRow();
 			Paragraph tP3 = tTable[2, 0].AddParagraph();
@@ -489,7 +490,7 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 		}
 		#endregion
 
-		public static void AddHeatmapImage(PdfData data, Table tTable, string averageMaximumPressureText)
+		public static void AddHeatmapImage(PdfData data, Table tTable, string averageMaximumPressureText, string leftText, string rightText)
 		{
 			tTable[4, 1].Format.Alignment = ParagraphAlignment.Center;
 			Paragraph tHeatP = tTable[4, 1].AddParagraph();
@@ -524,13 +525,13 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 			pPHeat.Format.Alignment = ParagraphAlignment.Center;
 			pPHeat.Format.Borders.DistanceFromTop = 3;
 			pPHeat.Format.Borders.DistanceFromBottom = 3;
-			pPHeat.AddText("Links");
+			pPHeat.AddText(leftText);
 
 			Paragraph pPHeat2 = tHeatImageTable[1, 3].AddParagraph();
 			pPHeat2.Format.Alignment = ParagraphAlignment.Center;
 			pPHeat2.Format.Borders.DistanceFromTop = 3;
 			pPHeat2.Format.Borders.DistanceFromBottom = 3;
-			pPHeat2.AddText("Rechts");
+			pPHeat2.AddText(rightText);
 
 			//Bar heat
 			tHeatImageTable[2, 1].MergeRight = 2;
@@ -585,7 +586,7 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 			Paragraph tP8 = tTable[5, 0].AddParagraph();
 			tP8.Format.Alignment = ParagraphAlignment.Left;
 
-			List<string> measurdCommentLines = tm.MeasureTextBlock(commentString, width: leftSectionWithCm + rightSectionWithCm, topMargin: double.NaN, UnitType.Centimeter).Item2;
+			List<string> measurdCommentLines = tm.MeasureTextBlock(commentString, width: leftSectionWithCm + rightSectionWithCm, height: double.NaN, UnitType.Centimeter).Item2;
 
             int tablerow = 0;
             int charCount = 0;

@@ -126,7 +126,7 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 
             string Results_HeatmapLabel = "Average pressure distribution [%]";
 
-            ReportHelper.AddHeatmapImage(data, table, Results_HeatmapLabel);
+            ReportHelper.AddHeatmapImage(data, table, Results_HeatmapLabel, BasicData_LeftFootLabel, BasicData_RightFootLabel);
 
             // === COMMENT ===
             string Comment_CommentLabel = "Comments";

@@ -59,7 +59,9 @@ namespace dorviVo.PdfReports.Internal
                     return new FontResolverInfo("Orbitron#");
 
                 default:
-                    return PlatformFontResolver.ResolveTypeface(familyName, isBold, isItalic);
+                    // A font the system does not have (Arial, say, off Windows) is set in OpenSans.
+                    return PlatformFontResolver.ResolveTypeface(familyName, isBold, isItalic)
+                        ?? ResolveTypeface("OpenSans", isBold, isItalic);
             }
         }
     }
