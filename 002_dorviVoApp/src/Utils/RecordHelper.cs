@@ -73,7 +73,7 @@ namespace dorviVo.App.Utils
             test.Patient = entryMask.Patient;
             test.Rating = entryMask.Rating;
             test.Comment = entryMask.Comment;
-            test.Aides = entryMask.Aides;
+            test.Aides = entryMask.Aides ?? test.Aides;
 
             IRecordConfiguration config = GetRecordConfiguration();
             test.PressureDataFilename = config.IsPressureActivated ? fileOperator.GetPressureDataFilename() : null;
