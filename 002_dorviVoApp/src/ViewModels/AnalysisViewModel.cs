@@ -5,29 +5,9 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 
-using Communicator;
 using GalaSoft.MvvmLight.Command;
 
 using OpenCvSharp;
-
-using garrovan.App.Commands;
-using garrovan.App.Controls;
-using garrovan.App.Views;
-using garrovan.Base;
-using garrovan.Base.Core;
-using garrovan.Base.Core.Image.Filters;
-using garrovan.Base.Core.Services;
-using garrovan.Base.Core.Settings;
-using garrovan.Base.Enums;
-using garrovan.Base.Helpers;
-using garrovan.Base.Operations.Benchmarking;
-using garrovan.Base.Views;
-using garrovan.Jobs;
-using garrovan.Session.Data.Core;
-using garrovan.IxlaLio;
-using garrovan.IxlaLio.Dexter;
-using garrovan.IxlaLio.Dexter.Settings;
-using garrovan.VideoPlayer;
 
 namespace dorviVo.App.ViewModels
 {

@@ -84,7 +84,7 @@ namespace dorviVo.App.ViewModels
         {
             //// Changes in Language should get applied after navigation away from this view.
             //// To indicate that this happened the "Change view to apply language" text is hidden.
-            mLanguageChangedText = "";
+            LanguageChangedText = "";
 
             var soleModel = SimpleIoc.Default.GetInstance<SoleModel>();
             soleModel.Devices.CollectionChanged -= OnDevicesChanged;

@@ -21,7 +21,7 @@ namespace dorviVo.App.ViewModels
     /// <summary>
     /// View component handling the common header of all screens
     /// </summary>
-    public class HeaderViewModel : SubContentViewModel
+    public class HeaderViewModel : BaseViewModel
     {
         private PackIconKind mBatteryIconKind = PackIconKind.Battery;
         private string mBatteryToolTip = "";
@@ -454,14 +454,14 @@ namespace dorviVo.App.ViewModels
                                     stream.Seek(0, SeekOrigin.Begin);
                                     stream.CopyTo(file);
                                 }
-                                System.Diagnostics.Process.Start(manualPath);
+                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(manualPath) { UseShellExecute = true });
                             }
                             catch (Exception)
                             {
                                 // Fall back to an already extracted manual, if there is one
                                 if (File.Exists(manualPath))
                                 {
-                                    System.Diagnostics.Process.Start(manualPath);
+                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(manualPath) { UseShellExecute = true });
                                 }
                             }
                         });

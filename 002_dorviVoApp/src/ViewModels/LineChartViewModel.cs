@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Ioc;
 using LiveCharts;
 using LiveCharts.Configurations;
 using LiveCharts.Wpf;
-using OpenCvSharp.Extensions;
 using dorviVo.App.Properties;
 using dorviVo.Base.Utils;
 using dorviVo.IxlaLio;
@@ -639,7 +638,7 @@ namespace dorviVo.App.ViewModels
             return TimeSpan.FromMilliseconds(totalMilliseconds * position);
         }
 
-        public double TimeToPosition(TimeSpan time, double outsideRetVal)
+        public double TimeToPosition(TimeSpan time, double outsideRetVal = -1)
         {
             TimeSpan duration = GetDuration();
             if (time > duration)

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using dorviVo.App.Models;
+using dorviVo.App.Utils;
 using dorviVo.App.Utils.FileOperators;
 using dorviVo.App.Utils.StateManager;
 
@@ -55,7 +56,7 @@ namespace dorviVo.App.ViewModels
                                    var tm = SimpleIoc.Default.GetInstance<SoleModel>();
                                    using (await sm.EnterBusyModeAsync().ConfigureAwait(true))
                                    {
-                                       await am.LoginAsync(Username, parameter).ConfigureAwait(true);
+                                       await am.LoginAsync(Username, PasswordHelper.CreatePwdHash(Username, parameter)).ConfigureAwait(true);
                                        await FileStructureMigrator.MigrateIfNeededAsync().ConfigureAwait(false);
                                    }
                                    await sm.NavigateAsync(new SettingsViewModel()).ConfigureAwait(true);

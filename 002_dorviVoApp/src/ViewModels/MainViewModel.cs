@@ -53,6 +53,7 @@ namespace dorviVo.App.ViewModels
                     {
                         Application.Current.MainWindow.Close();
                     });
+                    return;
                 }
             }
         }
@@ -245,7 +246,7 @@ namespace dorviVo.App.ViewModels
             if (Dialog != null)
             {
                 System.Diagnostics.Debugger.Break();
-                SimpleIoc.Default.GetInstance<ILogger>().Log("Error: Prevented showing another dialog above the current one.");
+                SimpleIoc.Default.GetInstance<ILogger>().Log("Error: Prevented showing another dialog above the current one.", LogTag.None);
                 return DialogResult.Cancel;
             }
 

@@ -18,7 +18,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Win32;
 using OpenCvSharp;
-using OpenCvSharp.Extensions;
 using dorviVo.App.Models;
 using dorviVo.App.Properties;
 using dorviVo.App.Utils;
@@ -1425,7 +1424,7 @@ namespace dorviVo.App.ViewModels
                                     retries--;
                                 } while (!syncStarted && retries > 0);
 
-                                if (retries == 0)
+                                if (!syncStarted)
                                 {
                                     Debugger.Break();
                                     SimpleIoc.Default.GetInstance<ILogger>().
@@ -1560,12 +1559,10 @@ namespace dorviVo.App.ViewModels
                                                         SimpleIoc.Default
                                                                 .GetInstance<
                                                                      IGarrovanInterfaceController>(),
-                                                        SimpleIoc.Default.GetInstance<IWindowsBleScanController>(),
-                                                        SimpleIoc.Default
-                                                                .GetInstance<IWindowsBleConnectionController>());
-                                interfaceLibrary.InitializeGarrovanInterface();
-                                interfaceLibrary.StartDataCollectingAsync(config);
-                                interfaceLibrary.LoadDataContainerFile(bytes);
+                                                        SimpleIoc.Default.GetInstance<IConnectionController>());
+                                interfaceLibrary.InitializeGarrovanInterface(null);
+                                await interfaceLibrary.StartDataCollectingAsync(config);
+                                await interfaceLibrary.LoadDataContainerFile(bytes);
 
                                 IRecordData recordData = await interfaceLibrary.StopDataCollectingAsync(config);
 
@@ -1575,7 +1572,7 @@ namespace dorviVo.App.ViewModels
                                 await fileOp.WriteTempCollectedDataAsync(recordData);
 
                                 // get enter comment from file
-                                Tuple<string, ushort> metadata = interfaceLibrary.GetRecordMetadata();
+                                Tuple<string, ushort> metadata = await interfaceLibrary.GetRecordMetadata();
 
                                 // get comment
                                 Comment = metadata.Item1;
@@ -1901,7 +1898,7 @@ namespace dorviVo.App.ViewModels
                 if (img != null)
                 {
                     // UI changes are always synchronized
-                    BitmapSource src = BitmapHelper.ToBitmapImage(img.ToBitmap(), ImageFormat.Bmp);
+                    BitmapSource src = BitmapHelper.ToBitmapImage(new System.Drawing.Bitmap(new MemoryStream(img.ToBytes(".bmp"))), ImageFormat.Bmp);
                     CameraPreview = src;
                 }
             });
@@ -1948,7 +1945,7 @@ namespace dorviVo.App.ViewModels
                     WrittenFrames = 0;
                     SimpleIoc.Default.GetInstance<CameraModel>();
                     var sz = new OpenCvSharp.Size(mStreamWidth, mStreamHeight);
-                    mVideoWriter = new VideoWriter(fileName, "FMP4", 30, sz);
+                    mVideoWriter = new VideoWriter(fileName, FourCC.FromString("FMP4"), 30, sz);
                     if (!mVideoWriter.IsOpened())
                     {
                         mVideoWriter = new VideoWriter(fileName, FourCC.MJPG, 30, sz);

@@ -3,13 +3,11 @@ using GalaSoft.MvvmLight.Ioc;
 using dorviVo.App.Properties;
 using dorviVo.App.Models;
 using dorviVo.App.Utils;
-using dorviVo.App.Utils.Communication;
-using dorviVo.App.Utils.DataStructures.Interface;
-using dorviVo.App.Utils.Logger;
 using dorviVo.App.Utils.PdfReports;
 using dorviVo.App.Utils.StateManager;
 using dorviVo.App.ViewModels.Dialogs;
 using dorviVo.App.Views;
+using dorviVo.App.Views.Controls;
 using dorviVo.Base;
 using dorviVo.Base.FileOperator;
 using dorviVo.Base.Utils;
@@ -28,7 +26,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using IFile = dorviVo.App.Utils.DataStructures.Interface.IFile;
 using PdfData = dorviVo.App.Utils.PdfReports.PdfData;
 using ClockState = System.Windows.Media.Animation.ClockState;
 using Duration = System.Windows.Duration;
@@ -1002,7 +999,7 @@ namespace dorviVo.App.ViewModels
                 throw new Exception(Resources.Error_Could_Not_Create_PDF_Report);
             }
 
-            Process.Start(paths.First());
+            Process.Start(new ProcessStartInfo(paths.First()) { UseShellExecute = true });
         }
 
         /// <summary>
@@ -1346,7 +1343,7 @@ namespace dorviVo.App.ViewModels
                 return;
             }
 
-            double range = pair.Value.lastTimestamp - pair.Value.firstTimestamp;
+            double range = pair.Value.Last - pair.Value.First;
             if (position < 0)
             {
                 position = 0;

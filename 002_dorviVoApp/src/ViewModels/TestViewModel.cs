@@ -45,7 +45,7 @@ namespace dorviVo.App.ViewModels
             mNumber = number;
             if (test == null) return;
             mDate = test.Date;
-            mComment = test.Comment.Replace("\r\n", " • ");
+            mComment = test.Comment?.Replace("\r\n", " • ");
             UpdatePatientString();
         }
 
@@ -194,7 +194,7 @@ namespace dorviVo.App.ViewModels
                         {
                             // Enter test view
                             TestControlViewModel testControl;
-                            using (await sm.EnterBusyModeAsync().ConfigureAwait(false))
+                            using (await sm.EnterBusyModeAsync().ConfigureAwait(true))
                             {
                                 testControl = new TestControlViewModel();
                             }

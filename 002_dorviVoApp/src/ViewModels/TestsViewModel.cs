@@ -38,6 +38,13 @@ namespace dorviVo.App.ViewModels
 
     public ObservableCollection<TestViewModel> FilteredTests => mFilteredTests;
 
+    private bool MatchesFilter(TestViewModel t)
+    {
+      return string.IsNullOrEmpty(mTestFilter) || (t.Patient?.ToUpperInvariant().Contains(mTestFilter.ToUpperInvariant()) == true) ||
+        t.Id?.ToUpperInvariant().StartsWith(mTestFilter.ToUpperInvariant(), StringComparison.InvariantCulture) == true ||
+        t.Number.ToString(CultureInfo.InvariantCulture).StartsWith(mTestFilter, StringComparison.InvariantCulture);
+    }
+
     public string TestFilter
     {
       get => mTestFilter;
@@ -46,9 +53,7 @@ namespace dorviVo.App.ViewModels
         if (mTestFilter == value) return;
         mTestFilter = value;
         mFilteredTests.Clear();
-        foreach (var item in mAllTests.Where(t => ((t.Patient?.ToUpperInvariant().Contains(mTestFilter.ToUpperInvariant()) == true) ||
-          t.Id?.ToUpperInvariant().StartsWith(mTestFilter.ToUpperInvariant(), StringComparison.InvariantCulture) == true ||
-          t.Number.ToString(CultureInfo.InvariantCulture).StartsWith(mTestFilter, StringComparison.InvariantCulture))).ToList())
+        foreach (var item in mAllTests.Where(MatchesFilter).ToList())
         {
           mFilteredTests.Add(item);
         }
@@ -198,10 +203,13 @@ namespace dorviVo.App.ViewModels
       foreach (var testViewModel in mTestModel.Tests.Select(t => new TestViewModel(number--, t)))
       {
         mAllTests.Add(testViewModel);
-        Application.Current.Dispatcher.Invoke(() =>
+        if (MatchesFilter(testViewModel))
         {
-          mFilteredTests.Add(testViewModel);
-        });
+          Application.Current.Dispatcher.Invoke(() =>
+          {
+            mFilteredTests.Add(testViewModel);
+          });
+        }
         testViewModel.TestChanged += TestViewModelOnTestChanged;
       }
     }

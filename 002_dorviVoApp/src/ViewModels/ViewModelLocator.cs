@@ -1,7 +1,5 @@
 using GalaSoft.MvvmLight.Ioc;
 using dorviVo.App.Utils;
-using dorviVo.CamBabyCam.App.Models.Camera;
-using OpenCvSharp.Extensions;
 using dorviVo.App.ViewModels.Dialogs;
 using dorviVo.App.Models;
 using dorviVo.Base;
