@@ -696,7 +696,7 @@ namespace dorviVo.App.Views
                                           viewModel.LineChart.GetCenterOfPressureData(
                                                                                       graphDurationMS,
                                                                                       Analyzer.SoleSelection
-                                                                                              .LeftAndRight),
+                                                                                              .Both),
                                           ref mCenterOfPressureCenter, ref centerLastStanceRange);
 
                 mCenterOfPressure.Children.Clear();
@@ -772,7 +772,7 @@ namespace dorviVo.App.Views
             var rightCOP = viewModel.LineChart.GetCurrentCenterOfPressure(Analyzer.SoleSelection.Right);
             var rightPressure =
             viewModel.LineChart.GetCurrentPressureAggregated(Analyzer.SoleSelection.Right);
-            var centerCOP = viewModel.LineChart.GetCurrentCenterOfPressure(Analyzer.SoleSelection.LeftAndRight);
+            var centerCOP = viewModel.LineChart.GetCurrentCenterOfPressure(Analyzer.SoleSelection.Both);
 
             // drawing a linear measure of dare for the difference between sum of left and right sole's pressure
             var maxPressure = leftPressure + rightPressure;
