@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using LiveCharts;
-using dorviVo.App.Controls;
 using dorviVo.App.Models;
 using dorviVo.App.Utils;
 using dorviVo.App.Utils.StateManager;
@@ -1254,7 +1253,7 @@ namespace dorviVo.App.ViewModels
             get
             {
                 return Enum.GetValues(typeof(Aides)).Cast<Aides>().ToDictionary(
-                    e => e.ToLocalizedString(),
+                    e => EnumLocalizer.ToLocalizedString(e),
                     e => e);
             }
         }
