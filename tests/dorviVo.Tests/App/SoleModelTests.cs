@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using dorviVo.App.Models;
+using dorviVo.Base.SoleConnector;
+using GalaSoft.MvvmLight.Ioc;
+using Xunit;
+
+namespace dorviVo.Tests.App
+{
+    /// <summary>
+    /// SoleModel's state machine on its own thread, against a connection that answers as two soles
+    /// would (the connector itself is driven by the device tests).
+    /// </summary>
+    [Collection("App")]
+    public class SoleModelTests : AppTestBase
+    {
+        private const int WAIT_MS = 10000;
+
+        private readonly FakeSoleConnection mConnection = new FakeSoleConnection();
+        private readonly FakeSoleConnector mConnector;
+        private readonly SemaphoreSlim mIdleEntered = new SemaphoreSlim(0);
+
+        public SoleModelTests()
+        {
+            mConnector = new FakeSoleConnector(mConnection);
+            Register<ISoleConnector>(() => mConnector);
+        }
+
+        private async Task<SoleModel> ConnectedIdleSoleModelAsync()
+        {
+            var soleModel = new SoleModel();
+            soleModel.Initialize();
+            soleModel.IdleStateEntered += () => mIdleEntered.Release();
+            await soleModel.ConnectAsync(new FakeSoleDevice());
+            await WaitIdleAsync();
+            return soleModel;
+        }
+
+        private async Task WaitIdleAsync()
+        {
+            Assert.True(await mIdleEntered.WaitAsync(WAIT_MS), "the FSM did not become idle");
+        }
+
+        private string TempPressurePath => FileOperator.GetTempPressureDataPath();
+
+        [Fact]
+        public async Task RecordsThenSyncsTheRecordingIntoTheTempFolder()
+        {
+            SoleModel soleModel = await ConnectedIdleSoleModelAsync();
+            try
+            {
+                IRecordingStartResult result = await soleModel.StartRecordingAsync(CancellationToken.None);
+                Assert.Equal(1700000000000, result.StartRecordingTimestamp);
+                await soleModel.StopRecordingAsync(CancellationToken.None);
+                await WaitIdleAsync();
+
+                var finished = new TaskCompletionSource<object>();
+                await soleModel.StartSyncAsync(Guid.Empty, () => finished.TrySetResult(null));
+                mConnection.SyncFinished();
+                Assert.Same(finished.Task, await Task.WhenAny(finished.Task, Task.Delay(WAIT_MS)));
+
+                Assert.Equal(mConnection.CollectedData.PressureData, File.ReadAllBytes(TempPressurePath));
+                Assert.Equal(new[] { "StartRecordingAsync", "StopRecordingAsync", "StartDataCollectingAsync", "StartSyncAsync", "StopDataCollectingAsync" }, mConnection.Calls);
+            }
+            finally
+            {
+                await soleModel.ShutDownAsync();
+            }
+        }
+
+        [Fact]
+        public async Task AnAbortedSyncKeepsNoPartialData()
+        {
+            SoleModel soleModel = await ConnectedIdleSoleModelAsync();
+            try
+            {
+                bool isFinishedCalled = false;
+                await soleModel.StartSyncAsync(Guid.Empty, () => isFinishedCalled = true);
+                await soleModel.CancelSyncAsync();
+                await WaitIdleAsync();
+
+                Assert.Contains("CancelSyncAsync", mConnection.Calls);
+                Assert.Contains("StopDataCollectingAsync", mConnection.Calls);
+                Assert.False(File.Exists(TempPressurePath));
+                Assert.False(isFinishedCalled);
+            }
+            finally
+            {
+                await soleModel.ShutDownAsync();
+            }
+        }
+
+        [Fact]
+        public async Task ASyncTimeoutEndsTheSyncWithoutItsData()
+        {
+            SoleModel soleModel = await ConnectedIdleSoleModelAsync();
+            try
+            {
+                await soleModel.StartSyncAsync(Guid.Empty, () => { });
+                mConnection.SyncTimeout();
+                await WaitIdleAsync();
+
+                Assert.Contains("CancelSyncAsync", mConnection.Calls);
+                Assert.False(File.Exists(TempPressurePath));
+            }
+            finally
+            {
+                await soleModel.ShutDownAsync();
+            }
+        }
+
+        [Fact]
+        public async Task CommandsOutsideTheirStateAreRejectedAndShutdownEndsTheConnector()
+        {
+            SoleModel soleModel = await ConnectedIdleSoleModelAsync();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => soleModel.CancelSyncAsync());
+            await Assert.ThrowsAsync<Exception>(() => soleModel.StopRecordingAsync(CancellationToken.None));
+
+            await soleModel.ShutDownAsync();
+            for (int i = 0; i < 100 && !mConnector.IsShutDown; i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.True(mConnector.IsShutDown);
+        }
+    }
+}
