@@ -13,7 +13,6 @@ using dorviVo.Base.FileOperator;
 using dorviVo.Base.Utils;
 using dorviVo.PdfReports;
 using dorviVo.IxlaLio.Utils;
-using dorviVo.IxlaLio.Utils.DataStructures;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
