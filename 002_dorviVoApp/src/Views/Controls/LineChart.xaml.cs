@@ -4,7 +4,7 @@
  * coordinates to the view model's chart mouse commands. A new size makes the view model place its
  * cursor anew.
  */
-namespace dorviVo.App.Controls
+namespace dorviVo.App.Views.Controls
 {
     using System.Windows;
     using System.Windows.Controls;

@@ -3,12 +3,12 @@
  * A move by the user raises ValueChanged; SetPosition shows an offset set elsewhere without
  * raising it.
  */
-namespace dorviVo.App.Controls
+namespace dorviVo.App.Views.Controls
 {
     using System;
     using System.Windows;
     using System.Windows.Controls;
-    using dorviVo.App.Views.Controls;
+    using dorviVo.App.ViewModels;
 
     /// <summary>
     /// Interaction logic for OffsetSlider.xaml
