@@ -29,8 +29,12 @@ namespace dorviVo.App.Models
 
         public COPModel(COPModel copRight, COPModel copLeft)
         {
-            X = ((copRight.X + 1) * copRight.BalanceValue + (copLeft.X) * copLeft.BalanceValue) * 0.5;
-            Y = (copRight.Y) * copRight.BalanceValue + (copLeft.Y) * copLeft.BalanceValue;
+            // The position weighs both feet by their share of the balance (half each when both are 0).
+            double balanceSum = copRight.BalanceValue + copLeft.BalanceValue;
+            double weightRight = balanceSum > 0 ? copRight.BalanceValue / balanceSum : 0.5;
+            double weightLeft = 1 - weightRight;
+            X = ((copRight.X + 1) * weightRight + (copLeft.X) * weightLeft) * 0.5;
+            Y = (copRight.Y) * weightRight + (copLeft.Y) * weightLeft;
             PressureValue = copRight.PressureValue * copRight.BalanceValue + copLeft.PressureValue * copLeft.BalanceValue;
             CalibratedPressureValue = copRight.CalibratedPressureValue * copRight.BalanceValue + copLeft.CalibratedPressureValue * copLeft.BalanceValue;
         }

@@ -43,7 +43,7 @@ namespace dorviVo.App.Utils
 
 			lock (this.CenterCOPLock)
 			{
-				this.CenterCOP = calcCenterCOP(this.RightCOP, this.LeftCOP);
+				this.CenterCOP = new COPModel(this.RightCOP, this.LeftCOP);
 			}
 			double balanceSum = this.RightCOP.BalanceValue + this.LeftCOP.BalanceValue;
 			LeftBalanceValue = balanceSum > 0 ? (int)Math.Round((this.LeftCOP.BalanceValue / balanceSum) * 100) : 50;
