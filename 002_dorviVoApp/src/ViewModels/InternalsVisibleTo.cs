@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests drive the internal view models and the StateManager.
+[assembly: InternalsVisibleTo("dorviVo.Tests")]

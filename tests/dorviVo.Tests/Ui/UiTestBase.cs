@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using dorviVo.App.Models;
+using dorviVo.App.Properties;
+using dorviVo.App.Utils;
+using dorviVo.App.Utils.FileOperators;
+using dorviVo.App.Utils.StateManager;
+using dorviVo.Base.Data;
+using dorviVo.Base.FileOperator;
+using dorviVo.Base.Utils;
+using dorviVo.Database;
+using GalaSoft.MvvmLight.Ioc;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace dorviVo.Tests.Ui
+{
+    /// <summary>
+    /// The UI tests share SimpleIoc and the settings, so they run alone.
+    /// </summary>
+    [CollectionDefinition("Ui", DisableParallelization = true)]
+    public class UiCollection
+    {
+    }
+
+    /// <summary>
+    /// Stands in for MainViewModel (which needs WPF): records the dialogs and answers them.
+    /// </summary>
+    internal sealed class RecordingNavigator : INavigator
+    {
+        public readonly List<IDialog> Dialogs = new List<IDialog>();
+        public DialogResult Answer = DialogResult.Cancel;
+
+        public Task OnNavigateAsync(INavigationState destination) => Task.CompletedTask;
+
+        public Task<DialogResult> OnShowDialogAsync(IDialog dialog)
+        {
+            Dialogs.Add(dialog);
+            return Task.FromResult(Answer);
+        }
+
+        public void EnterBusyMode()
+        {
+        }
+
+        public void EnterBusyMode(CancellationTokenSource cancellationToken)
+        {
+        }
+
+        public void LeaveBusyMode()
+        {
+        }
+
+        public void SetBusyProgress(string progress)
+        {
+        }
+
+        public bool IsRecording { get; set; }
+        public bool IsSyncing { get; set; }
+        public bool IsSavePossible { get; set; }
+    }
+
+    /// <summary>
+    /// Registers in SimpleIoc what App() registers for these jobs (the real models, FileOperator and
+    /// DatabaseRequestFunctions on a fresh database in a temporary folder), with the recording
+    /// navigator behind the StateManager, and gives the seeded admin a password (the operator's
+    /// first step).
+    /// </summary>
+    public abstract class UiTestBase : IDisposable
+    {
+        protected const string ADMIN = "garrovan";
+        protected const string ADMIN_PASSWORD = "admin-secret";
+
+        protected readonly string mFolder = Path.Combine(Path.GetTempPath(), "dorviVo-ui-" + Guid.NewGuid().ToString("N"));
+        internal readonly RecordingNavigator mNavigator = new RecordingNavigator();
+
+        protected UiTestBase()
+        {
+            Directory.CreateDirectory(mFolder);
+            Settings.Default.StoragePath = mFolder;
+            // Application-scoped (read-only property): set in memory for the test only.
+            Settings.Default["DatabasePath"] = mFolder;
+
+            Replace<IAppVariant>(() => new AppVariant());
+            Replace<IFileOperator>(() => new FileOperator());
+            Replace<IRequestFunctions>(() => new DatabaseRequestFunctions());
+            Replace(() => new StateManager(null) { Navigator = mNavigator });
+            Replace(() => new AuthenticationModel());
+            Replace(() => new PatientModel());
+            Replace(() => new UserModel());
+            Replace(() => new LicenseModel());
+            SimpleIoc.Default.GetInstance<IRequestFunctions>();
+
+            using (var context = new DorviVoContext())
+            {
+                context.User.Find(1).PasswordHash = PasswordHelper.CreatePwdHash(ADMIN, ADMIN_PASSWORD);
+                context.SaveChanges();
+            }
+        }
+
+        private static void Replace<T>(Func<T> factory) where T : class
+        {
+            SimpleIoc.Default.Unregister<T>();
+            SimpleIoc.Default.Register(factory);
+        }
+
+        protected static AuthenticationModel Auth => SimpleIoc.Default.GetInstance<AuthenticationModel>();
+
+        protected static Task LoginAsync(string loginName, string password)
+        {
+            return Auth.LoginAsync(loginName, PasswordHelper.CreatePwdHash(loginName, password));
+        }
+
+        /// <summary>
+        /// Waits for what an async-void command sets when it is done.
+        /// </summary>
+        protected static async Task UntilAsync(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "timed out");
+                await Task.Delay(10);
+            }
+        }
+
+        public void Dispose()
+        {
+            SimpleIoc.Default.Unregister<IRequestFunctions>();
+            SimpleIoc.Default.Unregister<IFileOperator>();
+            SimpleIoc.Default.Unregister<StateManager>();
+            SimpleIoc.Default.Unregister<AuthenticationModel>();
+            SimpleIoc.Default.Unregister<PatientModel>();
+            SimpleIoc.Default.Unregister<UserModel>();
+            SimpleIoc.Default.Unregister<LicenseModel>();
+            SqliteConnection.ClearAllPools();
+            Directory.Delete(mFolder, true);
+        }
+    }
+}
