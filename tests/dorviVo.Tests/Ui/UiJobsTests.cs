@@ -173,5 +173,27 @@ namespace dorviVo.Tests.Ui
             Assert.False(dialog.Completion.Task.IsCompleted);
             Assert.False(SimpleIoc.Default.GetInstance<LicenseModel>().ScanForActivatedLicense());
         }
+
+        [Fact]
+        public async Task Navigation_ShutdownIsNeverLeft()
+        {
+            var navigator = new RecordingNavigator();
+            var sm = new StateManager(new LoginViewModel()) { Navigator = navigator };
+
+            await sm.NavigateAsync(new ShutdownNavigationState());
+            await sm.NavigateAsync(new LoginViewModel());
+
+            Assert.IsType<ShutdownNavigationState>(sm.CurrentNavigationState);
+            Assert.IsType<ShutdownNavigationState>(Assert.Single(navigator.Navigated));
+        }
+
+        [Fact]
+        public void TestList_ShowsTestWithoutComment()
+        {
+            var item = new TestViewModel(3, new TestBO { Comment = null, Patient = new PatientBO { FirstName = "Ada", LastName = "Walker", SSN = "P-1" } });
+
+            Assert.Null(item.Comment);
+            Assert.Equal(("Ada Walker", "P-1"), (item.Patient, item.Id));
+        }
     }
 }

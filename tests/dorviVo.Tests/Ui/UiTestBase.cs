@@ -34,8 +34,13 @@ namespace dorviVo.Tests.Ui
     {
         public readonly List<IDialog> Dialogs = new List<IDialog>();
         public DialogResult Answer = DialogResult.Cancel;
+        public readonly List<INavigationState> Navigated = new List<INavigationState>();
 
-        public Task OnNavigateAsync(INavigationState destination) => Task.CompletedTask;
+        public Task OnNavigateAsync(INavigationState destination)
+        {
+            Navigated.Add(destination);
+            return Task.CompletedTask;
+        }
 
         public Task<DialogResult> OnShowDialogAsync(IDialog dialog)
         {
