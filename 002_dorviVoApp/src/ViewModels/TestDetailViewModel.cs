@@ -1582,7 +1582,7 @@ namespace dorviVo.App.ViewModels
             // Base Data
             EstStepLength = gaitCycleData.StrideLength;
             TestDuration = gaitCycleData.TestDuration / 1000;
-            Steps = (uint)gaitCycleData.StrideCount;
+            Steps = gaitCycleData.StrideCount;
             Stride = gaitCycleData.StrideLength;
             Speed = gaitCycleData.StrideSpeed;
 
