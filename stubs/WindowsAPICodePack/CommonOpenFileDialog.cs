@@ -1,7 +1,7 @@
 /*
  * Stand-in for Microsoft.WindowsAPICodePack's CommonOpenFileDialog (the package is not served here).
- * It keeps the members the app sets and hands on to WPF's own Microsoft.Win32.OpenFolderDialog
- * (folder picker) or Microsoft.Win32.OpenFileDialog.
+ * It keeps the settings the app makes and, as the app only picks folders, hands on to WPF's own
+ * Microsoft.Win32.OpenFolderDialog.
  */
 using System.IO;
 
@@ -29,41 +29,27 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public bool ShowPlacesList { get; set; }
 
         /// <summary>
-        /// The chosen folder or file after ShowDialog answered Ok.
+        /// The chosen folder after ShowDialog answered Ok.
         /// </summary>
         public string FileName { get; private set; }
 
         public CommonFileDialogResult ShowDialog()
         {
-            var initialDirectory = Directory.Exists(InitialDirectory) ? InitialDirectory : null;
-            Microsoft.Win32.CommonItemDialog dialog;
-            if (IsFolderPicker)
+            var dialog = new Microsoft.Win32.OpenFolderDialog
             {
-                dialog = new Microsoft.Win32.OpenFolderDialog { Multiselect = Multiselect };
-            }
-            else
-            {
-                dialog = new Microsoft.Win32.OpenFileDialog
-                {
-                    Multiselect = Multiselect,
-                    CheckFileExists = EnsureFileExists,
-                    CheckPathExists = EnsurePathExists
-                };
-            }
-
-            dialog.Title = Title;
-            dialog.InitialDirectory = initialDirectory;
-            dialog.AddToRecent = AddToMostRecentlyUsedList;
-            dialog.ValidateNames = EnsureValidNames;
+                Title = Title,
+                InitialDirectory = Directory.Exists(InitialDirectory) ? InitialDirectory : null,
+                AddToRecent = AddToMostRecentlyUsedList,
+                ValidateNames = EnsureValidNames,
+                Multiselect = Multiselect
+            };
 
             if (dialog.ShowDialog() != true)
             {
                 return CommonFileDialogResult.Cancel;
             }
 
-            FileName = dialog is Microsoft.Win32.OpenFolderDialog folderDialog
-                ? folderDialog.FolderName
-                : ((Microsoft.Win32.OpenFileDialog)dialog).FileName;
+            FileName = dialog.FolderName;
             return CommonFileDialogResult.Ok;
         }
     }

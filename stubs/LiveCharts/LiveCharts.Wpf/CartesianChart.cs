@@ -2,7 +2,7 @@
  * Stand-in for LiveCharts.Wpf's CartesianChart (the package is not served here): a panel that
  * draws each line series as a polyline over the data range, records where each point was drawn
  * (ChartPoint.ChartLocation), keeps the separators of its axes in Model and hands its series to
- * the legend. No animation, tooltip or zoom.
+ * the legend. No axes labels, animation, tooltip or zoom.
  */
 using System;
 using System.Collections.Generic;
@@ -24,12 +24,6 @@ namespace LiveCharts.Wpf
             nameof(ChartLegend), typeof(UserControl), typeof(CartesianChart),
             new PropertyMetadata(null, OnChartLegendChanged));
 
-        public CartesianChart()
-        {
-            AxisX = new AxesCollection();
-            AxisY = new AxesCollection();
-        }
-
         public SeriesCollection Series
         {
             get => (SeriesCollection)GetValue(SeriesProperty);
@@ -37,20 +31,13 @@ namespace LiveCharts.Wpf
         }
 
         /// <summary>
-        /// Shown on top of the chart at LegendLocation; gets the series if it is an IChartLegend.
+        /// Shown at the top of the chart; gets the series if it is an IChartLegend.
         /// </summary>
         public UserControl ChartLegend
         {
             get => (UserControl)GetValue(ChartLegendProperty);
             set => SetValue(ChartLegendProperty, value);
         }
-
-        public AxesCollection AxisX { get; set; }
-        public AxesCollection AxisY { get; set; }
-        public LegendLocation LegendLocation { get; set; }
-        public bool DisableAnimations { get; set; }
-        public bool Hoverable { get; set; }
-        public object DataTooltip { get; set; }
 
         /// <summary>
         /// The axes and separators as drawn last.
@@ -77,9 +64,7 @@ namespace LiveCharts.Wpf
             }
             if (e.NewValue is FrameworkElement newLegend)
             {
-                newLegend.VerticalAlignment = chart.LegendLocation == LegendLocation.Bottom
-                    ? VerticalAlignment.Bottom
-                    : VerticalAlignment.Top;
+                newLegend.VerticalAlignment = VerticalAlignment.Top;
                 newLegend.HorizontalAlignment = HorizontalAlignment.Center;
                 chart.Children.Add(newLegend);
             }
@@ -94,9 +79,7 @@ namespace LiveCharts.Wpf
                     .Select(s => new SeriesViewModel
                     {
                         Title = s.Title,
-                        Stroke = s.Stroke,
-                        Fill = s.Fill,
-                        StrokeThickness = s.StrokeThickness
+                        Stroke = s.Stroke
                     })
                     .ToList();
             }
@@ -111,12 +94,10 @@ namespace LiveCharts.Wpf
                 .ToDictionary(s => s, s => s.Values.GetPoints(s).ToList());
             var all = points.Values.SelectMany(p => p).ToList();
 
-            var xAxis = AxisX.FirstOrDefault() ?? new Axis();
-            var yAxis = AxisY.FirstOrDefault() ?? new Axis();
-            var minX = Limit(xAxis.MinValue, all, p => p.X, Enumerable.Min);
-            var maxX = Limit(xAxis.MaxValue, all, p => p.X, Enumerable.Max);
-            var minY = Limit(yAxis.MinValue, all, p => p.Y, Enumerable.Min);
-            var maxY = Limit(yAxis.MaxValue, all, p => p.Y, Enumerable.Max);
+            var minX = all.Count == 0 ? 0.0 : all.Min(p => p.X);
+            var maxX = all.Count == 0 ? 0.0 : all.Max(p => p.X);
+            var minY = all.Count == 0 ? 0.0 : all.Min(p => p.Y);
+            var maxY = all.Count == 0 ? 0.0 : all.Max(p => p.Y);
 
             Model.AxisX.Clear();
             Model.AxisY.Clear();
@@ -148,16 +129,6 @@ namespace LiveCharts.Wpf
                     previous = location;
                 }
             }
-        }
-
-        private static double Limit(double fixedValue, List<ChartPoint> points, Func<ChartPoint, double> selector,
-            Func<IEnumerable<double>, double> aggregate)
-        {
-            if (!double.IsNaN(fixedValue))
-            {
-                return fixedValue;
-            }
-            return points.Count == 0 ? 0.0 : aggregate(points.Select(selector));
         }
     }
 }

@@ -2,7 +2,6 @@
  * Stand-in for LiveCharts.Wpf (the package is not served here): the line series the view models
  * build, and the legend contract (IChartLegend, SeriesViewModel) a chart fills with its series.
  */
-using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 
@@ -34,8 +33,6 @@ namespace LiveCharts.Wpf
     {
         public string Title { get; set; }
         public Brush Stroke { get; set; }
-        public Brush Fill { get; set; }
-        public double StrokeThickness { get; set; }
     }
 
     /// <summary>
@@ -44,30 +41,5 @@ namespace LiveCharts.Wpf
     public interface IChartLegend
     {
         List<SeriesViewModel> Series { get; set; }
-    }
-
-    public enum LegendLocation
-    {
-        None,
-        Top,
-        Bottom,
-        Left,
-        Right
-    }
-
-    /// <summary>
-    /// An axis of a chart: fixed range (NaN = from the data), label text and title.
-    /// </summary>
-    public class Axis
-    {
-        public string Title { get; set; }
-        public Func<double, string> LabelFormatter { get; set; }
-        public double MinValue { get; set; } = double.NaN;
-        public double MaxValue { get; set; } = double.NaN;
-        public bool ShowLabels { get; set; } = true;
-    }
-
-    public class AxesCollection : List<Axis>
-    {
     }
 }

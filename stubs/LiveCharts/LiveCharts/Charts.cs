@@ -17,17 +17,13 @@ namespace LiveCharts.Charts
 
     public class AxisCore
     {
-        public double MinValue { get; set; }
-        public double MaxValue { get; set; }
         public List<SeparatorCore> CurrentSeparators { get; } = new List<SeparatorCore>();
 
         /// <summary>
-        /// Sets the range and places separators at round steps, about five over the range.
+        /// Places separators at round steps, about five over the range.
         /// </summary>
         public void SetRange(double min, double max)
         {
-            MinValue = min;
-            MaxValue = max;
             CurrentSeparators.Clear();
             var range = max - min;
             if (!(range > 0))

@@ -18,10 +18,6 @@ namespace LiveCharts.Dtos
     /// </summary>
     public class CorePoint
     {
-        public CorePoint()
-        {
-        }
-
         public CorePoint(double x, double y)
         {
             X = x;
@@ -81,10 +77,7 @@ namespace LiveCharts
     {
         public double X { get; set; }
         public double Y { get; set; }
-        public int Key { get; set; }
-        public object Instance { get; set; }
-        public CorePoint ChartLocation { get; set; } = new CorePoint();
-        public ISeriesView SeriesView { get; set; }
+        public CorePoint ChartLocation { get; set; } = new CorePoint(0, 0);
     }
 
     public interface ISeriesView
@@ -118,14 +111,6 @@ namespace LiveCharts
         {
         }
 
-        public void AddRange(IEnumerable<T> values)
-        {
-            foreach (var value in values)
-            {
-                Add(value);
-            }
-        }
-
         public IEnumerable<ChartPoint> GetPoints(ISeriesView series)
         {
             if (mPoints == null)
@@ -138,10 +123,7 @@ namespace LiveCharts
                     points.Add(new ChartPoint
                     {
                         X = mapper.GetX(this[i], i),
-                        Y = mapper.GetY(this[i], i),
-                        Key = i,
-                        Instance = this[i],
-                        SeriesView = series
+                        Y = mapper.GetY(this[i], i)
                     });
                 }
                 mPoints = points;
