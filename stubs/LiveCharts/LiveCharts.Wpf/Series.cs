@@ -11,7 +11,6 @@ namespace LiveCharts.Wpf
     {
         public string Title { get; set; }
         public IChartValues Values { get; set; }
-        public object Configuration { get; set; }
         public SeriesCollection SeriesCollection { get; set; }
         public Brush Stroke { get; set; }
         public Brush Fill { get; set; }

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the LiveCharts core library (the package is not served here): the series, values
  * and points that the app's view models set and read. Values are turned into points through the
- * mapper of the series (or of its SeriesCollection); a chart that draws the points stores their
+ * mapper of the SeriesCollection the series is in; a chart that draws the points stores their
  * location on screen in ChartPoint.ChartLocation.
  */
 using System;
@@ -84,10 +84,6 @@ namespace LiveCharts
     {
         string Title { get; set; }
         IChartValues Values { get; set; }
-        /// <summary>
-        /// The mapper of this series; null takes the one of the SeriesCollection it is in.
-        /// </summary>
-        object Configuration { get; set; }
         SeriesCollection SeriesCollection { get; set; }
     }
 
@@ -115,7 +111,7 @@ namespace LiveCharts
         {
             if (mPoints == null)
             {
-                var mapper = (series?.Configuration ?? series?.SeriesCollection?.Configuration) as IPointMapper
+                var mapper = series?.SeriesCollection?.Configuration as IPointMapper
                              ?? new CartesianMapper<T>();
                 var points = new List<ChartPoint>(Count);
                 for (int i = 0; i < Count; i++)
@@ -139,7 +135,7 @@ namespace LiveCharts
     }
 
     /// <summary>
-    /// The series of a chart; a series added without its own mapper uses this collection's one.
+    /// The series of a chart and the mapper that turns their values into points.
     /// </summary>
     public class SeriesCollection : ObservableCollection<ISeriesView>
     {
