@@ -8,7 +8,6 @@ namespace dorviVo.App.Views.Controls
     using System;
     using System.Windows;
     using System.Windows.Controls;
-    using dorviVo.App.ViewModels;
 
     /// <summary>
     /// Interaction logic for OffsetSlider.xaml
