@@ -1,7 +1,7 @@
 /*
  * Stand-in for the LiveCharts core library (the package is not served here): the series, values
  * and points that the app's view models set and read. Values are turned into points through the
- * mapper of the series (or of its SeriesCollection); a chart that draws the points stores their
+ * mapper of the SeriesCollection the series is in; a chart that draws the points stores their
  * location on screen in ChartPoint.ChartLocation.
  */
 using System;
@@ -18,10 +18,6 @@ namespace LiveCharts.Dtos
     /// </summary>
     public class CorePoint
     {
-        public CorePoint()
-        {
-        }
-
         public CorePoint(double x, double y)
         {
             X = x;
@@ -81,20 +77,13 @@ namespace LiveCharts
     {
         public double X { get; set; }
         public double Y { get; set; }
-        public int Key { get; set; }
-        public object Instance { get; set; }
-        public CorePoint ChartLocation { get; set; } = new CorePoint();
-        public ISeriesView SeriesView { get; set; }
+        public CorePoint ChartLocation { get; set; } = new CorePoint(0, 0);
     }
 
     public interface ISeriesView
     {
         string Title { get; set; }
         IChartValues Values { get; set; }
-        /// <summary>
-        /// The mapper of this series; null takes the one of the SeriesCollection it is in.
-        /// </summary>
-        object Configuration { get; set; }
         SeriesCollection SeriesCollection { get; set; }
     }
 
@@ -118,19 +107,11 @@ namespace LiveCharts
         {
         }
 
-        public void AddRange(IEnumerable<T> values)
-        {
-            foreach (var value in values)
-            {
-                Add(value);
-            }
-        }
-
         public IEnumerable<ChartPoint> GetPoints(ISeriesView series)
         {
             if (mPoints == null)
             {
-                var mapper = (series?.Configuration ?? series?.SeriesCollection?.Configuration) as IPointMapper
+                var mapper = series?.SeriesCollection?.Configuration as IPointMapper
                              ?? new CartesianMapper<T>();
                 var points = new List<ChartPoint>(Count);
                 for (int i = 0; i < Count; i++)
@@ -138,10 +119,7 @@ namespace LiveCharts
                     points.Add(new ChartPoint
                     {
                         X = mapper.GetX(this[i], i),
-                        Y = mapper.GetY(this[i], i),
-                        Key = i,
-                        Instance = this[i],
-                        SeriesView = series
+                        Y = mapper.GetY(this[i], i)
                     });
                 }
                 mPoints = points;
@@ -157,7 +135,7 @@ namespace LiveCharts
     }
 
     /// <summary>
-    /// The series of a chart; a series added without its own mapper uses this collection's one.
+    /// The series of a chart and the mapper that turns their values into points.
     /// </summary>
     public class SeriesCollection : ObservableCollection<ISeriesView>
     {

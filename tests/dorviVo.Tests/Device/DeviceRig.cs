@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
@@ -16,7 +17,7 @@ namespace dorviVo.Tests.Device
     /// The program's device chain as the app builds it (SoleConnector → BLEController → ConnectionController →
     /// BGLib), with the dongle stand-in handed in through ConnectionController.AdapterFactory.
     /// </summary>
-    internal sealed class DeviceRig : IDisposable
+    internal sealed class DeviceRig : IAsyncDisposable
     {
         public readonly DongleStandIn.DongleStandIn Dongle = new DongleStandIn.DongleStandIn();
         public readonly BLEController Ble;
@@ -56,9 +57,13 @@ namespace dorviVo.Tests.Device
             return await Task.Run(() => Connector.Connect(device, lost, established, null));
         }
 
-        public void Dispose()
+        /// <summary>
+        /// Awaited, not waited on: a test continues inside the completion of the connector's last command, so
+        /// blocking there would hold up the connector's command thread.
+        /// </summary>
+        public async ValueTask DisposeAsync()
         {
-            Connector.ShutdownAsync().Wait(5000);
+            await Connector.ShutdownAsync();
             Ble.Dispose();
         }
 
@@ -80,7 +85,8 @@ namespace dorviVo.Tests.Device
 
         /// <summary>
         /// Forwards to the program's GarrovanInterfaceController, except that Initialize sets up the interface without
-        /// loading the heatmap parameter images (Analyzer.LoadHeatmapParamMatrices needs WPF and System.Drawing).
+        /// loading the heatmap parameter images (Analyzer.LoadHeatmapParamMatrices needs WPF and System.Drawing):
+        /// the heatmap gets flat 8 x 16 parameter matrices instead.
         /// </summary>
         public class WithoutHeatmapImages : DispatchProxy
         {
@@ -111,6 +117,12 @@ namespace dorviVo.Tests.Device
                 library.setDataReceivedDelegate((DataReceivedDelegate)args[1]);
                 library.setSyncDataReceivedDelegate((SyncDataReceivedDelegate)args[2]);
                 library.setLogMessageDelegate((LogMessageDelegate)args[3]);
+                for (byte id = 0; id < 12; id++)
+                {
+                    library.setHeatmapParam(id, Enumerable.Repeat(0x80, 8 * 16).ToArray(), 8, 16, 0);
+                }
+                library.setHeatmapBuffer(1, new byte[8 * 16 * 4]);
+                library.setHeatmapBuffer(2, new byte[8 * 16 * 4]);
                 typeof(GarrovanInterfaceController).GetField("mGarrovanInterface", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mTarget, library);
                 return null;
             }
