@@ -145,6 +145,25 @@ namespace dorviVo.Tests.App
         }
 
         [Fact]
+        public void SettingsAreSavedAndLoadedAgain()
+        {
+            string language = Settings.Default.Language;
+            try
+            {
+                Settings.Default.Language = "German";
+                Settings.Default.Save();
+                Settings.Default.Language = "English";
+                Settings.Default.Reload();
+                Assert.Equal("German", Settings.Default.Language);
+            }
+            finally
+            {
+                Settings.Default.Language = language;
+                Settings.Default.Save();
+            }
+        }
+
+        [Fact]
         public void ALicenceFileIsRefusedAndActivatingItKeepsTheActiveFile()
         {
             var licenseModel = new LicenseModel();
