@@ -37,7 +37,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task ScanFindsTheRightSoleOnTheSetPortWithAnIdTheAppParses()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var found = new ConcurrentQueue<ISoleDevice>();
             Assert.True(await rig.Connector.StartScanningAsync(found.Enqueue, null));
             await Task.Delay(300);
@@ -53,7 +53,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task ConnectRunsTheBgapiStepsAndTheStatusGivesBatteryAndCharging()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             rig.Dongle.BatteryRight = 81;
             rig.Dongle.BatteryLeft = 62;
             rig.Dongle.ChargingLeft = true;
@@ -77,7 +77,7 @@ namespace dorviVo.Tests.Device
         [InlineData(",\"sole_status\":20", LeftSoleStatusEnum.SecondaryConnected)]
         [InlineData(",\"sole_status\":3", LeftSoleStatusEnum.SecondaryConnected)]
         [InlineData("", LeftSoleStatusEnum.Unknown)]
-        public void StatusWithoutSoleStatusLeavesTheLeftSoleUnknown(string soleStatus, LeftSoleStatusEnum expected)
+        public void StatusMapsTheSecondarySolesStatusCode(string soleStatus, LeftSoleStatusEnum expected)
         {
             var json = "{\"status_dataset\":{\"interaction_state\":1,\"status_data_primary\":{\"battery\":50,\"is_charging\":false},"
                 + "\"status_data_secondary\":{\"battery\":40,\"is_charging\":false" + soleStatus + "}}}";
@@ -91,7 +91,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task RecordingStartsAndStopsOnBothSoles()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
             var config = new PressureConfig();
 
@@ -108,7 +108,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task SyncHandsOverTheRecordingAsPressurePacketsOfBothSolesInTimeOrder()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
             var config = new PressureConfig();
             await connection.StartRecordingAsync(config, null);
@@ -136,7 +136,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task DiscardWaitsUntilTheLeftSoleHasErasedToo()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
             rig.Dongle.LeftEraseMs = 300;
 
@@ -148,7 +148,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task ConnectSucceedsWhenTheSecondaryInfoStaysUnanswered()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             rig.Dongle.AnswersSecondaryInfo = false;
 
             var connection = await rig.ConnectAsync();
@@ -158,15 +158,16 @@ namespace dorviVo.Tests.Device
         }
 
         [Fact]
-        public async Task LivePressureReachesTheRecordDelegateForBothSoles()
+        public async Task LivePressureAndHeatmapReachTheirDelegatesForBothSoles()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
             var samples = new ConcurrentQueue<(bool right, int[] values)>();
+            var heatmaps = new ConcurrentQueue<ISoleLiveHeatmapData>();
             var config = new PressureConfig { pressureDelegate = (right, time, values) => samples.Enqueue((right, values.ToArray())) };
 
-            await connection.StartLiveHeatmapAsync(h => { }, config);
-            for (int i = 0; i < 50 && samples.Select(s => s.right).Distinct().Count() < 2; i++)
+            await connection.StartLiveHeatmapAsync(heatmaps.Enqueue, config);
+            for (int i = 0; i < 50 && (samples.Select(s => s.right).Distinct().Count() < 2 || heatmaps.Select(h => h.IsPrimarySole).Distinct().Count() < 2); i++)
             {
                 await Task.Delay(50);
             }
@@ -175,12 +176,14 @@ namespace dorviVo.Tests.Device
             Assert.Contains(samples, s => s.right);
             Assert.Contains(samples, s => !s.right);
             Assert.All(samples, s => Assert.Equal(12, s.values.Length));
+            Assert.Contains(heatmaps, h => h.IsPrimarySole && h.Width == 8 && h.Height == 16 && h.ImageBytes.Length == 8 * 16 * 4);
+            Assert.Contains(heatmaps, h => !h.IsPrimarySole);
         }
 
         [Fact]
         public async Task DisconnectLeavesTheConnectorIdleWithoutReportingALoss()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             bool lost = false;
             var connection = await rig.ConnectAsync(() => lost = true);
 
@@ -194,7 +197,7 @@ namespace dorviVo.Tests.Device
         [Fact]
         public async Task ALostConnectionIsReportedAndReestablished()
         {
-            using var rig = new DeviceRig();
+            await using var rig = new DeviceRig();
             var lost = new TaskCompletionSource<bool>();
             var back = new TaskCompletionSource<bool>();
             var connection = await rig.ConnectAsync(() => lost.TrySetResult(true), () => back.TrySetResult(true));
