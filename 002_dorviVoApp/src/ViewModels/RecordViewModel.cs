@@ -1560,7 +1560,7 @@ namespace dorviVo.App.ViewModels
                                                                 .GetInstance<
                                                                      IGarrovanInterfaceController>(),
                                                         SimpleIoc.Default.GetInstance<IConnectionController>());
-                                interfaceLibrary.InitializeGarrovanInterface(null);
+                                interfaceLibrary.InitializeGarrovanInterface();
                                 await interfaceLibrary.StartDataCollectingAsync(config);
                                 await interfaceLibrary.LoadDataContainerFile(bytes);
 
@@ -1572,7 +1572,7 @@ namespace dorviVo.App.ViewModels
                                 await fileOp.WriteTempCollectedDataAsync(recordData);
 
                                 // get enter comment from file
-                                Tuple<string, ushort> metadata = await interfaceLibrary.GetRecordMetadata();
+                                Tuple<string, ushort> metadata = interfaceLibrary.GetRecordMetadata();
 
                                 // get comment
                                 Comment = metadata.Item1;
