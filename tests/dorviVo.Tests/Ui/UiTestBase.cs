@@ -82,6 +82,8 @@ namespace dorviVo.Tests.Ui
 
         protected readonly string mFolder = Path.Combine(Path.GetTempPath(), "dorviVo-ui-" + Guid.NewGuid().ToString("N"));
         internal readonly RecordingNavigator mNavigator = new RecordingNavigator();
+        private readonly string mOldStoragePath = Settings.Default.StoragePath;
+        private readonly string mOldDatabasePath = Settings.Default.DatabasePath;
 
         protected UiTestBase()
         {
@@ -142,6 +144,8 @@ namespace dorviVo.Tests.Ui
             SimpleIoc.Default.Unregister<PatientModel>();
             SimpleIoc.Default.Unregister<UserModel>();
             SimpleIoc.Default.Unregister<LicenseModel>();
+            Settings.Default.StoragePath = mOldStoragePath;
+            Settings.Default["DatabasePath"] = mOldDatabasePath;
             SqliteConnection.ClearAllPools();
             Directory.Delete(mFolder, true);
         }
