@@ -2173,6 +2173,7 @@ namespace dorviVo.App.ViewModels
             mCentreOfPressureController.HandleNewLivePressureData(isPrimaryInsole, pressureData);
             RightCOP = mCentreOfPressureController.RightCOP;
             LeftCOP = mCentreOfPressureController.LeftCOP;
+            CenterCOP = mCentreOfPressureController.CenterCOP;
             LeftBalanceValue = mCentreOfPressureController.LeftBalanceValue;
             RightBalanceValue = mCentreOfPressureController.RightBalanceValue;
 
