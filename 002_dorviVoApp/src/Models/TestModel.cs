@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using static dorviVo.App.FunctionInterface.FunctionInterface;
 using Responses = dorviVo.Base.Data.Responses;
 
 namespace dorviVo.App.Models
