@@ -26,6 +26,7 @@ namespace DongleStandIn
         public const ushort RX_DATA = 0x10, TX_DATA = 0x13, BLOCKING = 0x16, PRESSURE = 0x19, ACCEL = 0x1C, READY = 0x1F, SYNC = 0x22;
         private const ulong TIMESTAMP_OFFSET = 1483228800000ul;
         private const byte CONNECTION = 0;
+        private const int CONNECTION_INTERVAL_MS = 8;
 
         /// <summary>BLE address of the right sole, most significant byte first.</summary>
         public static readonly byte[] RightMac = { 0xE2, 0x05, 0x00, 0xAA, 0xBB, 0xCC };
@@ -42,6 +43,7 @@ namespace DongleStandIn
         private bool mConnected;
         private bool mBonded;
         private bool mSyncing;
+        private Task mSole = Task.CompletedTask;
 
         public int BatteryRight { get; set; } = 80;
         public int BatteryLeft { get; set; } = 70;
@@ -113,7 +115,11 @@ namespace DongleStandIn
                     Reply(true, 4, 1, CONNECTION, U16(0), U16(handle));
                     if (handle == TX_DATA)
                     {
-                        Request(value);
+                        lock (mLock)
+                        {
+                            // the soles answer one connection interval later, in the order asked
+                            mSole = mSole.ContinueWith(_ => { Thread.Sleep(CONNECTION_INTERVAL_MS); Request(value); });
+                        }
                     }
                     else if (value.Length == 2 && value[0] == 1)
                     {
