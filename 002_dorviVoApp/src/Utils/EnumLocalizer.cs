@@ -8,7 +8,7 @@ namespace dorviVo.App.Utils
     /// </summary>
     public static class EnumLocalizer
     {
-        public static string ToLocalizedString(Enum value)
+        public static string ToLocalizedString(this Enum value)
         {
             return Resources.ResourceManager.GetString($"{value.GetType().Name}_{value}", Resources.Culture) ?? value.ToString();
         }

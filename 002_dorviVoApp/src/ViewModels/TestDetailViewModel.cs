@@ -1253,7 +1253,7 @@ namespace dorviVo.App.ViewModels
             get
             {
                 return Enum.GetValues(typeof(Aides)).Cast<Aides>().ToDictionary(
-                    e => EnumLocalizer.ToLocalizedString(e),
+                    e => e.ToLocalizedString(),
                     e => e);
             }
         }
