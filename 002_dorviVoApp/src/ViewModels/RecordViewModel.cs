@@ -2265,7 +2265,7 @@ namespace dorviVo.App.ViewModels
 
             SimpleIoc.Default.GetInstance<SoleModel>().
                       ConnectionStateEvent.
-                      Register(this, s => { IsConnected = s == SoleConnectionState.CONNECTED; });
+                      Register(this, s => { IsConnected = s == SoleConnectionState.Connected; });
 
             SimpleIoc.Default.GetInstance<SyncModel>().SyncFinished += OnSyncFinished;
 

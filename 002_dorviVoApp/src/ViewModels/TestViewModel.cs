@@ -245,7 +245,7 @@ namespace dorviVo.App.ViewModels
                                 catch (Exception e)
                                 {
                                     TestBO.Patient = previousPatient;
-                                    SimpleIoc.Default.GetInstance<ILogger>()?.Log(e.ToString(), LogTag.PATIENT, LogLevel.ERROR);
+                                    SimpleIoc.Default.GetInstance<ILogger>()?.Log(e.ToString(), LogTag.PATIENT, LogLevel.Error);
                                     throw new Exception(Resources.Error_Test_IO_Error_While_Reassign);
                                 }
                                 

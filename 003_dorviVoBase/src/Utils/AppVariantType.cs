@@ -33,11 +33,5 @@ namespace dorviVo.Base.Utils
         GARROVAN_CANADA,
 
         DataLogger = PROF,
-        Unknown = Invalid,
-        RESEARCH = Research,
-        MEDICAL = Medical,
-        THERAPY = Therapy,
-        TRAINER = Trainer,
-        PHYSIO = Physio,
     }
 }

@@ -39,7 +39,7 @@ namespace dorviVo.App.ViewModels.Dialogs
                     return;
 
                 mLicense = value;
-                LicenseProductNameLocalized = SimpleIoc.Default.GetInstance<IAppVariant>().GetProductNameLocalized(mLicense?.ProductVariant ?? AppVariantType.Unknown);
+                LicenseProductNameLocalized = SimpleIoc.Default.GetInstance<IAppVariant>().GetProductNameLocalized(mLicense?.ProductVariant ?? AppVariantType.Invalid);
                 RaisePropertyChanged(nameof(License));
             }
         }
