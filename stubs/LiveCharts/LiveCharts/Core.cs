@@ -99,10 +99,6 @@ namespace LiveCharts
     {
         private List<ChartPoint> mPoints;
 
-        public ChartValues()
-        {
-        }
-
         public ChartValues(IEnumerable<T> values) : base(values)
         {
         }
