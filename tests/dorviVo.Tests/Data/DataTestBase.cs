@@ -1,9 +1,10 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Threading.Tasks;
 using Communicator.Request;
 using Communicator.Response;
+using dorviVo.App.Properties;
+using dorviVo.App.Utils.FileOperators;
 using dorviVo.Base.BusinessObjects;
 using dorviVo.Base.Data;
 using dorviVo.Base.Data.Requests;
@@ -26,23 +27,9 @@ namespace dorviVo.Tests.Data
     }
 
     /// <summary>
-    /// An IFileOperator that answers only GetAppStoragePath, with the test's temporary folder.
-    /// </summary>
-    public class TempStorageFileOperator : DispatchProxy
-    {
-        public string StoragePath;
-
-        protected override object Invoke(MethodInfo targetMethod, object[] args)
-        {
-            if (targetMethod.Name == nameof(IFileOperator.GetAppStoragePath))
-                return StoragePath;
-            throw new NotSupportedException(targetMethod.Name);
-        }
-    }
-
-    /// <summary>
-    /// Each test gets a fresh data.db in its own temporary folder, migrated by DatabaseRequestFunctions
-    /// as the app does at start-up, and the seeded admin with a known hash (the operator's first step).
+    /// Each test gets a fresh data.db in its own temporary folder (the DatabasePath setting, through
+    /// the app's FileOperator), migrated by DatabaseRequestFunctions as the app does at start-up, and
+    /// the seeded admin with a known hash (the operator's first step).
     /// </summary>
     public abstract class DataTestBase : IDisposable
     {
@@ -50,14 +37,14 @@ namespace dorviVo.Tests.Data
         protected const string ADMIN_HASH = "4F2C-admin-hash";
 
         protected readonly string mFolder = Path.Combine(Path.GetTempPath(), "dorviVo-data-" + Guid.NewGuid().ToString("N"));
+        private readonly string mOldDatabasePath = Settings.Default.DatabasePath;
 
         protected DataTestBase()
         {
             Directory.CreateDirectory(mFolder);
-            var fo = DispatchProxy.Create<IFileOperator, TempStorageFileOperator>();
-            ((TempStorageFileOperator) (object) fo).StoragePath = mFolder;
+            Settings.Default["DatabasePath"] = mFolder;
             SimpleIoc.Default.Unregister<IFileOperator>();
-            SimpleIoc.Default.Register(() => fo);
+            SimpleIoc.Default.Register<IFileOperator>(() => new FileOperator());
             SimpleIoc.Default.Unregister<IRequestFunctions>();
             SimpleIoc.Default.Register<IRequestFunctions>(() => new DatabaseRequestFunctions());
             SimpleIoc.Default.GetInstance<IRequestFunctions>();
@@ -73,6 +60,7 @@ namespace dorviVo.Tests.Data
         {
             SimpleIoc.Default.Unregister<IRequestFunctions>();
             SimpleIoc.Default.Unregister<IFileOperator>();
+            Settings.Default["DatabasePath"] = mOldDatabasePath;
             SqliteConnection.ClearAllPools();
             Directory.Delete(mFolder, true);
         }
