@@ -31,11 +31,6 @@ namespace dorviVo.App.Utils.FileOperators
             }
 
             IList<TestBO> allTests = await tm.LoadReallyAllStoredTestsAsync().ConfigureAwait(false);
-            if(allTests == null)
-            {
-                // The tests could not be loaded; the migration runs again at the next login.
-                return;
-            }
             bool isDestinationExisting = false;
             foreach(TestBO test in allTests)
             {
