@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Communicator.Action;
 using Communicator.Request;
 using Communicator.Response;
 using dorviVo.Base.BusinessObjects;
@@ -38,6 +39,23 @@ namespace dorviVo.Tests.Data
         public async Task AFailingRequestEndsTheTaskAsCancelled()
         {
             await Assert.ThrowsAsync<TaskCanceledException>(() => Run(new ThrowingRequest()));
+        }
+
+        private class ShutdownRequest : IRequestDecorator
+        {
+            public IResponse ProcessRequest()
+            {
+                (ActionManager.Instance.GetAction("default") as IDisposable).Dispose();
+                return new BaseResponse(ResponseState.Success);
+            }
+        }
+
+        [Fact]
+        public async Task TheDefaultActionDisposedOnItsOwnWorkerEndsAndIsCreatedAgain()
+        {
+            // App's shutdown disposes the default action; on its own worker that must not wait for itself.
+            Assert.Equal(0, (await Run(new ShutdownRequest()).WaitAsync(TimeSpan.FromSeconds(10))).State.Code);
+            await LoginAsync();
         }
     }
 
