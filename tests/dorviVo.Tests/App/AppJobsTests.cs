@@ -100,6 +100,9 @@ namespace dorviVo.Tests.App
             Assert.Equal(50, controller.LeftBalanceValue);
             Assert.Equal(0.5, controller.CenterCOP.X, 6);
             Assert.Equal(controller.RightCOP.Y, controller.CenterCOP.Y, 6);
+            controller.HandleNewLivePressureData(true, rest);
+            controller.HandleNewLivePressureData(false, rest);
+            Assert.Equal((0.0, 50), (controller.LeftCOP.BalanceValue + controller.RightCOP.BalanceValue, controller.LeftBalanceValue));
         }
 
         private async Task<TestBO> StoreTestInOldLayoutAsync()
