@@ -31,9 +31,7 @@ namespace dorviVo.Base
         /// <summary> Everything is recorded, no filter! </summary>
         All, 
 
-        Exception = Error,
         ERROR = Error,
-        Warn = Warning,
         WARN = Warning,
         INFO = Info,
         DEBUG = Debug,

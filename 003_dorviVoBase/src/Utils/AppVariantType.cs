@@ -34,10 +34,5 @@ namespace dorviVo.Base.Utils
 
         DataLogger = PROF,
         Unknown = Invalid,
-        RESEARCH = Research,
-        MEDICAL = Medical,
-        THERAPY = Therapy,
-        TRAINER = Trainer,
-        PHYSIO = Physio,
     }
 }
