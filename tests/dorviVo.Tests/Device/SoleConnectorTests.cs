@@ -39,8 +39,10 @@ namespace dorviVo.Tests.Device
         {
             await using var rig = new DeviceRig();
             var found = new ConcurrentQueue<ISoleDevice>();
-            Assert.True(await rig.Connector.StartScanningAsync(found.Enqueue, null));
-            await Task.Delay(300);
+            var first = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Assert.True(await rig.Connector.StartScanningAsync(d => { found.Enqueue(d); first.TrySetResult(true); }, null));
+            // the left sole advertises first, so it has been handled (and passed over) when the right one is found
+            await Task.WhenAny(first.Task, Task.Delay(5000));
 
             var sole = Assert.Single(found);
             Assert.Equal("COM7", rig.OpenedPort);
