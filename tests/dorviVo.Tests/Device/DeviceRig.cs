@@ -32,7 +32,7 @@ namespace dorviVo.Tests.Device
             }
             if (!SimpleIoc.Default.IsRegistered<IAppVariant>())
             {
-                SimpleIoc.Default.Register<IAppVariant>(() => DispatchProxy.Create<IAppVariant, ResearchVariant>());
+                SimpleIoc.Default.Register<IAppVariant>(() => new dorviVo.App.Utils.AppVariant());
             }
             var log = new NullLogger();
             var connection = new ConnectionController(log) { AdapterFactory = port => { OpenedPort = port; return Dongle; } };
@@ -72,15 +72,6 @@ namespace dorviVo.Tests.Device
             public void Log(string message, LogTag tag) { }
             public void Log(string message, LogTag tag, LogLevel level) { }
             public void Dispose() { }
-        }
-
-        /// <summary>An app variant that is the research edition.</summary>
-        public class ResearchVariant : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo method, object[] args)
-            {
-                return method.Name == nameof(IAppVariant.IsAppVariant) ? (object)((AppVariantType)args[0] == AppVariantType.Research) : null;
-            }
         }
 
         /// <summary>
