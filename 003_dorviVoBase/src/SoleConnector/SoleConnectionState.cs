@@ -2,7 +2,6 @@ namespace dorviVo.Base.SoleConnector
 {
     public enum SoleConnectionState
     {
-        Connecting, Connected, Reconnecting, Disconnected, NotAvailable, ConnectionError,
-        CONNECTED = Connected
+        Connecting, Connected, Reconnecting, Disconnected, NotAvailable, ConnectionError
     }
 }
