@@ -37,7 +37,7 @@ namespace dorviVo.Tests.App
         public async Task<IRecordingStartResult> StartRecordingAsync(IRecordConfiguration recordConfiguration, Action recordStartedRightCallback)
         {
             await Note(nameof(StartRecordingAsync));
-            return new dorviVo.App.RecordingStartResult(Guid.NewGuid(), 1700000000000, 3, 4);
+            return new dorviVo.SoleConnector.RecordingStartResult(Guid.NewGuid(), 1700000000000, 3, 4);
         }
 
         public Task StopRecordingAsync(IRecordConfiguration recordConfiguration) => Note(nameof(StopRecordingAsync));
