@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using dorviVo.App.Models;
 using dorviVo.App.Properties;
@@ -36,7 +35,7 @@ namespace dorviVo.Tests.App
     public abstract class AppTestBase : IDisposable
     {
         protected readonly string mFolder = Path.Combine(Path.GetTempPath(), "dorviVo-app-" + Guid.NewGuid().ToString("N"));
-        protected readonly FakeNavigator mNavigator = new FakeNavigator();
+        internal readonly Ui.RecordingNavigator mNavigator = new Ui.RecordingNavigator();
 
         protected AppTestBase()
         {
@@ -99,19 +98,6 @@ namespace dorviVo.Tests.App
             SqliteConnection.ClearAllPools();
             Directory.Delete(mFolder, true);
         }
-    }
-
-    public class FakeNavigator : INavigator
-    {
-        public Task OnNavigateAsync(INavigationState destination) => Task.CompletedTask;
-        public Task<DialogResult> OnShowDialogAsync(IDialog dialog) => Task.FromResult(DialogResult.Cancel);
-        public void EnterBusyMode() { }
-        public void EnterBusyMode(CancellationTokenSource cancellationToken) { }
-        public void LeaveBusyMode() { }
-        public void SetBusyProgress(string progress) { }
-        public bool IsRecording { get; set; }
-        public bool IsSyncing { get; set; }
-        public bool IsSavePossible { get; set; }
     }
 
     public class FakeRecordData : IRecordData
