@@ -27,15 +27,16 @@ namespace Communicator.Command
         {
             Action.ActionManager.Instance.GetAction("default").Enqueue(() =>
             {
-                IResponse response;
+                IResponse response = null;
                 try
                 {
-                    response = mRequest.ProcessRequest() ?? new BaseResponse(new ResponseState(ResponseState.CompletionType.failure, 1));
+                    response = mRequest.ProcessRequest();
                 }
                 catch (Exception)
                 {
-                    response = new BaseResponse(new ResponseState(ResponseState.CompletionType.failure, 1));
                 }
+                // A request that threw or gave nothing ends as not run (code 1, unknown error).
+                response = response ?? new BaseResponse(new ResponseState(ResponseState.CompletionType.failure, 1));
                 System.Threading.ThreadPool.QueueUserWorkItem(_ => mCallback(response));
             });
         }
