@@ -1,7 +1,9 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Resources;
 using System.Threading.Tasks;
 using dorviVo.App.Models;
 using dorviVo.App.Properties;
@@ -185,6 +187,22 @@ namespace dorviVo.Tests.Ui
 
             Assert.IsType<ShutdownNavigationState>(sm.CurrentNavigationState);
             Assert.IsType<ShutdownNavigationState>(Assert.Single(navigator.Navigated));
+        }
+
+        [Fact]
+        public void Help_ManualIsBuiltIntoTheAppUnderTheHelpCommandsKey()
+        {
+            // HelpCommand asks Application.GetResourceStream for /Resources/Manual/garrovan_manual_en.pdf: WPF looks it
+            // up in the app's g.resources under the lower-cased path.
+            using Stream resources = typeof(Resources).Assembly.GetManifestResourceStream("dorviVo.App.g.resources");
+            using var reader = new ResourceReader(resources);
+            Stream manual = reader.Cast<DictionaryEntry>()
+                .Where(entry => (string)entry.Key == "resources/manual/garrovan_manual_en.pdf")
+                .Select(entry => (Stream)entry.Value).Single();
+
+            var header = new byte[5];
+            manual.ReadExactly(header);
+            Assert.Equal("%PDF-", System.Text.Encoding.ASCII.GetString(header));
         }
 
         [Fact]
