@@ -81,6 +81,17 @@ namespace dorviVo.App.Utils
             test.GyroDataFilename = config.IsGyroActivated ? fileOperator.GetGyroDataFilename() : null;
             test.MagnDataFilename = config.IsMagnActivated ? fileOperator.GetMagnDataFilename() : null;
             test.VideoFilename = File.Exists(fileOperator.GetTempVideoPath()) ? fileOperator.GetVideoFilename() : null;
+            RecordInformation video = testModel.TempRecordInformation;
+            if (test.VideoFilename != null && video.FirstFrameTime != null)
+            {
+                // The soles' clock is UTC; the video runs at VIDEO_RECORD_FPS, whatever the camera gave.
+                test.VideoStartTime = video.FirstFrameTime.Value.ToUniversalTime();
+                double recordedSeconds = (video.LastFrameTime - video.FirstFrameTime.Value)?.TotalSeconds ?? 0;
+                if (video.WrittenFrames > 0 && recordedSeconds > 0)
+                {
+                    test.VideoPlaybackRatio = video.WrittenFrames / TestModel.VIDEO_RECORD_FPS / recordedSeconds;
+                }
+            }
 
             if (!await testModel.CreateAsync(test).ConfigureAwait(false))
             {

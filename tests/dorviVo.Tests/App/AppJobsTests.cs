@@ -47,6 +47,12 @@ namespace dorviVo.Tests.App
             testModel.RecordEntryMaskInformation.Patient = patient;
             testModel.RecordEntryMaskInformation.Comment = "after the operation";
             mNavigator.IsSavePossible = true;
+            // A video of 150 frames (5 s at 30 fps) recorded over 10 s of real time.
+            File.WriteAllBytes(FileOperator.GetTempVideoPath(), new byte[] { 1, 2 });
+            DateTime firstFrame = new DateTime(2024, 5, 6, 7, 8, 10, DateTimeKind.Local);
+            testModel.TempRecordInformation.FirstFrameTime = firstFrame;
+            testModel.TempRecordInformation.LastFrameTime = firstFrame.AddSeconds(10);
+            testModel.TempRecordInformation.WrittenFrames = 150;
 
             Assert.True(await RecordHelper.SaveTestAsync());
 
@@ -57,6 +63,8 @@ namespace dorviVo.Tests.App
             Assert.True(File.Exists(Path.Combine(FileOperator.BuildTestPath(stored, patient), Settings.Default.PressureCsvDataFilename)));
             Assert.False(FileOperator.CheckIfTempPressureDataExists());
             Assert.False(mNavigator.IsSavePossible);
+            Assert.Equal(firstFrame.ToUniversalTime(), stored.VideoStartTime);
+            Assert.Equal(0.5, stored.VideoPlaybackRatio, 9);
         }
 
         [Fact]
