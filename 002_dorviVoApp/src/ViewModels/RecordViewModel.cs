@@ -1811,7 +1811,7 @@ namespace dorviVo.App.ViewModels
             // entry masks
             if (mTestModel.RecordEntryMaskInformation.Patient != null)
             {
-                SelectedPatient = mTestModel.RecordEntryMaskInformation.Patient;
+                SelectedPatient = mAllPatients?.FirstOrDefault(p => p.SSN == mTestModel.RecordEntryMaskInformation.Patient.SSN);
             }
 
             mSelectedRating = mTestModel.RecordEntryMaskInformation.Rating;

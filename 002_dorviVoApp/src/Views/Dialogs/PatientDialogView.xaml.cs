@@ -13,5 +13,10 @@ namespace dorviVo.App.Views.Dialogs
         {
             this.InitializeComponent();
         }
+
+        private void OnCreatePatientClick(object sender, RoutedEventArgs e)
+        {
+            ((PatientDialogViewModel)this.DataContext).SelectedPatient = null;
+        }
     }
 }
