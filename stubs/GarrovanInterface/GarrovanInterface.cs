@@ -340,7 +340,7 @@ namespace DrariDex
 
         public void setHeatmapParam(byte id, int[] pixels, ushort width, ushort height, byte colorOrder)
         {
-            mHeatmapParams[id % 12] = pixels;
+            mHeatmapParams[id % 12] = (int[])pixels.Clone(); // the caller fills one array for all twelve
             mHeatmapWidth = width;
             mHeatmapHeight = height;
         }

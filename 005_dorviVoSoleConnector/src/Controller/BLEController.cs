@@ -1397,8 +1397,9 @@ namespace dorviVo.SoleConnector.Controller
                 {
                     try
                     {
-                        mSyncTimeout?.Invoke();
+                        Action syncTimeout = mSyncTimeout;
                         CleanupSync();
+                        syncTimeout?.Invoke();
                     }
                     catch
                     {
@@ -1418,8 +1419,9 @@ namespace dorviVo.SoleConnector.Controller
                         Task.Delay(100).Wait();
                         mLogger.Log("Wait finished", LogTag.BLEController);
 
-                        mSyncFinished?.Invoke();
+                        Action syncFinished = mSyncFinished;
                         CleanupSync();
+                        syncFinished?.Invoke();
                     }
                 };
 

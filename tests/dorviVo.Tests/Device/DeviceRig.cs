@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using dorviVo.Base;
@@ -23,6 +24,8 @@ namespace dorviVo.Tests.Device
         public readonly BLEController Ble;
         public readonly Connector Connector;
         public string OpenedPort;
+        /// <summary> Set when the connector asks the sole library for the collected files. </summary>
+        public readonly ManualResetEventSlim FilesAskedFor = new ManualResetEventSlim();
 
         public DeviceRig()
         {
@@ -37,7 +40,7 @@ namespace dorviVo.Tests.Device
             var log = new NullLogger();
             var connection = new ConnectionController(log) { AdapterFactory = port => { OpenedPort = port; return Dongle; } };
             Ble = new BLEController(log, new AcceleratorDataController(log), new PressureDataController(log), new GyroDataController(log),
-                new MagnDataController(log), WithoutHeatmapImages.Wrap(new GarrovanInterfaceController(log)), connection);
+                new MagnDataController(log), WithoutHeatmapImages.Wrap(new GarrovanInterfaceController(log), FilesAskedFor), connection);
             Connector = new Connector(Ble);
             Connector.PortName = "COM7";
         }
@@ -77,21 +80,27 @@ namespace dorviVo.Tests.Device
         /// <summary>
         /// Forwards to the program's GarrovanInterfaceController, except that Initialize sets up the interface without
         /// loading the heatmap parameter images (Analyzer.LoadHeatmapParamMatrices needs WPF and System.Drawing):
-        /// the heatmap gets flat 8 x 16 parameter matrices instead.
+        /// the heatmap gets flat 8 x 16 parameter matrices instead. It sets filesAskedFor when the files are asked for.
         /// </summary>
         public class WithoutHeatmapImages : DispatchProxy
         {
             private GarrovanInterfaceController mTarget;
+            private ManualResetEventSlim mFilesAskedFor;
 
-            public static IGarrovanInterfaceController Wrap(GarrovanInterfaceController target)
+            public static IGarrovanInterfaceController Wrap(GarrovanInterfaceController target, ManualResetEventSlim filesAskedFor)
             {
                 var proxy = Create<IGarrovanInterfaceController, WithoutHeatmapImages>();
                 ((WithoutHeatmapImages)(object)proxy).mTarget = target;
+                ((WithoutHeatmapImages)(object)proxy).mFilesAskedFor = filesAskedFor;
                 return proxy;
             }
 
             protected override object Invoke(MethodInfo method, object[] args)
             {
+                if (method.Name == nameof(IGarrovanInterfaceController.StopCollectingAndUnsetFileDelegates))
+                {
+                    mFilesAskedFor.Set();
+                }
                 if (method.Name != nameof(IGarrovanInterfaceController.Initialize))
                 {
                     try

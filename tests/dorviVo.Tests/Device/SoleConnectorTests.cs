@@ -118,13 +118,16 @@ namespace dorviVo.Tests.Device
             await connection.StopRecordingAsync(config);
 
             await connection.StartDataCollectingAsync(config);
-            var finished = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            await connection.StartSyncAsync(Guid.NewGuid(), null, () => finished.TrySetResult(true), () => finished.TrySetResult(false));
-            Assert.Same(finished.Task, await Task.WhenAny(finished.Task, Task.Delay(5000)));
-            Assert.True(finished.Task.Result);
-            // answered on the thread that runs the finished callback, so it also waits for the sync's cleanup after it
-            Assert.False((await connection.RequestSyncStatusAsync()).IsSyncing);
-            var data = await connection.StopDataCollectingAsync(config);
+            var collecting = new TaskCompletionSource<Task<IRecordData>>(TaskCreationOptions.RunContinuationsAsynchronously);
+            // The finished callback asks for the data at once, as the app's FinishSyncState does, and returns only
+            // when the connector asks the sole library for the files: they then arrive after the callback.
+            await connection.StartSyncAsync(Guid.NewGuid(), null, () =>
+            {
+                collecting.TrySetResult(connection.StopDataCollectingAsync(config));
+                rig.FilesAskedFor.Wait(5000);
+            }, () => collecting.TrySetCanceled());
+            Assert.Same(collecting.Task, await Task.WhenAny(collecting.Task, Task.Delay(5000)));
+            var data = await await collecting.Task;
 
             Assert.True(data.PressureData.Length >= 20 * 21);
             Assert.Equal(0, data.PressureData.Length % 21);
