@@ -72,6 +72,8 @@ namespace dorviVo.App.ViewModels
                     await sole.OnResumeAsync().ConfigureAwait(true);
                 }
 
+                await SimpleIoc.Default.GetInstance<SoleModel>().HandleAutoConnectAsync().ConfigureAwait(true);
+
                 if (!(await RestartScanning().ConfigureAwait(false)))
                 {
                     // restart scanning to resume notify cycle

@@ -3,7 +3,9 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using dorviVo.App.Models;
+using dorviVo.App.Properties;
 using dorviVo.Base.SoleConnector;
+using dorviVo.Tests.Device;
 using GalaSoft.MvvmLight.Ioc;
 using Xunit;
 
@@ -108,6 +110,65 @@ namespace dorviVo.Tests.App
             finally
             {
                 await soleModel.ShutDownAsync();
+            }
+        }
+
+        /// <summary>
+        /// Against the dongle stand-in through the program's connector (see DeviceRig); each rig is one run of the app.
+        /// The SoleModel shuts the connector down, as in the app, so the rig only ends its data threads.
+        /// </summary>
+        [Fact]
+        public async Task TheLastConnectedSolesAreConnectedAgainOnceFromTheSettingAlone()
+        {
+            Settings.Default.SoleDevice = null;
+            try
+            {
+                var firstRun = new DeviceRig();
+                ISoleDevice found = await firstRun.ScanAsync();
+                await firstRun.Connector.StopScanningAsync();
+                Register<ISoleConnector>(() => firstRun.Connector);
+                var soleModel = new SoleModel();
+                soleModel.Initialize();
+                await soleModel.ConnectAsync(found);
+                await soleModel.ShutDownAsync();
+                firstRun.Ble.Dispose();
+                Assert.NotNull(Settings.Default.SoleDevice);
+
+                var secondRun = new DeviceRig();
+                Register<ISoleConnector>(() => secondRun.Connector);
+                var restarted = new SoleModel();
+                restarted.Initialize();
+                try
+                {
+                    await restarted.HandleAutoConnectAsync();
+                    Assert.Equal(SoleConnectionState.Connected, restarted.InternalConnectionState);
+                    Assert.Equal(found.Address, restarted.SoleDevice.Address);
+
+                    await restarted.HandleAutoConnectAsync();
+                    lock (secondRun.Dongle.Commands)
+                    {
+                        Assert.Single(secondRun.Dongle.Commands, "6/3");
+                    }
+                }
+                finally
+                {
+                    await restarted.ShutDownAsync();
+                    secondRun.Ble.Dispose();
+                }
+
+                Settings.Default.SoleDevice = null;
+                Register<ISoleConnector>(() => mConnector);
+                var withoutSoles = new SoleModel();
+                withoutSoles.Initialize();
+                await withoutSoles.HandleAutoConnectAsync();
+                Assert.Null(withoutSoles.SoleDevice);
+                Assert.Equal(SoleConnectionState.Disconnected, withoutSoles.InternalConnectionState);
+                await withoutSoles.ShutDownAsync();
+            }
+            finally
+            {
+                Settings.Default.SoleDevice = null;
+                Settings.Default.Save();
             }
         }
 
