@@ -1898,7 +1898,7 @@ namespace dorviVo.App.ViewModels
                 if (img != null)
                 {
                     // UI changes are always synchronized
-                    BitmapSource src = BitmapHelper.ToBitmapImage(new System.Drawing.Bitmap(new MemoryStream(img.ToBytes(".bmp"))), ImageFormat.Bmp);
+                    BitmapSource src = BitmapHelper.ToBitmapImage(new MemoryStream(img.ToBytes(".bmp")));
                     CameraPreview = src;
                 }
             });
