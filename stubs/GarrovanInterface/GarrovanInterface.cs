@@ -55,7 +55,7 @@ namespace DrariDex
         private HeatmapPrimaryDelegate mHeatmapPrimary;
         private HeatmapSecondaryDelegate mHeatmapSecondary;
 
-        private readonly int[][] mHeatmapParams = new int[12][];
+        private readonly double[][] mHeatmapWeights = new double[12][];
         private ushort mHeatmapWidth;
         private ushort mHeatmapHeight;
         private byte[] mHeatmapBufferPrimary;
@@ -231,10 +231,10 @@ namespace DrariDex
                         time += (ulong)packet[j] << (8 * (5 - j));
                     }
                     bool primary = !(packet[6] == 0x7F && packet[7] == 0xFF);
-                    int o = primary ? 6 : 14;
-                    var values = string.Join(";", Enumerable.Range(0, 3).Select(k => (short)(packet[o + 2 * k] << 8 | packet[o + 2 * k + 1])));
                     if (mCollecting)
                     {
+                        int o = primary ? 6 : 14;
+                        var values = string.Join(";", Enumerable.Range(0, 3).Select(k => (short)(packet[o + 2 * k] << 8 | packet[o + 2 * k + 1])));
                         mAccelPackets.Add((time, packet, primary, values));
                     }
                     mSyncDataReceived?.Invoke($"{{\"accelerometer_dataset\":{{\"timestamp\":{time}}}}}");
@@ -340,7 +340,8 @@ namespace DrariDex
 
         public void setHeatmapParam(byte id, int[] pixels, ushort width, ushort height, byte colorOrder)
         {
-            mHeatmapParams[id % 12] = (int[])pixels.Clone(); // the caller fills one array for all twelve
+            // each pixel's weight (see RenderHeatmap), worked out once; the caller fills one array for all twelve
+            mHeatmapWeights[id % 12] = pixels.Select(p => ((p & 0xFF) + (p >> 8 & 0xFF) + (p >> 16 & 0xFF)) / 765.0 * (p >> 24 & 0xFF) / 255.0).ToArray();
             mHeatmapWidth = width;
             mHeatmapHeight = height;
         }
@@ -378,7 +379,7 @@ namespace DrariDex
         private void RenderHeatmap(bool primary, int[] values)
         {
             var buffer = primary ? mHeatmapBufferPrimary : mHeatmapBufferSecondary;
-            if (buffer == null || mHeatmapHeight == 0 || mHeatmapParams.Any(p => p == null))
+            if (buffer == null || mHeatmapHeight == 0 || mHeatmapWeights.Any(w => w == null))
             {
                 return;
             }
@@ -398,8 +399,7 @@ namespace DrariDex
                     double v = 0;
                     for (int k = 0; k < 12; k++)
                     {
-                        int p = mHeatmapParams[k][pixel];
-                        v += level[k] * ((p & 0xFF) + (p >> 8 & 0xFF) + (p >> 16 & 0xFF)) / 765.0 * (p >> 24 & 0xFF) / 255.0;
+                        v += level[k] * mHeatmapWeights[k][pixel];
                     }
                     byte c = (byte)(Math.Min(1.0, v) * 255);
                     int o = y * stride + x * 4;
@@ -423,9 +423,7 @@ namespace DrariDex
 
         public void Dispose()
         {
-            mCollecting = false;
-            mPressurePackets.Clear();
-            mAccelPackets.Clear();
+            cancelDataCollecting();
         }
     }
 }
