@@ -62,7 +62,7 @@ namespace IxlaLioLibCLI
                         t = Math.Min(t, mFeet[f].Time[next[f]]);
                     }
                 }
-                if (t == ulong.MaxValue)
+                if (t == ulong.MaxValue || t > mTo)
                 {
                     return mFrames = frames;
                 }
@@ -73,7 +73,7 @@ namespace IxlaLioLibCLI
                         latest[f] = mFeet[f].Values[next[f]++];
                     }
                 }
-                if (t >= mFrom && t <= mTo)
+                if (t >= mFrom)
                 {
                     frames.Add(new Frame { Time = t, Feet = (ushort[][])latest.Clone() });
                 }
@@ -296,9 +296,10 @@ namespace IxlaLioLibCLI
             foreach (var step in steps.Count > 0 ? steps : new List<(Foot, ulong, ulong)> { (null, mFrom, mTo) })
             {
                 var max = new double[12];
+                int f = Array.IndexOf(mFeet, step.Item1);
                 foreach (var frame in frames.Where(fr => fr.Time >= step.Item2 && fr.Time <= step.Item3))
                 {
-                    var v = SensorValues(step.Item1 == null ? frame.Feet : new[] { frame.Feet[Array.IndexOf(mFeet, step.Item1)] });
+                    var v = SensorValues(step.Item1 == null ? frame.Feet : new[] { frame.Feet[f] });
                     for (int k = 0; k < 12; k++)
                     {
                         max[k] = Math.Max(max[k], v[k]);
