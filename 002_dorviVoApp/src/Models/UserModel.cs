@@ -23,7 +23,7 @@ namespace dorviVo.App.Models
 
             // create user
             var response = await RequestWrapper.RunCommandAsync(new CreateUserRequest(authModel?.User?.SessionKey, user)).ConfigureAwait(false);
-            if (response.State.Code != 0)
+            if (response.State.Code != (int) Base.Data.Responses.CreateUserResponse.ResponseState.NoError)
             {
                 return null;
             }
@@ -50,14 +50,14 @@ namespace dorviVo.App.Models
             // update user details in this app
             authModel?.RefreshUserDetails(user);
 
-            return response.State.Code == 0;
+            return response.State.Code == (int) Base.Data.Responses.UpdateUserResponse.ResponseState.NoError;
         }
 
         public async Task<bool> DeleteAsync(UserBO user)
         {
             var response = await RequestWrapper.RunCommandAsync(new DeleteUserRequest(SimpleIoc.Default.GetInstance<AuthenticationModel>()?.User?.SessionKey, user)).ConfigureAwait(false);
 
-            return response.State.Code == 0;
+            return response.State.Code == (int) Base.Data.Responses.DeleteUserResponse.ResponseState.NoError;
         }
     }
 }

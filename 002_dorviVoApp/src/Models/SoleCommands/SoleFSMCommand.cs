@@ -46,24 +46,21 @@ namespace dorviVo.App.Models.SoleCommands
 
         public T ResultData { get; private set; }
 
-        public CommandStatus Status { get; private set; } = CommandStatus.Pending;
+        public CommandStatus Status => mCompletion.Task.IsCompleted ? CommandStatus.Handled : CommandStatus.Pending;
 
         public void SetCompleted(T result = default)
         {
             ResultData = result;
-            Status = CommandStatus.Handled;
             mCompletion.TrySetResult(result);
         }
 
         public void SetRejected()
         {
-            Status = CommandStatus.Handled;
             mCompletion.TrySetCanceled();
         }
 
         public void SetException(Exception e)
         {
-            Status = CommandStatus.Handled;
             mCompletion.TrySetException(e);
         }
     }
