@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using dorviVo.Base.SoleConnector;
+using dorviVo.App.Utils;
 using dorviVo.SoleConnector.Utils;
 using Xunit;
 
@@ -16,22 +17,10 @@ namespace dorviVo.Tests.Device
     /// </summary>
     public class SoleConnectorTests
     {
-        private sealed class PressureConfig : IRecordConfiguration
+        /// <summary> Pressure only, as the app's record configuration hands it to the connector. </summary>
+        private static RecordConfiguration PressureConfig()
         {
-            public Action<bool, long, int[]> pressureDelegate { get; set; }
-            public Action<bool, long, int[]> accelDelegate { get; set; }
-            public Action<bool, long, int[]> gyroDelegate { get; set; }
-            public Action<bool, long, int[]> magnDelegate { get; set; }
-            public Action<bool, long, int, float, float, float> grfDelegate { get; set; }
-            public bool IsPressureActivated => true;
-            public bool IsAccelerationActivated => false;
-            public bool IsGyroActivated => false;
-            public bool IsMagnActivated => false;
-            public bool IsGRFActivated => false;
-            public ushort PressureSamplePeriod => 10;
-            public ushort AccelerationSamplePeriod => 10;
-            public ushort GyroSamplePeriod => 10;
-            public ushort MagnSamplePeriod => 10;
+            return new RecordConfiguration(true, false, false, false, 10, 10, 10, 10);
         }
 
         [Fact]
@@ -95,7 +84,7 @@ namespace dorviVo.Tests.Device
         {
             await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
-            var config = new PressureConfig();
+            var config = PressureConfig();
 
             Assert.NotNull(await connection.StartRecordingAsync(config, null));
             var status = await connection.RequestRecordStatusAsync();
@@ -112,7 +101,7 @@ namespace dorviVo.Tests.Device
         {
             await using var rig = new DeviceRig();
             var connection = await rig.ConnectAsync();
-            var config = new PressureConfig();
+            var config = PressureConfig();
             await connection.StartRecordingAsync(config, null);
             await Task.Delay(300);
             await connection.StopRecordingAsync(config);
@@ -170,7 +159,8 @@ namespace dorviVo.Tests.Device
             var connection = await rig.ConnectAsync();
             var samples = new ConcurrentQueue<(bool right, int[] values)>();
             var heatmaps = new ConcurrentQueue<ISoleLiveHeatmapData>();
-            var config = new PressureConfig { pressureDelegate = (right, time, values) => samples.Enqueue((right, values.ToArray())) };
+            var config = PressureConfig();
+            config.pressureDelegate = (right, time, values) => samples.Enqueue((right, values.ToArray()));
 
             await connection.StartLiveHeatmapAsync(heatmaps.Enqueue, config);
             for (int i = 0; i < 50 && (samples.Select(s => s.right).Distinct().Count() < 2 || heatmaps.Select(h => h.IsPrimarySole).Distinct().Count() < 2); i++)
