@@ -13,10 +13,10 @@ using dorviVo.Base.Data;
 using dorviVo.Base.FileOperator;
 using dorviVo.Base.SoleConnector;
 using dorviVo.Base.Utils;
-using dorviVo.Database;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Data.Sqlite;
 using Xunit;
+using static dorviVo.Tests.TestSupport;
 
 namespace dorviVo.Tests.App
 {
@@ -42,19 +42,13 @@ namespace dorviVo.Tests.App
             Directory.CreateDirectory(mFolder);
             Settings.Default.StoragePath = Path.Combine(mFolder, "storage");
             Settings.Default["DatabasePath"] = Path.Combine(mFolder, "db");
-            Register<IAppVariant>(() => new AppVariant());
-            Register<ILogger>(() => new Logger());
-            Register<IFileOperator>(() => new FileOperator());
-            Register(() => new StateManager(null) { Navigator = mNavigator });
-            Register(() => new AuthenticationModel());
-            Register(() => new PatientModel());
-            Register(() => new TestModel());
-        }
-
-        protected static void Register<T>(Func<T> factory) where T : class
-        {
-            SimpleIoc.Default.Unregister<T>();
-            SimpleIoc.Default.Register(factory);
+            Replace<IAppVariant>(() => new AppVariant());
+            Replace<ILogger>(() => new Logger());
+            Replace<IFileOperator>(() => new FileOperator());
+            Replace(() => new StateManager(null) { Navigator = mNavigator });
+            Replace(() => new AuthenticationModel());
+            Replace(() => new PatientModel());
+            Replace(() => new TestModel());
         }
 
         protected static IFileOperator FileOperator => SimpleIoc.Default.GetInstance<IFileOperator>();
@@ -65,13 +59,7 @@ namespace dorviVo.Tests.App
         /// </summary>
         protected static async Task LoginAsync()
         {
-            Register<IRequestFunctions>(() => new DatabaseRequestFunctions());
-            SimpleIoc.Default.GetInstance<IRequestFunctions>();
-            using (var context = new DorviVoContext())
-            {
-                context.User.Find(1).PasswordHash = "app-test-hash";
-                context.SaveChanges();
-            }
+            OpenDatabaseWithAdminHash("app-test-hash");
             await SimpleIoc.Default.GetInstance<AuthenticationModel>().LoginAsync("garrovan", "app-test-hash");
         }
 

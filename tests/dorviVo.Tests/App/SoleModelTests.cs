@@ -8,6 +8,7 @@ using dorviVo.Base.SoleConnector;
 using dorviVo.Tests.Device;
 using GalaSoft.MvvmLight.Ioc;
 using Xunit;
+using static dorviVo.Tests.TestSupport;
 
 namespace dorviVo.Tests.App
 {
@@ -27,7 +28,7 @@ namespace dorviVo.Tests.App
         public SoleModelTests()
         {
             mConnector = new FakeSoleConnector(mConnection);
-            Register<ISoleConnector>(() => mConnector);
+            Replace<ISoleConnector>(() => mConnector);
         }
 
         private async Task<SoleModel> ConnectedIdleSoleModelAsync()
@@ -126,7 +127,7 @@ namespace dorviVo.Tests.App
                 var firstRun = new DeviceRig();
                 ISoleDevice found = await firstRun.ScanAsync();
                 await firstRun.Connector.StopScanningAsync();
-                Register<ISoleConnector>(() => firstRun.Connector);
+                Replace<ISoleConnector>(() => firstRun.Connector);
                 var soleModel = new SoleModel();
                 soleModel.Initialize();
                 await soleModel.ConnectAsync(found);
@@ -135,7 +136,7 @@ namespace dorviVo.Tests.App
                 Assert.NotNull(Settings.Default.SoleDevice);
 
                 var secondRun = new DeviceRig();
-                Register<ISoleConnector>(() => secondRun.Connector);
+                Replace<ISoleConnector>(() => secondRun.Connector);
                 var restarted = new SoleModel();
                 restarted.Initialize();
                 try
@@ -157,7 +158,7 @@ namespace dorviVo.Tests.App
                 }
 
                 Settings.Default.SoleDevice = null;
-                Register<ISoleConnector>(() => mConnector);
+                Replace<ISoleConnector>(() => mConnector);
                 var withoutSoles = new SoleModel();
                 withoutSoles.Initialize();
                 await withoutSoles.HandleAutoConnectAsync();
@@ -180,10 +181,7 @@ namespace dorviVo.Tests.App
             await Assert.ThrowsAsync<Exception>(() => soleModel.StopRecordingAsync(CancellationToken.None));
 
             await soleModel.ShutDownAsync();
-            for (int i = 0; i < 100 && !mConnector.IsShutDown; i++)
-            {
-                await Task.Delay(50);
-            }
+            await UntilAsync(() => mConnector.IsShutDown, 5000);
             Assert.True(mConnector.IsShutDown);
         }
     }

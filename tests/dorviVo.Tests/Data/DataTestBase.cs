@@ -11,10 +11,10 @@ using dorviVo.Base.Data.Requests;
 using dorviVo.Base.Data.Responses;
 using dorviVo.Base.FileOperator;
 using dorviVo.Data;
-using dorviVo.Database;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Data.Sqlite;
 using Xunit;
+using static dorviVo.Tests.TestSupport;
 
 namespace dorviVo.Tests.Data
 {
@@ -43,17 +43,8 @@ namespace dorviVo.Tests.Data
         {
             Directory.CreateDirectory(mFolder);
             Settings.Default["DatabasePath"] = mFolder;
-            SimpleIoc.Default.Unregister<IFileOperator>();
-            SimpleIoc.Default.Register<IFileOperator>(() => new FileOperator());
-            SimpleIoc.Default.Unregister<IRequestFunctions>();
-            SimpleIoc.Default.Register<IRequestFunctions>(() => new DatabaseRequestFunctions());
-            SimpleIoc.Default.GetInstance<IRequestFunctions>();
-
-            using (var context = new DorviVoContext())
-            {
-                context.User.Find(1).PasswordHash = ADMIN_HASH;
-                context.SaveChanges();
-            }
+            Replace<IFileOperator>(() => new FileOperator());
+            OpenDatabaseWithAdminHash(ADMIN_HASH);
         }
 
         public void Dispose()

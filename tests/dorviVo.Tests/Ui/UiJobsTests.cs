@@ -13,6 +13,7 @@ using dorviVo.App.ViewModels.Dialogs;
 using dorviVo.Base.FileOperator;
 using GalaSoft.MvvmLight.Ioc;
 using Xunit;
+using static dorviVo.Tests.TestSupport;
 
 namespace dorviVo.Tests.Ui
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,10 +11,10 @@ using dorviVo.App.Utils.StateManager;
 using dorviVo.Base.Data;
 using dorviVo.Base.FileOperator;
 using dorviVo.Base.Utils;
-using dorviVo.Database;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Data.Sqlite;
 using Xunit;
+using static dorviVo.Tests.TestSupport;
 
 namespace dorviVo.Tests.Ui
 {
@@ -94,25 +93,12 @@ namespace dorviVo.Tests.Ui
 
             Replace<IAppVariant>(() => new AppVariant());
             Replace<IFileOperator>(() => new FileOperator());
-            Replace<IRequestFunctions>(() => new DatabaseRequestFunctions());
             Replace(() => new StateManager(null) { Navigator = mNavigator });
             Replace(() => new AuthenticationModel());
             Replace(() => new PatientModel());
             Replace(() => new UserModel());
             Replace(() => new LicenseModel());
-            SimpleIoc.Default.GetInstance<IRequestFunctions>();
-
-            using (var context = new DorviVoContext())
-            {
-                context.User.Find(1).PasswordHash = PasswordHelper.CreatePwdHash(ADMIN, ADMIN_PASSWORD);
-                context.SaveChanges();
-            }
-        }
-
-        private static void Replace<T>(Func<T> factory) where T : class
-        {
-            SimpleIoc.Default.Unregister<T>();
-            SimpleIoc.Default.Register(factory);
+            OpenDatabaseWithAdminHash(PasswordHelper.CreatePwdHash(ADMIN, ADMIN_PASSWORD));
         }
 
         protected static AuthenticationModel Auth => SimpleIoc.Default.GetInstance<AuthenticationModel>();
@@ -120,19 +106,6 @@ namespace dorviVo.Tests.Ui
         protected static Task LoginAsync(string loginName, string password)
         {
             return Auth.LoginAsync(loginName, PasswordHelper.CreatePwdHash(loginName, password));
-        }
-
-        /// <summary>
-        /// Waits for what an async-void command sets when it is done.
-        /// </summary>
-        protected static async Task UntilAsync(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "timed out");
-                await Task.Delay(10);
-            }
         }
 
         public void Dispose()
