@@ -32,8 +32,7 @@ namespace Communicator.Action
 
         public void Dispose()
         {
-            if (!mQueue.IsAddingCompleted)
-                mQueue.CompleteAdding();
+            mQueue.CompleteAdding();
             if (Thread.CurrentThread != mThread)
                 mThread.Join();
         }
