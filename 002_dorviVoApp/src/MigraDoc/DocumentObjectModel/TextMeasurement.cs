@@ -99,7 +99,7 @@ namespace MigraDoc.DocumentObjectModel
                         {
                             if (letzteTrennstelleEnde <= letzteTrennstelleStart)
                             {
-                                letzteTrennstelleEnde = pos - 1;
+                                letzteTrennstelleEnde = Math.Max(pos - 1, letzteTrennstelleStart);
                             }
                             string LineText = lineToConsider.Substring(letzteTrennstelleStart, letzteTrennstelleEnde - letzteTrennstelleStart + 1);
                             textsize = MeasureString(LineText, unitType);
