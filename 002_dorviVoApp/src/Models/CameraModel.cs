@@ -99,6 +99,8 @@ namespace dorviVo.App.Models
                 if (mStreamCamera != null && mStreamCamera.IsOpened())
                     mStreamCamera.Release();
                 NewStreamFrame?.Invoke(null);
+                IsStreamActive = false;
+                StreamStateChanged?.Invoke();
             }
 
             foreach (var c in mStreamCommandQueue.GetConsumingEnumerable())
