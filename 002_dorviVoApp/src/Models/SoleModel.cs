@@ -681,6 +681,10 @@ namespace dorviVo.App.Models
                 {
                     mCommandQueue.Add(cmd);
                 }
+                else
+                {
+                    cmd.SetRejected();
+                }
             }
 
             await cmd.CompletionTask.ConfigureAwait(false);
@@ -695,6 +699,10 @@ namespace dorviVo.App.Models
                 if (!mCommandQueue.IsAddingCompleted)
                 {
                     mCommandQueue.Add(cmd);
+                }
+                else
+                {
+                    cmd.SetRejected();
                 }
             }
 
@@ -721,6 +729,10 @@ namespace dorviVo.App.Models
                 if (!mCommandQueue.IsAddingCompleted)
                 {
                     mCommandQueue.Add(cmd);
+                }
+                else
+                {
+                    cmd.SetRejected();
                 }
             }
 
@@ -749,6 +761,10 @@ namespace dorviVo.App.Models
                 {
                     mCommandQueue.Add(cmd);
                 }
+                else
+                {
+                    cmd.SetRejected();
+                }
             }
 
             await cmd.CompletionTask.ConfigureAwait(false);
@@ -768,6 +784,10 @@ namespace dorviVo.App.Models
                 if (!mCommandQueue.IsAddingCompleted)
                 {
                     mCommandQueue.Add(cmd);
+                }
+                else
+                {
+                    cmd.SetRejected();
                 }
             }
 
@@ -794,6 +814,10 @@ namespace dorviVo.App.Models
                 if (!mCommandQueue.IsAddingCompleted)
                 {
                     mCommandQueue.Add(cmd);
+                }
+                else
+                {
+                    cmd.SetRejected();
                 }
             }
 
@@ -833,6 +857,10 @@ namespace dorviVo.App.Models
                 if (!mCommandQueue.IsAddingCompleted)
                 {
                     mCommandQueue.Add(cmd);
+                }
+                else
+                {
+                    cmd.SetRejected();
                 }
             }
 
@@ -881,6 +909,10 @@ namespace dorviVo.App.Models
                 {
                     mCommandQueue.Add(cmd);
                 }
+                else
+                {
+                    cmd.SetRejected();
+                }
             }
 
             await cmd.CompletionTask.ConfigureAwait(false);
@@ -904,6 +936,10 @@ namespace dorviVo.App.Models
                 {
                     mCommandQueue.Add(cmd);
                 }
+                else
+                {
+                    cmd.SetRejected();
+                }
             }
 
             return cmd.CompletionTask;
@@ -921,6 +957,10 @@ namespace dorviVo.App.Models
                 if (!mCommandQueue.IsAddingCompleted)
                 {
                     mCommandQueue.Add(cmd);
+                }
+                else
+                {
+                    cmd.SetRejected();
                 }
             }
 
@@ -943,6 +983,10 @@ namespace dorviVo.App.Models
                     if (!mCommandQueue.IsAddingCompleted)
                     {
                         mCommandQueue.Add(cmd);
+                    }
+                    else
+                    {
+                        cmd.SetRejected();
                     }
                 }
 
@@ -973,7 +1017,7 @@ namespace dorviVo.App.Models
             {
                 addr += addrI[i];
             }
-            if (nameBL != addr.ToUpper(new System.Globalization.CultureInfo("en-UK", false)))
+            if (nameBL != addr.ToUpper(CultureInfo.InvariantCulture))
                 return;
 
             Devices.Add(sole);

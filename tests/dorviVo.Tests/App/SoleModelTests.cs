@@ -183,6 +183,7 @@ namespace dorviVo.Tests.App
             await soleModel.ShutDownAsync();
             await UntilAsync(() => mConnector.IsShutDown, 5000);
             Assert.True(mConnector.IsShutDown);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => soleModel.DisconnectAsync(false, false).WaitAsync(TimeSpan.FromSeconds(5)));
         }
     }
 }
