@@ -121,7 +121,7 @@ namespace dorviVo.App.Models
                     {
                         case SyncResultEnum.StartFailed:
                             mLogger.Log(@"SyncThread failed to start sync.", LogTag.SyncModel);
-                            new Thread(() => { Thread.Sleep(1000); mRunEvent?.Set(); })
+                            new Thread(() => { Thread.Sleep(1000); try { mRunEvent?.Set(); } catch (ObjectDisposedException) { } })
                             { Name = @"SyncRetryThread" }.Start();
                             continue;
                         case SyncResultEnum.Canceled:
