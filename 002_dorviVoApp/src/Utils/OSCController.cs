@@ -214,6 +214,8 @@ namespace dorviVo.App.Utils
                 {
                     try
                     {
+                        OSCSender?.Dispose();
+                        OSCSender = null;
                         OSCSender = new OscSender(IPAddress.Parse(RecordHelper.GetOSCIPAddress()), RecordHelper.GetOSCPort());
                         OSCSender.Connect();
                     }
