@@ -64,11 +64,11 @@ namespace dorviVo.App.Utils.StateManager
 
         public async Task NavigateAsync(INavigationState destination)
         {
-            // Going to shutdown while a busy mode holds the slot breaks into the debugger and
-            // returns without navigating.
+            // Going to shutdown while a busy mode holds the slot breaks into an attached debugger
+            // and returns without navigating.
             if (mBusyModeSemaphore.CurrentCount == 0 && destination is ShutdownNavigationState)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached) Debugger.Break();
                 return;
             }
 
