@@ -35,7 +35,7 @@ namespace dorviVo.App.ViewModels
             }
             catch (Exception e)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached) Debugger.Break();
                 await ShowErrorDialog(e.Message).ConfigureAwait(false);
             }
         }
