@@ -232,9 +232,9 @@ namespace dorviVo.App.ViewModels
                     }
                     File.WriteAllLines(targetPath, outLines.ToArray());
                 }
-                catch (Exception) 
+                catch (Exception ex) 
                 {
-                
+                    Console.WriteLine("Failed to write ground contact file '" + targetPath + "': " + ex.Message);
                 }
             }
         }
@@ -501,7 +501,7 @@ namespace dorviVo.App.ViewModels
             }
             finally
             {
-                heatmapSemaphore.Release();
+                heatmapSemaphore?.Release();
             }
         }
 
