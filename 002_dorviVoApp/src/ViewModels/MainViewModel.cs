@@ -60,7 +60,7 @@ namespace dorviVo.App.ViewModels
 
         public override async Task OnSuspendAsync()
         {
-            await SubContent.OnSuspendAsync().ConfigureAwait(false);
+            if (SubContent != null) await SubContent.OnSuspendAsync().ConfigureAwait(false);
             await HeaderViewModel.OnSuspendAsync().ConfigureAwait(false);
         }
 
