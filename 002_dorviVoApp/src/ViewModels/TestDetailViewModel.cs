@@ -1705,7 +1705,8 @@ namespace dorviVo.App.ViewModels
             {
                 if (test == null)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
+                    return;
                 }
             }
 
