@@ -97,6 +97,7 @@ namespace dorviVo.App.ViewModels
                 if (mPatient == value) return;
                 mPatient = value;
                 RaisePropertyChanged(nameof(Patient));
+                RaisePropertyChanged(nameof(IsPatientAvailable));
             }
         }
 
