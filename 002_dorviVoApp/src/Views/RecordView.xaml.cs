@@ -17,6 +17,13 @@ namespace dorviVo.App.Views
 
             DataContextChanged += (sender, args) =>
             {
+                if (args.OldValue is RecordViewModel oldViewModel)
+                {
+                    oldViewModel.UpdateCenterCOP -= OnUpdateCenterCOP;
+                    oldViewModel.UpdateRightCOP -= OnUpdateRightCOP;
+                    oldViewModel.UpdateLeftCOP -= OnUpdateLeftCOP;
+                }
+
                 if (!(args.NewValue is RecordViewModel viewModel))
                 {
                     return;
