@@ -120,6 +120,9 @@ namespace dorviVo.App.Views
 
 			        break;
 		        }
+		        default:
+			        e.Handled = false;
+			        break;
 	        }
         }
     }
