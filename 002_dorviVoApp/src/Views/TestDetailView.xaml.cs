@@ -1179,7 +1179,7 @@ namespace dorviVo.App.Views
                     a.CurrentSeparators.ToList().ForEach(s =>
                     {
                         var posX = margins.Left +
-                                   (s.Value - minTime) / maxTime *
+                                   (s.Value - minTime) / (maxTime - minTime) *
                                    (boundingRect.Width - margins.Left - margins.Right);
                         dc.DrawLine(penSeparatorLine, new Point(posX, margins.Top),
                                     new Point(posX, boundingRect.Height - margins.Bottom));
