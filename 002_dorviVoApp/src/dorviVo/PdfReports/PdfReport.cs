@@ -50,10 +50,14 @@ namespace dorviVo.PdfReports
                 if (document == null)
                 {
                     document = RenderPdf(TherapeutReport.CreateReport(test));
+                    if (document == null)
+                        return false;
                 }
                 else
                 {
                     var toAppend = RenderPdf(TherapeutReport.CreateReport(test));
+                    if (toAppend == null)
+                        return false;
                     appendDocument(document, toAppend);
                 }
             }
@@ -105,9 +109,10 @@ namespace dorviVo.PdfReports
                 pdfRenderer.RenderDocument();
                 return pdfRenderer.PdfDocument;
             }
-            catch
+            catch (Exception ex)
             {
-                Debugger.Break();
+                Debug.WriteLine(ex);
+                if (Debugger.IsAttached) Debugger.Break();
                 return null;
             }
         }
