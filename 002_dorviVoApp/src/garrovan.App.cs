@@ -276,6 +276,7 @@ namespace dorviVo.App
             // disposing again.
             mQueueStatisticsTimer = null;
             handle.WaitOne();
+            handle.Dispose();
         }
 
         /// <summary>
