@@ -30,7 +30,7 @@ namespace dorviVo.Base.Utils
 
         public void Notify(Exception e)
         {
-            foreach (IObserver<Exception> observer in _observers)
+            foreach (IObserver<Exception> observer in _observers.ToArray())
                 observer.OnNext(e);
         }
 
