@@ -51,8 +51,14 @@ namespace dorviVo.SoleConnector.Controller
                 // callbacks may run at the same time.
                 if (semaphore.Wait(0))
                 {
-                    mDataCallback?.Invoke(updatedData.Value.rightSole, updatedData.Value.timestamp, updatedData.Value.data);
-                    semaphore.Release();
+                    try
+                    {
+                        mDataCallback?.Invoke(updatedData.Value.rightSole, updatedData.Value.timestamp, updatedData.Value.data);
+                    }
+                    finally
+                    {
+                        semaphore.Release();
+                    }
                 }
             }
         }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using dorviVo.Base.SoleConnector;
 using dorviVo.App.Utils;
+using dorviVo.SoleConnector.Controller;
 using dorviVo.SoleConnector.Utils;
 using Xunit;
 
@@ -174,6 +175,24 @@ namespace dorviVo.Tests.Device
             Assert.All(samples, s => Assert.Equal(12, s.values.Length));
             Assert.Contains(heatmaps, h => h.IsPrimarySole && h.Width == 8 && h.Height == 16 && h.ImageBytes.Length == 8 * 16 * 4);
             Assert.Contains(heatmaps, h => !h.IsPrimarySole);
+        }
+
+        [Fact]
+        public void ALiveReadingStillReachesTheDelegateAfterItThrewOnce()
+        {
+            var controller = new PressureDataController(new DeviceRig.NullLogger());
+            var readings = new ConcurrentQueue<bool>();
+            controller.SetDataCallback((right, time, values) =>
+            {
+                readings.Enqueue(right);
+                if (readings.Count == 1) throw new InvalidOperationException();
+            });
+            string leftReading = "{\"sensor_dataset\":{\"sensor_data\":[1,2,3,4,5,6,7,8,9,10,11,12],\"sole_id\":2,\"timestamp\":40}}";
+
+            Assert.Throws<InvalidOperationException>(() => controller.DelegatedDataReceived(leftReading));
+            controller.DelegatedDataReceived(leftReading);
+
+            Assert.Equal(new[] { false, false }, readings);
         }
 
         [Fact]
