@@ -314,7 +314,7 @@ namespace dorviVo.SoleConnector
 
             this.mIsDisposed = true;
 
-            await this.mConnectionListener.DisconnectAsync();
+            await this.mConnectionListener.DisconnectAsync().ConfigureAwait(false);
         }
 
         /// <summary>
