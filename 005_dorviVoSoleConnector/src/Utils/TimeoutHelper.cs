@@ -35,7 +35,7 @@ namespace dorviVo.SoleConnector.Utils
             if (timeoutMs != TIMEOUT_INFINITE)
             {
                 CancellationTokenSource cts = new CancellationTokenSource(timeoutMs);
-                cts.Token.Register(() =>
+                CancellationTokenRegistration registration = cts.Token.Register(() =>
                 {
                     if (!taskCompletionSource.Task.IsCompleted)
                     {
@@ -46,6 +46,8 @@ namespace dorviVo.SoleConnector.Utils
                 DateTime deadLine = DateTime.Now.AddMilliseconds(timeoutMs);
                 taskCompletionSource.Task.ContinueWith(t =>
                 {
+                    registration.Dispose();
+                    cts.Dispose();
                     DateTime consumeTime = DateTime.Now;
                     TimeSpan consumed = consumeTime - startTime;
                     TimeSpan left = deadLine - consumeTime;
