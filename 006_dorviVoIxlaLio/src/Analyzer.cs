@@ -842,10 +842,12 @@ namespace dorviVo.IxlaLio
             ImageSource leftResult = drawCOP(leftImageSource, SoleSelection.Left, startTimestamp, endTimestamp);
             if (leftResult != null) leftImageSource = leftResult;
 
+            resultBitmap.Dispose();
             resultBitmap = new Bitmap(heatmapWidth, heatmapHeight, PixelFormat.Format32bppArgb);
             ImageSource rightImageSource = BitmapHelper.DrawBgra(rightHm.bytes, heatmapWidth, heatmapHeight);
             ImageSource rightResult = drawCOP(rightImageSource, SoleSelection.Right, startTimestamp, endTimestamp);
             if(rightResult != null) rightImageSource = rightResult;
+            resultBitmap.Dispose();
 
             // Only this bitmap's Width and Height are used, to size the background and the render
             // target.
@@ -875,6 +877,7 @@ namespace dorviVo.IxlaLio
             // Arrange gives the Image a layout size, which Render needs in order to draw it.
             img.Arrange(new Rect(0, 0, targetBitmap.Width, targetBitmap.Height));
             targetBitmap.Render(img);
+            result.Dispose();
 
             return targetBitmap.BitmapFromSource();
         }
@@ -1155,7 +1158,7 @@ namespace dorviVo.IxlaLio
                 FrontBackRatio = balanceData.front_back_ratio,
                 InsoleRatio = balanceData.insole_ratio,
                 LeftRightRatio = balanceData.left_right_ratio,
-                Timestamp = TimeSpan.FromMilliseconds(balanceData.time)
+                Timestamp = TimeSpan.FromMilliseconds((double)balanceData.time - (double)StartTimestamp)
             };
 
         }
@@ -1233,8 +1236,8 @@ namespace dorviVo.IxlaLio
         /// <summary>
         /// Builds gait statistics for a window in milliseconds relative to StartTimestamp,
         /// combining one segment selector for both feet with one selector per foot. Any exception
-        /// while assembling the result is written to the console, triggers Debugger.Break and
-        /// yields a default GaitCycleData.
+        /// while assembling the result is written to the console, triggers Debugger.Break when a
+        /// debugger is attached and yields a default GaitCycleData.
         /// </summary>
         public GaitCycleData GetGaitCycleData(ulong startTimeMs, ulong endTimeMs)
         {
@@ -1350,10 +1353,10 @@ namespace dorviVo.IxlaLio
                     MeanSDGroundPressureSymmetryMediolateralRight =  rightGaitCycleData.ground_pressure_symmetry_inside_outside_stdev
                 };
             } catch(Exception e) {
-                // The message goes to the console and Debugger.Break signals a breakpoint; the
-                // caller then receives a default-constructed GaitCycleData.
+                // The message goes to the console and, with a debugger attached, Debugger.Break
+                // signals a breakpoint; the caller then receives a default-constructed GaitCycleData.
                 System.Console.WriteLine(e.Message);
-                Debugger.Break();
+                if (Debugger.IsAttached) Debugger.Break();
                 return new GaitCycleData();
             }
         }

@@ -198,7 +198,7 @@ namespace dorviVo.Tests.Analysis
             Assert.Equal(0, analyzer.GetLeftBalanceData(600).FrontBackRatio);
             Assert.Equal(1, analyzer.GetLeftBalanceData(900).FrontBackRatio);
             Assert.Equal(0.4, analyzer.GetBothBalanceData(550).LeftRightRatio, 6);
-            Assert.Equal(TimeSpan.FromMilliseconds(T0 + 740), analyzer.GetBothBalanceData(550).Timestamp);
+            Assert.Equal(TimeSpan.FromMilliseconds(540), analyzer.GetBothBalanceData(550).Timestamp);
         }
 
         [Fact]
