@@ -148,7 +148,7 @@ namespace DrariDex
     /// <param name="data">The Data</param>
     /// <param name="length">The Length of the Data</param>
     public delegate void SendDataDelegate(
-        [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I1)] byte[] data, 
+        [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I1, SizeParamIndex = 1)] byte[] data, 
         byte length
     );
 
