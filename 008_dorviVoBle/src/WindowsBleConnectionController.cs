@@ -48,8 +48,8 @@ namespace dorviVo.Ble
 
             if (mBleDevice != null && mBleDevice.DeviceId != keepAliveDeviceId)
             {
-                var unpair = await mBleDevice.DeviceInformation.Pairing.UnpairAsync();
-                mLogger.Log($"Unpairing result: {unpair.Status}", LogTag.BLE);
+                var bleDevice = mBleDevice;
+                var primaryService = mPrimaryService;
                 mBleDevice = null;
                 mPrimaryService = null;
                 mConnectionLostCallback = null;
@@ -60,12 +60,25 @@ namespace dorviVo.Ble
                 mHandleRxGyroData = null;
                 mHandleRxMagnData = null;
                 mHandleRxSyncData = null;
+                bleDevice.ConnectionStatusChanged -= BluetoothLeDevice_ConnectionStatusChanged;
+                try
+                {
+                    var unpair = await bleDevice.DeviceInformation.Pairing.UnpairAsync();
+                    mLogger.Log($"Unpairing result: {unpair.Status}", LogTag.BLE);
+                }
+                catch (Exception ex)
+                {
+                    mLogger.Log($"Unpairing failed: {ex.Message}", LogTag.BLE, LogLevel.Warning);
+                }
+                primaryService?.Dispose();
+                bleDevice.Dispose();
             }
         }
 
         public async Task<bool> ConnectToDevice(string deviceId)
         {
             mBleDevice = await BluetoothLEDevice.FromIdAsync(deviceId);
+            if (mBleDevice == null) return false;
             mBleDevice.ConnectionStatusChanged += BluetoothLeDevice_ConnectionStatusChanged;
 
             return IsConnected;
@@ -157,7 +170,10 @@ namespace dorviVo.Ble
                 return true;
             }
 
-            var result = await mBleDevice.DeviceInformation.Pairing.Custom.PairAsync(DevicePairingKinds.ConfirmOnly, DevicePairingProtectionLevel.EncryptionAndAuthentication);
+            var customPairing = mBleDevice.DeviceInformation.Pairing.Custom;
+            customPairing.PairingRequested += PairingRequestedHandler;
+            var result = await customPairing.PairAsync(DevicePairingKinds.ConfirmOnly, DevicePairingProtectionLevel.EncryptionAndAuthentication);
+            customPairing.PairingRequested -= PairingRequestedHandler;
 
             mLogger.Log($"Pairing result: {result.Status}", LogTag.BLE);
             IsAlreadyPaired = result.Status == DevicePairingResultStatus.AlreadyPaired;
@@ -299,7 +315,7 @@ namespace dorviVo.Ble
         {
             var result = await characteristic.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.Notify);
 
-            if (result == GattCommunicationStatus.Success && !IsAlreadyPaired)
+            if (result == GattCommunicationStatus.Success)
             {
                 characteristic.ValueChanged += (s, a) => DataCharateristic_ValueChanged(s, a, type);
             }
@@ -313,7 +329,7 @@ namespace dorviVo.Ble
             
             switch (type)
             {
-                case WindowsBleConstants.RxSubscribtionType.Data:         mHandleRxMsgData(data);      break;
+                case WindowsBleConstants.RxSubscribtionType.Data:         mHandleRxMsgData?.Invoke(data);      break;
                 case WindowsBleConstants.RxSubscribtionType.Pressure:     mHandleRxPressureData?.Invoke(data);   break;
                 case WindowsBleConstants.RxSubscribtionType.Acceleration: mHandleRxAccelData?.Invoke(data);      break;
                 case WindowsBleConstants.RxSubscribtionType.Gyroscope:    mHandleRxGyroData?.Invoke(data);     break;
