@@ -1,6 +1,6 @@
 /*
  * Stand-in for the IxlaLioLibCLI gait analyser library, which is not available here. Decodes a
- * pressure recording (21-byte packets as 002 RecordViewModel's encode_pressure_sensor_data writes
+ * pressure recording (21-byte packets as dorviVo.App RecordViewModel's encode_pressure_sensor_data writes
  * them), finds each foot's stance phases from its summed pressure, and hands out selectors that
  * compute series, centre of pressure, balance, heatmaps and gait statistics from that data.
  */

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the IxlaLioLibCLI gait analyser library (a native analyser behind a C++/CLI
- * wrapper), which is not available here. Written from its callers in 006 Analyzer.cs: these are
+ * wrapper), which is not available here. Written from its callers in dorviVo.IxlaLio's Analyzer.cs: these are
  * the types and members Analyzer uses, and they do simple real work on the recorded pressure.
  */
 namespace IxlaLioLibCLI

@@ -31,7 +31,7 @@ namespace dorviVo.Tests.Analysis
         }
 
         /// <summary>
-        /// One packet as 002 RecordViewModel.encode_pressure_sensor_data builds it.
+        /// One packet as dorviVo.App's RecordViewModel.encode_pressure_sensor_data builds it.
         /// </summary>
         static byte[] Packet(bool primary, ulong ms, ushort[] values)
         {
