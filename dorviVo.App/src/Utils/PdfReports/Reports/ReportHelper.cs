@@ -204,7 +204,7 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 
             //FOOTER
             table.AddRow();
-            Row row = table.AddRow();
+            table.AddRow();
             Paragraph p1 = table[1, 0].AddParagraph();
             p1.Format.Alignment = ParagraphAlignment.Left;
             p1.AddText(printedOnText);
@@ -298,7 +298,7 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 			tP3.Style = ("SubTitle");
 			tP3.AddFormattedText(testResultText + ": " + gaitTestText);
 			tP3.Format.RightIndent = "3,66cm";
-			var x = tTable[2, 0].AddParagraph(durationText + '\t' + durationSeconds.ToString("F0", culture) + " s").Style = "Parameters";
+			tTable[2, 0].AddParagraph(durationText + '\t' + durationSeconds.ToString("F0", culture) + " s").Style = "Parameters";
 			Paragraph tP4 = tTable[2, 0].AddParagraph(strideSpeedText + '\t' + stride_speed.ToString("F1", culture) + " m/s");
 			AddRefText(tP4, (">" + 0.5.ToString("F1", culture)));
 			tP4.Style = "Parameters";
@@ -313,10 +313,10 @@ namespace dorviVo.App.Utils.PdfReports.Reports
             tP5.Format.RightIndent = "3,66cm";
             Paragraph pBildP = tTable[3, 0].AddParagraph();
             pBildP.Format.Borders.DistanceFromTop = "0.2pt";
-            Image n18 = pBildP.AddImage(MigraDocFilenameFromByteArray(ImageToByte(data.Bitmaps.LineChart)));
-            n18.LockAspectRatio = true;
-            n18.Width = SizeAndMarginsMesseReport.GetWidth(section);
-            n18.Left = ShapePosition.Center;
+            Image lineChartImage = pBildP.AddImage(MigraDocFilenameFromByteArray(ImageToByte(data.Bitmaps.LineChart)));
+            lineChartImage.LockAspectRatio = true;
+            lineChartImage.Width = SizeAndMarginsMesseReport.GetWidth(section);
+            lineChartImage.Left = ShapePosition.Center;
             row6.BottomPadding = "-0.3cm";
         }
 
@@ -343,9 +343,9 @@ namespace dorviVo.App.Utils.PdfReports.Reports
             AddRefText(p2, ">75");
             p2.Style = "Parameters";
             Paragraph p3 = tTable[4, 0].AddParagraph(gaitCycle);
-            double red_gaitCycle = 1.0;
-            double bla = 1.2;
-            AddRefText(p3, red_gaitCycle.ToString("F1", culture) + "-" + bla.ToString("F1", culture));
+            double refGaitCycleMin = 1.0;
+            double refGaitCycleMax = 1.2;
+            AddRefText(p3, refGaitCycleMin.ToString("F1", culture) + "-" + refGaitCycleMax.ToString("F1", culture));
             p3.Style = "Parameters";
             Paragraph p4 = tTable[4, 0].AddParagraph(doubleSuppport);
             AddRefText(p4, "<12");

@@ -53,7 +53,7 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 
             // Table Data
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            double UsedTableWidth = 0.394118934869766;
+            double lineHeightCm = 0.394118934869766;
             var textMeasure = new TextMeasurement(doc.Styles["Text"].Font);
             Table table = ReportHelper.GetSectionTable(section);
 
@@ -66,13 +66,13 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 
             // === PATIENT INFORMATION ===
             string Patient_FirstLastName = "Anonymous";
-            string Patient_Languages = "N/A";
+            string Patient_BirthdayUnknown = "N/A";
 
             string PatientInformation_SectionLabel_English = "Patient Information";
             string Patient_DateOfBirthLabel = "Birth Date";
 
             ReportHelper.AddPatientInformation(
-                test, culture, UsedTableWidth, textMeasure, table, Patient_FirstLastName, Patient_Languages, PatientInformation_SectionLabel_English, Patient_DateOfBirthLabel);
+                test, culture, lineHeightCm, textMeasure, table, Patient_FirstLastName, Patient_BirthdayUnknown, PatientInformation_SectionLabel_English, Patient_DateOfBirthLabel);
 
             // === TEST RESULTS
 
@@ -111,12 +111,12 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 
             // === PRESSURE DATA ===
             string PressureData_TotalPressureLabel = "Total Pressure";
-            string PressureData_LeftPressureLabel = "Medial Pressure";
-            string PressureData_RightPressureLabel = "Lateral Pressure";
+            string PressureData_MedialPressureLabel = "Medial Pressure";
+            string PressureData_LateralPressureLabel = "Lateral Pressure";
             string PressureData_ForefootPressureLabel = "Forefoot Pressure";
             string PressureData_HindfootPressureLabel = "Hindfoot Pressure";
 
-            ReportHelper.AddPressureData(data, culture, table, PressureData_TotalPressureLabel, PressureData_LeftPressureLabel, PressureData_RightPressureLabel, PressureData_ForefootPressureLabel, PressureData_HindfootPressureLabel);
+            ReportHelper.AddPressureData(data, culture, table, PressureData_TotalPressureLabel, PressureData_MedialPressureLabel, PressureData_LateralPressureLabel, PressureData_ForefootPressureLabel, PressureData_HindfootPressureLabel);
 
 
             // === RESULTS ===
@@ -131,7 +131,7 @@ namespace dorviVo.App.Utils.PdfReports.Reports
             // === COMMENT ===
             string Comment_CommentLabel = "Comments";
 
-            ReportHelper.AddComment(test, UsedTableWidth, textMeasure, table, Comment_CommentLabel);
+            ReportHelper.AddComment(test, lineHeightCm, textMeasure, table, Comment_CommentLabel);
 
         } // End: AddSection
     }

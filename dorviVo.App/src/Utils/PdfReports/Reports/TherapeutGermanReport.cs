@@ -53,7 +53,7 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 
             // Table Data
             System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            double UsedTableWidth = 0.394118934869766;
+            double lineHeightCm = 0.394118934869766;
             var textMeasure = new TextMeasurement(doc.Styles["Text"].Font);
             Table table = ReportHelper.GetSectionTable(section);
 
@@ -66,13 +66,13 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 
             // === PATIENT INFORMATION ===
             string Patient_FirstLastName = "Anonym";
-            string Patient_Languages = "k. A.";
+            string Patient_BirthdayUnknown = "k. A.";
 
             string PatientInformation_SectionLabel_German = "Patienten-Stammdaten";
             string Patient_DateOfBirthLabel = "Geburtsdatum";
 
             ReportHelper.AddPatientInformation(
-                test, culture, UsedTableWidth, textMeasure, table, Patient_FirstLastName, Patient_Languages, PatientInformation_SectionLabel_German, Patient_DateOfBirthLabel);
+                test, culture, lineHeightCm, textMeasure, table, Patient_FirstLastName, Patient_BirthdayUnknown, PatientInformation_SectionLabel_German, Patient_DateOfBirthLabel);
 
             // === TEST RESULTS
 
@@ -111,12 +111,12 @@ namespace dorviVo.App.Utils.PdfReports.Reports
 
             // === PRESSURE DATA ===
             string PressureData_TotalPressureLabel = "Druck Gesamt";
-            string PressureData_LeftPressureLabel = "Druck Medial";
-            string PressureData_RightPressureLabel = "Druck Lateral";
+            string PressureData_MedialPressureLabel = "Druck Medial";
+            string PressureData_LateralPressureLabel = "Druck Lateral";
             string PressureData_ForefootPressureLabel = "Druck Vorfuß";
             string PressureData_HindfootPressureLabel = "Druck Rückfuß";
 
-            ReportHelper.AddPressureData(data, culture, table, PressureData_TotalPressureLabel, PressureData_LeftPressureLabel, PressureData_RightPressureLabel, PressureData_ForefootPressureLabel, PressureData_HindfootPressureLabel);
+            ReportHelper.AddPressureData(data, culture, table, PressureData_TotalPressureLabel, PressureData_MedialPressureLabel, PressureData_LateralPressureLabel, PressureData_ForefootPressureLabel, PressureData_HindfootPressureLabel);
 
 
             // === RESULTS ===
@@ -132,7 +132,7 @@ namespace dorviVo.App.Utils.PdfReports.Reports
             // === COMMENT ===
             string Comment_CommentLabel = "Kommentar";
 
-            ReportHelper.AddComment(test, UsedTableWidth, textMeasure, table, Comment_CommentLabel);
+            ReportHelper.AddComment(test, lineHeightCm, textMeasure, table, Comment_CommentLabel);
 
         } // End: AddSection
     }
