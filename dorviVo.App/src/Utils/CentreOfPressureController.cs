@@ -47,7 +47,7 @@ namespace dorviVo.App.Utils
 			}
 			double balanceSum = this.RightCOP.BalanceValue + this.LeftCOP.BalanceValue;
 			LeftBalanceValue = balanceSum > 0 ? (int)Math.Round((this.LeftCOP.BalanceValue / balanceSum) * 100) : 50;
-			RightBalanceValue = nPMinMaxAvgSamples - LeftBalanceValue;
+			RightBalanceValue = 100 - LeftBalanceValue;
 		}
 		#region Ctor
 
@@ -339,12 +339,12 @@ namespace dorviVo.App.Utils
 			}
 
 			{ // cop-algorithm
-				double val__________cop_val = calc_pressure_aggregation_area_weighted(valsWorkingVecCorrected);
-				if (val__________cop_val <= 0d)
+				double copPressureValue = calc_pressure_aggregation_area_weighted(valsWorkingVecCorrected);
+				if (copPressureValue <= 0d)
 				{
 					return false;
 				}
-				copModel.PressureValue = val__________cop_val;
+				copModel.PressureValue = copPressureValue;
 				copModel.CouldBeInAir = couldBeInAir;
 
 				if (area_weight_influence_sum <= 0d)

@@ -248,9 +248,9 @@ namespace dorviVo.App.Utils
         private static bool IsLatestUpdateAllowed(long timestamp, long latestTimestamp)
         {
             // Calculate interval between timestamp and latestTimestamp
-            long PressureTimeDiff = timestamp - latestTimestamp;
+            long timeDiff = timestamp - latestTimestamp;
             // Current update is valid if it is newer than the latest update, OR the latest update is more than 10s after the current update
-            return (PressureTimeDiff > 0 || PressureTimeDiff < -10000) ? true : false;
+            return (timeDiff > 0 || timeDiff < -10000) ? true : false;
         }
         
         private static double ApplyGRFCoefficients(int[] pressure, int[] accel, double[] c)
@@ -291,13 +291,13 @@ namespace dorviVo.App.Utils
                 float COP_APreg = (float) ApplyGRFCoefficients(pressureData, accelData, GRF_COP_AP_COEF);
                 var pressureAccelTimestamp = (long) (pressureTimestamp / 2.0 + accelTimestamp / 2.0);
                 
-                float copRX = (float)(isPrimaryInsole ? rightCOP.X : leftCOP.X);
-                float copRY = (float)(isPrimaryInsole ? rightCOP.Y : leftCOP.Y);
-                float copRPressure = (float)(isPrimaryInsole ? rightCOP.PressureValue : leftCOP.PressureValue);
+                float copX = (float)(isPrimaryInsole ? rightCOP.X : leftCOP.X);
+                float copY = (float)(isPrimaryInsole ? rightCOP.Y : leftCOP.Y);
+                float copPressure = (float)(isPrimaryInsole ? rightCOP.PressureValue : leftCOP.PressureValue);
                 
                 OSCSender?.Send(new OscMessage("/" + (isPrimaryInsole ? "right" : "left") + "/grf_reg",
                         OscTimeTag.FromDataTime(DateTimeOffset.FromUnixTimeMilliseconds(pressureAccelTimestamp).UtcDateTime),
-                        MLreg, APreg, Vreg, COP_MLreg, COP_APreg, copRX, copRY, copRPressure
+                        MLreg, APreg, Vreg, COP_MLreg, COP_APreg, copX, copY, copPressure
                 ));
                 Console.WriteLine("Send OSC: /" + (isPrimaryInsole ? "right" : "left") + "/grf_reg");
             }

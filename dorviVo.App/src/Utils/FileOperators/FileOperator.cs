@@ -761,8 +761,8 @@ namespace dorviVo.App.Utils.FileOperators
                 }
 
                 int version;
-                var x = versionLine.Substring(versionLine.LastIndexOf('=') + 1);
-                if (!int.TryParse(x, out version))
+                var versionText = versionLine.Substring(versionLine.LastIndexOf('=') + 1);
+                if (!int.TryParse(versionText, out version))
                 {
                     return -2;
                 }
