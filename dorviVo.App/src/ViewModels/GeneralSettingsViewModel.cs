@@ -307,7 +307,7 @@ namespace dorviVo.App.ViewModels
 
                     if (octets.Length == 4)
                     {
-                        string canoricalIPAddress = "";
+                        string canonicalIPAddress = "";
 
                         bool valid = true;
                         for (int i = 0; i < octets.Length; i++)
@@ -319,17 +319,17 @@ namespace dorviVo.App.ViewModels
                                 break;
                             }
 
-                            canoricalIPAddress += octet.ToString();
+                            canonicalIPAddress += octet.ToString();
 
                             if (i < octets.Length - 1)
                             {
-                                canoricalIPAddress += ".";
+                                canonicalIPAddress += ".";
                             }
                         }
 
                         if (valid)
                         {
-                            OSCIPAddress = canoricalIPAddress;
+                            OSCIPAddress = canonicalIPAddress;
                         }
                     }
                 }

@@ -173,7 +173,6 @@ namespace dorviVo.App.ViewModels
             double MaxAggr = Math.Max(mAnalyzer.getLeftMaxAggrPressureData(), mAnalyzer.getRightMaxAggrPressureData());
 
             // fill left and right values
-            double loadVals = this.mAnalyzer.getLeftMinAggrPressureData();
             var LeftInput = this.mAnalyzer.GetLeftInsolePressureData(
                 this.mAnalyzer.getLeftMinAggrPressureData(),
                 this.mAnalyzer.getLeftMaxAggrPressureData());
@@ -457,11 +456,11 @@ namespace dorviVo.App.ViewModels
 
         private double coordinatesToPosition(ChartCoordinates coordinates)
         {
-            var firstAndLastChartLocation = GetFirstAndLastTimestamp(out Tuple<double, double> firstAndLastChartLocation2);
-            if (firstAndLastChartLocation == null) return 0.0;
+            var firstAndLastTimestamp = GetFirstAndLastTimestamp(out Tuple<double, double> firstAndLastChartLocation);
+            if (firstAndLastTimestamp == null) return 0.0;
 
-            var first = firstAndLastChartLocation2.Item1;
-            var last = firstAndLastChartLocation2.Item2 - first;
+            var first = firstAndLastChartLocation.Item1;
+            var last = firstAndLastChartLocation.Item2 - first;
 
             var position = (coordinates.ChartLocation.X - first) / last;
             if (position < 0)
@@ -494,10 +493,10 @@ namespace dorviVo.App.ViewModels
             try
             {
                 Task<BitmapSource> selectLeftHeatmapTask = selectLeftHeatmapAtAsync((ulong) chartPointX);
-                Task<BitmapSource> SelectedRightHeatmapTask = selectRightHeatmapAtAsync((ulong)chartPointX);
+                Task<BitmapSource> selectRightHeatmapTask = selectRightHeatmapAtAsync((ulong)chartPointX);
 
                 SelectedLeftHeatmap = await selectLeftHeatmapTask.ConfigureAwait(false);
-                SelectedRightHeatmap = await SelectedRightHeatmapTask.ConfigureAwait(false);                    
+                SelectedRightHeatmap = await selectRightHeatmapTask.ConfigureAwait(false);                    
             }
             finally
             {

@@ -53,7 +53,7 @@ namespace dorviVo.App.ViewModels
                                {
                                    var sm = SimpleIoc.Default.GetInstance<StateManager>();
                                    var am = SimpleIoc.Default.GetInstance<AuthenticationModel>();
-                                   var tm = SimpleIoc.Default.GetInstance<SoleModel>();
+                                   SimpleIoc.Default.GetInstance<SoleModel>();
                                    using (await sm.EnterBusyModeAsync().ConfigureAwait(true))
                                    {
                                        await am.LoginAsync(Username, PasswordHelper.CreatePwdHash(Username, parameter)).ConfigureAwait(true);
