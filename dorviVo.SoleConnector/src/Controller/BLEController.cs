@@ -71,7 +71,7 @@ namespace dorviVo.SoleConnector.Controller
         private long syncPacketCount;
         private bool mAllConnectionsClosed;
 
-        private Thread mSerialPortRxQueueTask;
+        private Thread mSerialPortRxQueueThread;
         private BlockingCollection<IEnumerable<byte>> mSerialPortRxQueue;
         private Thread mChannelRxQueueThread;
 
@@ -177,7 +177,7 @@ namespace dorviVo.SoleConnector.Controller
 
         private void StartRxHandler()
         {
-            if (!mSerialPortRxQueueSemaphore.Wait(15 * 1000))
+            if (!mSerialPortRxQueueSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -188,12 +188,12 @@ namespace dorviVo.SoleConnector.Controller
                 Log("Serial RX Queue Created", LogLevel.Info);
                 mSerialPortRxQueue = new BlockingCollection<IEnumerable<byte>>();
 
-                mSerialPortRxQueueTask = new Thread(() => SerialPortRxQueueConsumer())
+                mSerialPortRxQueueThread = new Thread(() => SerialPortRxQueueConsumer())
                 {
                     Name = "RxHandler"
                 };
 
-                mSerialPortRxQueueTask.Start();
+                mSerialPortRxQueueThread.Start();
             }
             finally
             {
@@ -214,14 +214,14 @@ namespace dorviVo.SoleConnector.Controller
                 catch { }
                 finally { mSerialPortRxQueue = null; }
 
-                if (mSerialPortRxQueueTask == null)
+                if (mSerialPortRxQueueThread == null)
                     return;
 
                 try
                 {
-                    await Task.Run(() => mSerialPortRxQueueTask.Join());
+                    await Task.Run(() => mSerialPortRxQueueThread.Join());
                 }
-                finally { mSerialPortRxQueueTask = null; }
+                finally { mSerialPortRxQueueThread = null; }
             }
             finally
             {
@@ -239,7 +239,7 @@ namespace dorviVo.SoleConnector.Controller
 
         private void StartChannelRxHandler()
         {
-            if (!mChannelRxQueueSemaphore.Wait(15 * 1000))
+            if (!mChannelRxQueueSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -403,7 +403,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> StartScanningAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -543,7 +543,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> StopScanningAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -571,7 +571,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> ConnectAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -610,7 +610,7 @@ namespace dorviVo.SoleConnector.Controller
 
                 /* Step 2 */
                 mLogger.Log("[Connect]: Start step 2.1", LogTag.BLEController);
-                if ((statusErgs.flags & 0x05) == 0x05)
+                if ((statusErgs.flags & BLEConstants.CONNECTION_CONNECTED_COMPLETED) == BLEConstants.CONNECTION_CONNECTED_COMPLETED)
                 {
                     mConnection_Handle = statusErgs.connection;
                     lock (mConnectionHandles)
@@ -663,7 +663,7 @@ namespace dorviVo.SoleConnector.Controller
                 var waitTimeout = DateTime.Now.AddMilliseconds(15 * 1000);
                 do
                 {
-                    await Task.Delay(150).ConfigureAwait(false);
+                    await Task.Delay(BLEConstants.POLLING_DELAY_MS).ConfigureAwait(false);
                     mLogger.Log($"bleSendCommand: ConnectAsync -> read blocking", LogTag.BLEController);
                     isBlocking = await mConnectionController.GetIsBlocking(procedureErgs.connection, mGarrovanSole.att_handle_RX_primary_blocking);
                 }
@@ -687,7 +687,7 @@ namespace dorviVo.SoleConnector.Controller
                     {
                         succeded = true;
                     }
-                    else if (bondingErgs.result == 0x018B)
+                    else if (bondingErgs.result == BLEConstants.ERROR_OUT_OF_BONDS)
                     {
                         succeded = false;
                         if (retrysLeft <= 0)
@@ -718,7 +718,7 @@ namespace dorviVo.SoleConnector.Controller
                 while (!succeded);
 
                 statusErgs = await mConnectionController.CompleteConnectionStatusTask();
-                if (statusErgs == null || statusErgs.bonding == 0xff)
+                if (statusErgs == null || statusErgs.bonding == BLEConstants.DEVICE_BONDING_FAILURE)
                 {
                     var deleteBondingErgs = await mConnectionController.SMDeleteBonding();
                     if (deleteBondingErgs.result != 0)
@@ -735,7 +735,7 @@ namespace dorviVo.SoleConnector.Controller
                 waitTimeout = DateTime.Now.AddMilliseconds(15 * 1000);
                 do
                 {
-                    await Task.Delay(150).ConfigureAwait(false);
+                    await Task.Delay(BLEConstants.POLLING_DELAY_MS).ConfigureAwait(false);
                     mLogger.Log($"bleSendCommand: ConnectAsync -> read ready", LogTag.BLEController);
                     isReady = await mConnectionController.GetIsReady(procedureErgs.connection, mGarrovanSole.att_handle_RX_primary_rdy);
                 }
@@ -878,7 +878,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> DisconnectAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -904,7 +904,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> CancelRecordingAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -959,7 +959,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> DiscardDataAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -994,7 +994,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> RequestStatusAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1028,7 +1028,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> RequestRecordStatusAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1071,7 +1071,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> RequestSyncStatusAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1106,7 +1106,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> StartRecordingAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1254,7 +1254,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> StopRecordingAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1356,7 +1356,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> StartDataCollectingAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1384,7 +1384,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> StartSyncAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1450,7 +1450,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> CancelSyncAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1471,7 +1471,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> StopDataCollectingAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1619,7 +1619,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> SetHeatmapActiveAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1637,7 +1637,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log("> SetHeatmapDelegateAsync", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1657,7 +1657,7 @@ namespace dorviVo.SoleConnector.Controller
 
             mPressureDataController.SetDataCallback(pressureDataCallback);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1678,7 +1678,7 @@ namespace dorviVo.SoleConnector.Controller
 
             mAcceleratorDataController.SetDataCallback(accelDataCallback);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1699,7 +1699,7 @@ namespace dorviVo.SoleConnector.Controller
 
             mGyroDataController.SetDataCallback(gyroDataCallback);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1720,7 +1720,7 @@ namespace dorviVo.SoleConnector.Controller
 
             mMagnDataController.SetDataCallback(magnDataCallback);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1748,7 +1748,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log($"> {nameof(RequestLivePressureState)} ({active}, {interval})", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try
@@ -1769,7 +1769,7 @@ namespace dorviVo.SoleConnector.Controller
         {
             mLogger.Log($"> {nameof(RequestLiveAccelState)} ({active}, {interval})", LogTag.SoleConnector);
 
-            if (!mSemaphore.Wait(15 * 1000))
+            if (!mSemaphore.Wait(BLEConstants.SEMAPHORE_TIMEOUT_MS))
                 throw new TimeoutException();
 
             try

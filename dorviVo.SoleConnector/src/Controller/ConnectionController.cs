@@ -82,7 +82,7 @@ namespace dorviVo.SoleConnector.Controller
         /// Creates the adapter of the dongle for a port name; the program makes a <see cref="SerialPortAdapter"/>.
         /// </summary>
         public Func<string, IAdapter> AdapterFactory { get; set; } = portName => new SerialPortAdapter(
-            portName, 115200, 8, Parity.None, StopBits.One, TimeSpan.FromMilliseconds(10));
+            portName, BLEConstants.SERIALPORT_BAUDRATE, BLEConstants.SERIALPORT_DATABITS, Parity.None, StopBits.One, TimeSpan.FromMilliseconds(10));
 
         public BlockingCollection<ScanResponseEventArgs> ScanResponseQueue { get; set; }
 
@@ -129,7 +129,7 @@ namespace dorviVo.SoleConnector.Controller
         public async Task<SetScanParametersEventArgs> ConfigScanParameter()
         {
             mSetScanParamsCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<SetScanParametersEventArgs>("SetScanParams");
-            var cmd = mBglib.BLECommandGAPSetScanParameters(160, 80, 0);
+            var cmd = mBglib.BLECommandGAPSetScanParameters(BLEConstants.SCAN_INTERVAL, BLEConstants.SCAN_WINDOW, BLEConstants.SCAN_NO_ACTIVE);
             mLogger.Log("bleSendCommand: StartScanningAsync -> BLECommandGAPSetScanParameters", LogTag.CONNECTION);
             SendBGCommand(cmd);
             return await mSetScanParamsCompletion.Task.ConfigureAwait(false);
@@ -138,7 +138,7 @@ namespace dorviVo.SoleConnector.Controller
         public async Task<DiscoverEventArgs> StartScanningForDevices()
         {
             mDiscoverStartingCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<DiscoverEventArgs>("DiscoverStarting");
-            var cmd = mBglib.BLECommandGAPDiscover(1);
+            var cmd = mBglib.BLECommandGAPDiscover(BLEConstants.SCAN_DISCOVER_MODE);
             SendBGCommand(cmd);
             return await mDiscoverStartingCompletion.Task.ConfigureAwait(false);
         }
@@ -152,14 +152,14 @@ namespace dorviVo.SoleConnector.Controller
         public async Task<DisconnectEventArgs> CloseConnectionAsync(int i)
         {
             var cmd = mBglib.BLECommandConnectionDisconnect((byte)i);
-            mDisconnectResponseCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<DisconnectEventArgs>(3000, "DisconnectResponse");
+            mDisconnectResponseCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<DisconnectEventArgs>(BLEConstants.DIRECT_RESPONSE_TIMEOUT_MS, "DisconnectResponse");
             SendBGCommand(cmd);
             return await mDisconnectResponseCompletion.Task.ConfigureAwait(false);
         }
 
         public async Task<DisconnectEventArgs> CloseHandle(byte handle)
         {
-            mDisconnectResponseCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<DisconnectEventArgs>(3000, "DisconnectResponse");
+            mDisconnectResponseCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<DisconnectEventArgs>(BLEConstants.DIRECT_RESPONSE_TIMEOUT_MS, "DisconnectResponse");
             SendBGCommand(mBglib.BLECommandConnectionDisconnect(handle));
             return await mDisconnectResponseCompletion.Task.ConfigureAwait(false);
         }
@@ -167,8 +167,8 @@ namespace dorviVo.SoleConnector.Controller
         public async Task InitDongleSettingsAsync()
         {
             mLogger.Log("bleSendCommand: ResetBGDongle -> BLECommandSMSetBondableMode", LogTag.CONNECTION);
-            var cmdSetBondableMode = mBglib.BLECommandSMSetBondableMode(1);
-            mSetBondableModeCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<SetBondableModeEventArgs>(3000, "SetBondableMode");
+            var cmdSetBondableMode = mBglib.BLECommandSMSetBondableMode(BLEConstants.DEVICE_BONDABLE_ENABLE);
+            mSetBondableModeCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<SetBondableModeEventArgs>(BLEConstants.DIRECT_RESPONSE_TIMEOUT_MS, "SetBondableMode");
             SendBGCommand(cmdSetBondableMode);
             await mSetBondableModeCompletion.Task.ConfigureAwait(false);
         }
@@ -192,7 +192,7 @@ namespace dorviVo.SoleConnector.Controller
                     mSerialPortAdapter.Dispose();
                     mSerialPortAdapter = null;
                     VerifySerialPort(portName);
-                    var cmdSetBondableMode = mBglib.BLECommandSMSetBondableMode(1);
+                    var cmdSetBondableMode = mBglib.BLECommandSMSetBondableMode(BLEConstants.DEVICE_BONDABLE_ENABLE);
                     mLogger.Log("bleSendCommand: ResetBGDongle -> BLECommandSMSetBondableMode", LogTag.CONNECTION);
                     SendBGCommand(cmdSetBondableMode, false); // Don't wait for response, because response may be missed
                     await Task.Delay(100);
@@ -231,7 +231,7 @@ namespace dorviVo.SoleConnector.Controller
             mDisconnectedCompletion = new TaskCompletionSource<DisconnectedEventArgs>(
                 TaskCreationOptions.RunContinuationsAsynchronously);
 
-            var cmd = mBglib.BLECommandGAPConnectDirect(address, addressType, 6, 48, 200, 0);
+            var cmd = mBglib.BLECommandGAPConnectDirect(address, addressType, BLEConstants.CONNECT_INTERVAL_MIN, BLEConstants.CONNECT_INTERVAL_MAX, 200, BLEConstants.CONNECT_LATENCY);
             mConnectionStatusCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<StatusEventArgs>("ConnectionStatus");
 
             mLogger.Log("bleSendCommand: ConnectAsync -> Connect to target", LogTag.CONNECTION);
@@ -250,7 +250,7 @@ namespace dorviVo.SoleConnector.Controller
         }
         public void SearchForPrimaryServiceUUID(byte connection)
         {
-            var cmd = mBglib.BLECommandATTClientReadByGroupType(connection, 1, 0xFFFF, GarrovanConfig.BLE_Service_UUID);
+            var cmd = mBglib.BLECommandATTClientReadByGroupType(connection, BLEConstants.CONNECTION_READ_GRP_START, BLEConstants.CONNECTION_READ_GRP_END, GarrovanConfig.BLE_Service_UUID);
             ProcedureStatusCompletion = TimeoutHelper.CreateCompletionSourceWithTimeout<ProcedureCompletedEventArgs>("ProcedureStatus_ReadByGroupType");
             mLogger.Log("bleSendCommand: ConnectAsync -> Search for Garrovan primary service UUID", LogTag.CONNECTION);
             SendBGCommand(cmd);
