@@ -22,15 +22,15 @@ namespace dorviVo.SoleConnector
         /// <param name="device">
         /// <see cref="ISoleDevice"/> to be encapsulated.
         /// </param>
-        /// <param name="mConnectionController">
+        /// <param name="connectionListener">
         /// <see cref="dorviVo.Base.SoleConnector.IConnectionListener"/> with an open connection to the Sole stored in <paramref name="device"/>.
         /// </param>
         internal SoleConnection(
             ISoleDevice device,
-            IConnectionListener mConnectionController)
+            IConnectionListener connectionListener)
         {
             Device = device;
-            this.mConnectionListener = mConnectionController;
+            this.mConnectionListener = connectionListener;
         }
 
         /// <summary>

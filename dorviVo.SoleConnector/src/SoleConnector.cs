@@ -11,7 +11,7 @@ namespace dorviVo.SoleConnector
 
     public sealed class SoleConnector : ISoleConnector, Base.SoleConnector.IConnectionListener, Base.Utils.IQueueStatusProvider
     {
-        const int RECONNECT_LOOP_PERIOD_SECONDS = 500;
+        const int RECONNECT_LOOP_PERIOD_MS = 500;
 
         private ISoleController mSoleController;
         private Thread mFSMThread;
@@ -223,7 +223,7 @@ namespace dorviVo.SoleConnector
                 }
                 catch
                 {
-                    await Task.Delay(RECONNECT_LOOP_PERIOD_SECONDS);
+                    await Task.Delay(RECONNECT_LOOP_PERIOD_MS);
 
                     //Start a new command   
                     AddCommandIfNotCompleteAdding(new  ReconnectCommand());

@@ -99,67 +99,65 @@ namespace dorviVo.SoleConnector.Adapter
             // A byte array takes the block-copy path; any other list is copied element by element.
             // Both paths produce the same chunks.
             byte[] array = data as byte[];
-            int num;
+            int fullPartitionCount;
             if (array != null)
             {
-                num = data.Count / partitionSize;
-                if (num > 0)
+                fullPartitionCount = data.Count / partitionSize;
+                if (fullPartitionCount > 0)
                 {
                     // Every full chunk is yielded in this one buffer, which the next iteration
                     // overwrites, so a consumer has to finish with a chunk before it advances.
                     byte[] partition = new byte[partitionSize];
                     int i = 0;
-                    while (i < num)
+                    while (i < fullPartitionCount)
                     {
                         Array.Copy(array, i * partitionSize, partition, 0, partitionSize);
                         yield return partition;
-                        int num2 = i;
-                        i = num2 + 1;
+                        i++;
                     }
                 }
 
-                // num3 is the count of bytes already covered by full chunks. The tail gets its own
+                // fullPartitionsLength is the count of bytes already covered by full chunks. The tail gets its own
                 // array of exactly the leftover length.
-                var num3 = num * partitionSize;
-                if (num3 < data.Count)
+                var fullPartitionsLength = fullPartitionCount * partitionSize;
+                if (fullPartitionsLength < data.Count)
                 {
-                    var num4 = data.Count - num3;
-                    var array2 = new byte[num4];
-                    Array.Copy(array, num3, array2, 0, num4);
-                    yield return array2;
+                    var tailLength = data.Count - fullPartitionsLength;
+                    var tail = new byte[tailLength];
+                    Array.Copy(array, fullPartitionsLength, tail, 0, tailLength);
+                    yield return tail;
                 }
             }
             else
             {
                 // Index-based copy for lists that are not arrays, with the same chunk layout as
                 // the array path.
-                num = data.Count / partitionSize;
-                if (num > 0)
+                fullPartitionCount = data.Count / partitionSize;
+                if (fullPartitionCount > 0)
                 {
                     byte[] partition = new byte[partitionSize];
                     int i = 0;
-                    while (i < num)
+                    while (i < fullPartitionCount)
                     {
-                        int num6 = i * partitionSize;
+                        int offset = i * partitionSize;
                         for (int j = 0; j < partitionSize; j++)
                         {
-                            partition[j] = data[num6 + j];
+                            partition[j] = data[offset + j];
                         }
                         yield return partition;
-                        int num2 = i;
-                        i = num2 + 1;
+                        i++;
                     }
                 }
 
-                int num7 = num * partitionSize;
-                if (num7 < data.Count)
+                int fullPartitionsLength = fullPartitionCount * partitionSize;
+                if (fullPartitionsLength < data.Count)
                 {
-                    byte[] array3 = new byte[data.Count - num7];
-                    for (int k = 0; k < array3.Length; k++)
+                    byte[] tail = new byte[data.Count - fullPartitionsLength];
+                    for (int k = 0; k < tail.Length; k++)
                     {
-                        array3[k] = data[num7 + k];
+                        tail[k] = data[fullPartitionsLength + k];
                     }
-                    yield return array3;
+                    yield return tail;
                 }
             }
         }
@@ -203,11 +201,11 @@ namespace dorviVo.SoleConnector.Adapter
 
                 // Frames per second. For example, 115200 baud with 10-bit frames gives 11520 bytes
                 // per second.
-                double num = (double)baudRate / GetFrameSize(dataBits, parity, stopBits);
+                double bytesPerSecond = (double)baudRate / GetFrameSize(dataBits, parity, stopBits);
                 // Bytes that fit into one response time. At 11520 bytes per second and 100 ms this
                 // is round(1152.0) = 1152. A zero or tiny response time rounds to 0, which is
                 // raised to 1.
-                PartitionSize = (int)Math.Round(ResponseTime.TotalSeconds * num);
+                PartitionSize = (int)Math.Round(ResponseTime.TotalSeconds * bytesPerSecond);
                 if (PartitionSize <= 0)
                 {
                     PartitionSize = 1;
@@ -216,12 +214,12 @@ namespace dorviVo.SoleConnector.Adapter
                 SerialPortParameters.WriteBufferSize = 8 * PartitionSize;
                 // Milliseconds for one chunk times 1.5. In the example, 1500 * 1152 / 11520 = 150
                 // ms. A result that rounds to 0 or less is replaced by 10 ms.
-                int num2 = (int)Math.Round(1500.0 * (double)PartitionSize / num);
-                if (num2 <= 0)
+                int writeTimeoutMs = (int)Math.Round(1500.0 * (double)PartitionSize / bytesPerSecond);
+                if (writeTimeoutMs <= 0)
                 {
-                    num2 = 10;
+                    writeTimeoutMs = 10;
                 }
-                SerialPortParameters.WriteTimeout = num2;
+                SerialPortParameters.WriteTimeout = writeTimeoutMs;
                 CreateSerialPort();
                 BackgroundThread = new Thread(BackgroundThreadEntryPoint)
                 {
@@ -443,11 +441,11 @@ namespace dorviVo.SoleConnector.Adapter
                         {
                             continue;
                         }
-                        byte[] array = new byte[bytesToRead];
-                        int num;
+                        byte[] buffer = new byte[bytesToRead];
+                        int bytesRead;
                         try
                         {
-                            num = SerialPort.Read(array, 0, array.Length);
+                            bytesRead = SerialPort.Read(buffer, 0, buffer.Length);
                         }
                         catch (InvalidOperationException)
                         {
@@ -461,20 +459,20 @@ namespace dorviVo.SoleConnector.Adapter
                             OnError();
                             return;
                         }
-                        if (num == 0)
+                        if (bytesRead == 0)
                         {
                             SerialPort.Close();
                             return;
                         }
-                        // A full read is passed as the array itself; a short read is wrapped in an
+                        // A full read is passed as the buffer itself; a short read is wrapped in an
                         // ArraySegment over the bytes actually read.
-                        if (num == array.Length)
+                        if (bytesRead == buffer.Length)
                         {
-                            OnDataReceived(array);
+                            OnDataReceived(buffer);
                         }
                         else
                         {
-                            OnDataReceived(new ArraySegment<byte>(array, 0, num));
+                            OnDataReceived(new ArraySegment<byte>(buffer, 0, bytesRead));
                         }
                     }
                 }

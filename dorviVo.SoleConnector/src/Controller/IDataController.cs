@@ -8,6 +8,6 @@ namespace dorviVo.SoleConnector.Controller
 
         void DelegatedDataReceived(string data);
 
-        void SetDataCallback(Action<bool, long, int[]> accelDataCallback);
+        void SetDataCallback(Action<bool, long, int[]> dataCallback);
     }
 }
