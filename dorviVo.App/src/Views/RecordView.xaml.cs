@@ -120,9 +120,9 @@ namespace dorviVo.App.Views
 
                 var newX = leftX + (rightX - leftX) * footScale;
 
-                var normAnkleX = rightTotalScaleX + rightScaleX * 0.5;
-                var normEalX = leftTotalScaleX + leftScaleX * 0.5;
-                var normalX = normEalX + (normAnkleX - normEalX) * footScale;
+                var normRightX = rightTotalScaleX + rightScaleX * 0.5;
+                var normLeftX = leftTotalScaleX + leftScaleX * 0.5;
+                var normalX = normLeftX + (normRightX - normLeftX) * footScale;
 
                 var balanceFac = Math.Abs((footScale - 0.5) * 2);
                 var x = newX * balanceFac + normalX * (1 - balanceFac);

@@ -603,9 +603,9 @@ namespace dorviVo.App.Views
                 var currentMS = currentTimestamp.TotalMilliseconds;
                 foreach (var segment in segments)
                 {
-                    if (currentMS >= (double)segment.Item1.TotalMilliseconds)
+                    if (currentMS >= segment.Item1.TotalMilliseconds)
                     {
-                        if (currentMS <= (double)segment.Item2.TotalMilliseconds)
+                        if (currentMS <= segment.Item2.TotalMilliseconds)
                         {
                             return segment;
                         }
@@ -799,17 +799,17 @@ namespace dorviVo.App.Views
 
             var heatmapPointOffsetX = mCenterOfPressure.ActualWidth - mRightCenterOfPressure.ActualWidth +
                                       chartWithAndHeatmapMarginHorizontal2;
-            var heatmapRightStart = chartWithAndHeatmapMarginHorizontal;
+            var heatmapLeftStart = chartWithAndHeatmapMarginHorizontal;
             var heatmapRightX =
             heatmapPointOffsetX + heatmapRightWidth * rightCOP.X;
             var heatmapLeftX =
-            heatmapRightStart + heatmapLeftWidth * leftCOP.X;
+            heatmapLeftStart + heatmapLeftWidth * leftCOP.X;
             var leftRightIntermX =
             heatmapLeftX + (heatmapRightX - heatmapLeftX) * leftRightXWeight;
 
-            var centerXCenter = heatmapPointOffsetX + heatmapRightWidth * 0.5;
-            var centerXLeft = heatmapRightStart + heatmapLeftWidth * 0.5;
-            var centerXBoth = centerXLeft + (centerXCenter - centerXLeft) * leftRightXWeight;
+            var centerXRight = heatmapPointOffsetX + heatmapRightWidth * 0.5;
+            var centerXLeft = heatmapLeftStart + heatmapLeftWidth * 0.5;
+            var centerXBoth = centerXLeft + (centerXRight - centerXLeft) * leftRightXWeight;
 
             var centerXWeight = Math.Abs((leftRightXWeight - 0.5) * 2);
 

@@ -13,16 +13,16 @@ namespace dorviVo.App.Views.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var studentAge = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            var baseValue = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
             var change = System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
-            return studentAge + change;
+            return baseValue + change;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var studentAge = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            var baseValue = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
             var change = System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
-            return studentAge - change;
+            return baseValue - change;
         }
     }
 }

@@ -181,8 +181,8 @@ namespace dorviVo.PdfReports
             FormatTable(header);
 
             var width = Internal.SizeAndMarginsMesseReport.GetWidth(section);
-            header.AddColumn(width * 0.76);
-            header.AddColumn(width * 0.24);
+            header.AddColumn(width * Internal.SizeAndMarginsMesseReport.FirstHeaderWidth);
+            header.AddColumn(width * Internal.SizeAndMarginsMesseReport.SecondHeaderWidth);
             var headerRow = header.AddRow();
             var headerLeft = headerRow.Cells[0].AddParagraph();
             headerLeft.Style = "ColumnHeader";
@@ -224,10 +224,10 @@ namespace dorviVo.PdfReports
             var footer = section.Footers.Primary.AddTable();
             FormatTable(footer);
             footer.Style = "ColumnFooter";
-            footer.AddColumn(width * 0.19);
-            footer.AddColumn(width * 0.21);
-            footer.AddColumn(width * 0.32);
-            footer.AddColumn(width * 0.28);
+            footer.AddColumn(width * Internal.SizeAndMarginsMesseReport.FirstCellWidth);
+            footer.AddColumn(width * Internal.SizeAndMarginsMesseReport.SecondCellWidth);
+            footer.AddColumn(width * Internal.SizeAndMarginsMesseReport.ThirdCellWidth);
+            footer.AddColumn(width * Internal.SizeAndMarginsMesseReport.FourthCellWidth);
             var footerRow = footer.AddRow();
             var footerLeft = footerRow.Cells[0].AddParagraph();
             footerLeft.AddFormattedText(Resources.PdfReport_Company, TextFormat.Bold);
@@ -261,8 +261,8 @@ namespace dorviVo.PdfReports
             FormatTable(table);
 
             var width = Internal.SizeAndMarginsMesseReport.GetWidth(section);
-            table.AddColumn(width * 0.48);
-            table.AddColumn(width * 0.04);
+            table.AddColumn(width * Internal.SizeAndMarginsMesseReport.FirstMidSectionWidth);
+            table.AddColumn(width * Internal.SizeAndMarginsMesseReport.SecondMidSectionWidth);
             table.AddColumn(width * 0.48);
 
             var row = table.AddRow();
@@ -284,9 +284,9 @@ namespace dorviVo.PdfReports
 
             var table2 = section.AddTable();
             FormatTable(table2);
-            table2.AddColumn(width * 0.15);
-            table2.AddColumn(width * 0.48);
-            table2.AddColumn(width * 0.37);
+            table2.AddColumn(width * Internal.SizeAndMarginsMesseReport.FirstBottomSectionWidth);
+            table2.AddColumn(width * Internal.SizeAndMarginsMesseReport.SecondBottomSectionWidth);
+            table2.AddColumn(width * Internal.SizeAndMarginsMesseReport.ThirdBottomSectionWidth);
             var row2 = table2.AddRow();
             AddGeneralInfo(row2.Cells[0]);
             AddGeneralInfoText(row2.Cells[1]);
@@ -388,9 +388,9 @@ namespace dorviVo.PdfReports
             var QRTable = section.AddTable();
             FormatTable(QRTable);
             var width = Internal.SizeAndMarginsMesseReport.GetWidth(section);
-            QRTable.AddColumn(width * 0.1);
-            QRTable.AddColumn(width * 0.05);
-            QRTable.AddColumn(width * 0.7);
+            QRTable.AddColumn(width * Internal.SizeAndMarginsMesseReport.FirstQRWidth);
+            QRTable.AddColumn(width * Internal.SizeAndMarginsMesseReport.SecondQRWidth);
+            QRTable.AddColumn(width * Internal.SizeAndMarginsMesseReport.ThirdQRWidth);
             var row = QRTable.AddRow();
             var cell = row.Cells[0];
             var image = cell.AddImage(MigraDocFilenameFromByteArray(ImageToByte(Resources.garrovan_com_demo)));
@@ -424,8 +424,7 @@ namespace dorviVo.PdfReports
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 image.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
-                byte[] arr = memoryStream.ToArray();
-                return arr;
+                return memoryStream.ToArray();
             }
         }
     }
