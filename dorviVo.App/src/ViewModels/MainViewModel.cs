@@ -22,7 +22,7 @@ namespace dorviVo.App.ViewModels
     public class MainViewModel : BaseViewModel, INavigator, IObserver<Exception>
     {
         private readonly IDisposable disposable;
-        private HeaderViewModel BackingFieldHeaderViewModel;
+        private HeaderViewModel mHeaderViewModel;
 
         public MainViewModel()
         {
@@ -68,11 +68,11 @@ namespace dorviVo.App.ViewModels
 
         public HeaderViewModel HeaderViewModel
         {
-            get => BackingFieldHeaderViewModel;
+            get => mHeaderViewModel;
             set
             {
-                if (BackingFieldHeaderViewModel == value) return;
-                BackingFieldHeaderViewModel = value;
+                if (mHeaderViewModel == value) return;
+                mHeaderViewModel = value;
                 RaisePropertyChanged();
             }
         }

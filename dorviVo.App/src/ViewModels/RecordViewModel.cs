@@ -1788,8 +1788,7 @@ namespace dorviVo.App.ViewModels
 
         private async Task LoadPatientsAsync()
         {
-            var allPatients = await mPatientModel.GetAsync().ConfigureAwait(false);
-            AllPatients = allPatients;
+            AllPatients = await mPatientModel.GetAsync().ConfigureAwait(false);
         }
 
         private void LoadTempData()
@@ -1945,10 +1944,10 @@ namespace dorviVo.App.ViewModels
                     WrittenFrames = 0;
                     SimpleIoc.Default.GetInstance<CameraModel>();
                     var sz = new OpenCvSharp.Size(mStreamWidth, mStreamHeight);
-                    mVideoWriter = new VideoWriter(fileName, FourCC.FromString("FMP4"), 30, sz);
+                    mVideoWriter = new VideoWriter(fileName, FourCC.FromString("FMP4"), TestModel.VIDEO_RECORD_FPS, sz);
                     if (!mVideoWriter.IsOpened())
                     {
-                        mVideoWriter = new VideoWriter(fileName, FourCC.MJPG, 30, sz);
+                        mVideoWriter = new VideoWriter(fileName, FourCC.MJPG, TestModel.VIDEO_RECORD_FPS, sz);
                     }
 
                     IsRecordingFinished = false;
@@ -2307,10 +2306,10 @@ namespace dorviVo.App.ViewModels
             Debug.WriteLine(" -- SoleModel.StopLiveHeatmap " + (sw.ElapsedMilliseconds - last));
             last = sw.ElapsedMilliseconds;
             mOSCController.Dispose();
-            SoleModel sm1 = SimpleIoc.Default.GetInstance<SoleModel>();
+            SoleModel soleModel = SimpleIoc.Default.GetInstance<SoleModel>();
             Debug.WriteLine(" -- OSCController.Dispose " + (sw.ElapsedMilliseconds - last));
             last = sw.ElapsedMilliseconds;
-            sm1.ConnectionStateEvent.Unregister(this);
+            soleModel.ConnectionStateEvent.Unregister(this);
             Debug.WriteLine(" -- SM.ConnectionStateEvent.Unregister " + (sw.ElapsedMilliseconds - last));
             last = sw.ElapsedMilliseconds;
             SimpleIoc.Default.GetInstance<SyncModel>().SyncFinished -= OnSyncFinished;

@@ -9,7 +9,7 @@ using System.Windows.Input;
 namespace dorviVo.App.ViewModels
 {
     using Utils.StateManager;
-    using IoM = GalaSoft.MvvmLight.Ioc.SimpleIoc;
+    using SimpleIoc = GalaSoft.MvvmLight.Ioc.SimpleIoc;
     using Resx = Properties.Resources;
 
     class SoleViewModel: BaseViewModel
@@ -31,13 +31,13 @@ namespace dorviVo.App.ViewModels
             Device = device;
             ConnectionState = SoleConnectionState.Disconnected;
             Name = device.Name;
-            mLogger = IoM.Default.GetInstance<ILogger>();
+            mLogger = SimpleIoc.Default.GetInstance<ILogger>();
         }
 
         /* Methods */
         public override async Task OnResumeAsync()
         {
-            var sole = IoM.Default.GetInstance<SoleModel>();
+            var sole = SimpleIoc.Default.GetInstance<SoleModel>();
 
             sole.SoleDeviceEvent.Register(
                 this,
@@ -51,7 +51,7 @@ namespace dorviVo.App.ViewModels
 
         public override async Task OnSuspendAsync()
         {
-            var sole = IoM.Default.GetInstance<SoleModel>();
+            var sole = SimpleIoc.Default.GetInstance<SoleModel>();
 
             sole.SoleDeviceEvent.Unregister(this);
             sole.ConnectionStateEvent.Unregister(this);
@@ -59,7 +59,7 @@ namespace dorviVo.App.ViewModels
 
         private void OnSoleOrConnectionChanged()
         {
-            var sole = IoM.Default.GetInstance<SoleModel>();
+            var sole = SimpleIoc.Default.GetInstance<SoleModel>();
 
             if (sole.SoleDevice?.GetFormattedAddress() != Device?.GetFormattedAddress())
             {
@@ -129,8 +129,8 @@ namespace dorviVo.App.ViewModels
             {
                 HandleExceptions(async () =>
                 {
-                    var sm = IoM.Default.GetInstance<StateManager>();
-                    var som = IoM.Default.GetInstance<SoleModel>();
+                    var sm = SimpleIoc.Default.GetInstance<StateManager>();
+                    var som = SimpleIoc.Default.GetInstance<SoleModel>();
                     using (await sm.EnterBusyModeAsync().ConfigureAwait(true))
                     {
                         // Disconnect may have failed on the Settings page,
@@ -166,8 +166,8 @@ namespace dorviVo.App.ViewModels
             {
                 HandleExceptions(async () =>
                 {
-                    var soleModel = IoM.Default.GetInstance<SoleModel>();
-                    using (await IoM.Default.GetInstance<StateManager>().EnterBusyModeAsync().ConfigureAwait(true))
+                    var soleModel = SimpleIoc.Default.GetInstance<SoleModel>();
+                    using (await SimpleIoc.Default.GetInstance<StateManager>().EnterBusyModeAsync().ConfigureAwait(true))
                     {
                         await soleModel.DisconnectAsync(true, true).ConfigureAwait(false);
                     }

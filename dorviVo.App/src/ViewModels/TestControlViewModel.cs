@@ -1228,7 +1228,7 @@ namespace dorviVo.App.ViewModels
                 return;
             }
 
-            int idx = lineChart == mDetailViewModels[0].LineChart ? 0 : 1;
+            int idx = lineChart == mDetailViewModels[INDEX_LEFT].LineChart ? INDEX_LEFT : INDEX_RIGHT;
             int other = idx == INDEX_LEFT ? INDEX_RIGHT : INDEX_LEFT;
 
             TimeSpan position = mDetailViewModels[idx].LineChart.PositionToTime(newPos);

@@ -963,17 +963,17 @@ namespace dorviVo.App.ViewModels
             : Visibility.Collapsed;
 
         // Initialize settings from User Settings, to keep selection across restarts
-        private bool mIsIsLeftCOPVisible = Properties.Settings.Default.IsLeftCOPVisible;
+        private bool mIsLeftCOPVisible = Properties.Settings.Default.IsLeftCOPVisible;
         public bool IsLeftCOPVisible
         {
             get
             {
-                return mIsIsLeftCOPVisible;
+                return mIsLeftCOPVisible;
             }
             set
             {
-                if (mIsIsLeftCOPVisible == value) return;
-                mIsIsLeftCOPVisible = value;
+                if (mIsLeftCOPVisible == value) return;
+                mIsLeftCOPVisible = value;
                 Properties.Settings.Default.IsLeftCOPVisible = value; // Save settings
                 Properties.Settings.Default.Save();
                 RaisePropertyChanged();
@@ -1767,7 +1767,7 @@ namespace dorviVo.App.ViewModels
             // Attention: WPF Media feature "Auto Play" desperately does not work hence the many questions
             // https://stackoverflow.com/questions/1296672/mediaelement-source-and-autoplay-property
             // Note: when no online corrections are required data shall be corrected off-line as it is required
-            // also for the quality of ouput data (MKS-629: COP cyclogramm start/end position need Left and Right data)
+            // also for the quality of ouput data (COP cyclogramm start/end position need Left and Right data)
 
             // Animation on video image should take place only when a video is available
             if (IsVideoAvailable)

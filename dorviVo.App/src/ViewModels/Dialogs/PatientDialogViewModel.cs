@@ -249,8 +249,8 @@ namespace dorviVo.App.ViewModels.Dialogs
                                 }
                             }
 
-                            var updateResult2 = await pm.UpdateAsync(Patient).ConfigureAwait(false);
-                            switch (updateResult2)
+                            var saveResult = await pm.UpdateAsync(Patient).ConfigureAwait(false);
+                            switch (saveResult)
                             {
                                 case PatientModel.UpdateResultEnum.SsnAlreadyExists:
                                     ErrorMessage = Resources.PatientDialog_DuplicateSSN;
