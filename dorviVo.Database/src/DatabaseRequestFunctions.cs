@@ -278,8 +278,7 @@ namespace dorviVo.Database
                             return new BaseResponse(ResponseState.UnknownSession);
                         }
 
-                        Guid guid = Guid.NewGuid();
-                        userDto.SessionKey = guid.ToString();
+                        userDto.SessionKey = Guid.NewGuid().ToString();
                         dbContext.SaveChanges();
 
                         UserBO user = userDto.ToUserBoWithoutRecursion();

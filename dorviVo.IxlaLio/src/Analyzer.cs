@@ -238,17 +238,17 @@ namespace dorviVo.IxlaLio
             // This flag holds whether the right selector exists. The three branches take the
             // earlier of the two first samples, or the first sample of whichever foot has a
             // selector.
-            bool bothIsNotNull = mRightSelector != null;
+            bool rightIsNotNull = mRightSelector != null;
             bool leftIsNotNull = mLeftSelector != null;
 
-            if (bothIsNotNull && leftIsNotNull) {
+            if (rightIsNotNull && leftIsNotNull) {
                 ulong rightStartTs = mRightSelector.getCenterOfPressure().time[0];
                 ulong leftStartTs = mLeftSelector.getCenterOfPressure().time[0];
                 // The earlier first sample wins. With right at 5000 and left at 4980,
                 // StartTimestamp is 4980, so the first left sample sits at relative time 0 and the
                 // first right one at 20.
                 StartTimestamp = rightStartTs > leftStartTs ? leftStartTs : rightStartTs;
-            } else if (bothIsNotNull) {
+            } else if (rightIsNotNull) {
                 StartTimestamp = mRightSelector.getCenterOfPressure().time[0];
             } else if (leftIsNotNull) {
                 StartTimestamp = mLeftSelector.getCenterOfPressure().time[0];
@@ -576,8 +576,8 @@ namespace dorviVo.IxlaLio
                 ulong tmpTs = pressureData.time[i] - StartTimestamp;
                 // Samples that fail this check are logged and left out, so the result can have
                 // fewer entries than the series.
-                if (tmpTs < (double)TimeSpan.MinValue.TotalMilliseconds
-                 || tmpTs > (double)TimeSpan.MaxValue.TotalMilliseconds
+                if (tmpTs < TimeSpan.MinValue.TotalMilliseconds
+                 || tmpTs > TimeSpan.MaxValue.TotalMilliseconds
                  || tmpTs == double.NegativeInfinity
                  || tmpTs == double.PositiveInfinity)
                 {
@@ -1186,18 +1186,18 @@ namespace dorviVo.IxlaLio
         /// </summary>
         public double GetLeftBalanceValue(ulong timestamp)
         {
-            double rightMax = getLeftMaxAggrPressureData();
-            double rightMin = getLeftMinAggrPressureData();
+            double leftMax = getLeftMaxAggrPressureData();
+            double leftMin = getLeftMinAggrPressureData();
 
-            double leftMax = getRightMaxAggrPressureData();
-            double leftMin = getRightMinAggrPressureData();
+            double rightMax = getRightMaxAggrPressureData();
+            double rightMin = getRightMinAggrPressureData();
 
-            double rightPressure = GetPressureAggregatedAt(mLeftSelector, timestamp);
-            double leftPressure = GetPressureAggregatedAt(mRightSelector, timestamp);
+            double leftPressure = GetPressureAggregatedAt(mLeftSelector, timestamp);
+            double rightPressure = GetPressureAggregatedAt(mRightSelector, timestamp);
 
-            double rightTotal = (rightPressure - rightMin)*100 / (rightMax-rightMin);
             double leftTotal = (leftPressure - leftMin)*100 / (leftMax-leftMin);
-            return rightTotal * 100/(rightTotal + leftTotal);
+            double rightTotal = (rightPressure - rightMin)*100 / (rightMax-rightMin);
+            return leftTotal * 100/(leftTotal + rightTotal);
         }
 
 
