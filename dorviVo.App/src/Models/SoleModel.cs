@@ -671,10 +671,12 @@ namespace dorviVo.App.Models
         #endregion Private Methods
         #region Commands
 
-        public async Task ConnectAsync(ISoleDevice device)
+        /// <summary>
+        /// Queues a command for the FSM thread. After shutdown the queue takes no more commands, so
+        /// the command is rejected and its caller does not wait forever.
+        /// </summary>
+        private void AddCommand(ISoleFSMCommand cmd)
         {
-            ConnectCommand cmd = new ConnectCommand(device);
-
             lock (mCommandQueue)
             {
                 if (!mCommandQueue.IsAddingCompleted)
@@ -686,6 +688,13 @@ namespace dorviVo.App.Models
                     cmd.SetRejected();
                 }
             }
+        }
+
+        public async Task ConnectAsync(ISoleDevice device)
+        {
+            ConnectCommand cmd = new ConnectCommand(device);
+
+            AddCommand(cmd);
 
             await cmd.CompletionTask.ConfigureAwait(false);
         }
@@ -694,17 +703,7 @@ namespace dorviVo.App.Models
         {
             DisconnectCommand cmd = new DisconnectCommand(doStartScanning, doClearSavedDevice);
 
-            lock (mCommandQueue)
-            {
-                if (!mCommandQueue.IsAddingCompleted)
-                {
-                    mCommandQueue.Add(cmd);
-                }
-                else
-                {
-                    cmd.SetRejected();
-                }
-            }
+            AddCommand(cmd);
 
             await cmd.CompletionTask.ConfigureAwait(false);
         }
@@ -724,17 +723,7 @@ namespace dorviVo.App.Models
         {
             StartLiveHeatmapCommand cmd = new StartLiveHeatmapCommand(heatMapDelegate, liveHeatmapConfig);
 
-            lock (mCommandQueue)
-            {
-                if (!mCommandQueue.IsAddingCompleted)
-                {
-                    mCommandQueue.Add(cmd);
-                }
-                else
-                {
-                    cmd.SetRejected();
-                }
-            }
+            AddCommand(cmd);
 
             try
             {
@@ -755,17 +744,7 @@ namespace dorviVo.App.Models
         {
             StopLiveHeatmapCommand cmd = new StopLiveHeatmapCommand(liveHeatmapConfig);
 
-            lock (mCommandQueue)
-            {
-                if (!mCommandQueue.IsAddingCompleted)
-                {
-                    mCommandQueue.Add(cmd);
-                }
-                else
-                {
-                    cmd.SetRejected();
-                }
-            }
+            AddCommand(cmd);
 
             await cmd.CompletionTask.ConfigureAwait(false);
         }
@@ -779,17 +758,7 @@ namespace dorviVo.App.Models
             ConfigLiveHeatmapCommand cmd = new ConfigLiveHeatmapCommand(
                 adaptiveMaxActive, adaptiveMaxInitValue, adaptiveMinActive, adaptiveMinInitValues);
 
-            lock (mCommandQueue)
-            {
-                if (!mCommandQueue.IsAddingCompleted)
-                {
-                    mCommandQueue.Add(cmd);
-                }
-                else
-                {
-                    cmd.SetRejected();
-                }
-            }
+            AddCommand(cmd);
 
             await cmd.CompletionTask.ConfigureAwait(false);
         }
@@ -809,17 +778,7 @@ namespace dorviVo.App.Models
 
             StartRecordingCommand cmd = new StartRecordingCommand(recordConfig, recordStartedRightCallback);
 
-            lock (mCommandQueue)
-            {
-                if (!mCommandQueue.IsAddingCompleted)
-                {
-                    mCommandQueue.Add(cmd);
-                }
-                else
-                {
-                    cmd.SetRejected();
-                }
-            }
+            AddCommand(cmd);
 
             var cancellationCompletion = new TaskCompletionSource<object>();
             cancellationToken.Register(() => cancellationCompletion.SetResult(null));
@@ -852,17 +811,7 @@ namespace dorviVo.App.Models
         {
             StopRecordingCommand cmd = new StopRecordingCommand(RecordHelper.GetRecordConfiguration());
 
-            lock (mCommandQueue)
-            {
-                if (!mCommandQueue.IsAddingCompleted)
-                {
-                    mCommandQueue.Add(cmd);
-                }
-                else
-                {
-                    cmd.SetRejected();
-                }
-            }
+            AddCommand(cmd);
 
             var cancellationCompletion = new TaskCompletionSource<object>();
             cancellationToken.Register(() => cancellationCompletion.SetResult(null));
@@ -903,17 +852,7 @@ namespace dorviVo.App.Models
         {
             AbortRecordingCommand cmd = new AbortRecordingCommand();
 
-            lock (mCommandQueue)
-            {
-                if (!mCommandQueue.IsAddingCompleted)
-                {
-                    mCommandQueue.Add(cmd);
-                }
-                else
-                {
-                    cmd.SetRejected();
-                }
-            }
+            AddCommand(cmd);
 
             await cmd.CompletionTask.ConfigureAwait(false);
         }
@@ -930,17 +869,7 @@ namespace dorviVo.App.Models
             StartSyncingCommand cmd = 
                 new StartSyncingCommand(recordId, OnLoadingProgressChanged, syncFinishedCallback);
 
-            lock (mCommandQueue)
-            {
-                if (!mCommandQueue.IsAddingCompleted)
-                {
-                    mCommandQueue.Add(cmd);
-                }
-                else
-                {
-                    cmd.SetRejected();
-                }
-            }
+            AddCommand(cmd);
 
             return cmd.CompletionTask;
         }
@@ -952,17 +881,7 @@ namespace dorviVo.App.Models
         {
             AbortSyncingCommand cmd = new AbortSyncingCommand();
 
-            lock (mCommandQueue)
-            {
-                if (!mCommandQueue.IsAddingCompleted)
-                {
-                    mCommandQueue.Add(cmd);
-                }
-                else
-                {
-                    cmd.SetRejected();
-                }
-            }
+            AddCommand(cmd);
 
             await cmd.CompletionTask.ConfigureAwait(false);
         }
@@ -978,17 +897,7 @@ namespace dorviVo.App.Models
             {
                 DiscardDataCommand cmd = new DiscardDataCommand();
 
-                lock (mCommandQueue)
-                {
-                    if (!mCommandQueue.IsAddingCompleted)
-                    {
-                        mCommandQueue.Add(cmd);
-                    }
-                    else
-                    {
-                        cmd.SetRejected();
-                    }
-                }
+                AddCommand(cmd);
 
                 await cmd.CompletionTask.ConfigureAwait(false);
             }
