@@ -32,7 +32,7 @@ namespace dorviVo.Database
             {
                 return false;
             }
-            var user = dbContext.User.Where(u => u.SessionKey == sessionKey).FirstOrDefault();
+            var user = dbContext.User.Where(u => u.SessionKey == sessionKey && !u.IsDeleted && !u.IsDisabled).FirstOrDefault();
             return (user == null) ? false : true;
         }
         public IResponse CreatePatient(string sessionKey, PatientBO patient)

@@ -183,7 +183,7 @@ namespace dorviVo.App.ViewModels
       return await RecordHelper.HandleUnsavedTestAsync(destination).ConfigureAwait(false);
     }
 
-    async private void LoadTests()
+    async private Task LoadTests()
     {
       await mTestModel.ReloadAllTestsAsync().ConfigureAwait(true);
 
@@ -214,9 +214,9 @@ namespace dorviVo.App.ViewModels
       }
     }
 
-    private void TestViewModelOnTestChanged(object sender, TestChangedEventArgs e)
+    private async void TestViewModelOnTestChanged(object sender, TestChangedEventArgs e)
     {
-      LoadTests();
+      await LoadTests().ConfigureAwait(true);
     }
 
     public override async Task OnResumeAsync()
@@ -225,7 +225,7 @@ namespace dorviVo.App.ViewModels
       {
         SimpleIoc.Default.GetInstance<TestModel>().ResetCompareSelection();
 
-        LoadTests();
+        await LoadTests().ConfigureAwait(true);
         mPatientModel.PatientsChanged += OnPatientsChangedAsync;
         mTestModel.DeselectLeftCompare += OnDeselectLeftCompare;
         mTestModel.DeselectRightCompare += OnDeselectRightCompare;

@@ -454,10 +454,11 @@ namespace dorviVo.SoleConnector.Adapter
                         }
                         catch (IOException)
                         {
-                            // An IOException while reading, or a read that returns 0 bytes, ends
-                            // the worker thread after the port is closed.
+                            // An IOException while reading closes the port, and the worker reopens
+                            // it on the next pass; a read that returns 0 bytes ends the worker
+                            // thread after the port is closed.
                             OnError();
-                            return;
+                            continue;
                         }
                         if (bytesRead == 0)
                         {

@@ -1842,7 +1842,7 @@ namespace dorviVo.SoleConnector.Controller
 
         private void DelegatedLogMessageReceived(DrariDex.LogSeverityLevel severityLevel, string message)
         {
-            Console.WriteLine($"LogMessageReceived: {message}", LogTag.BLEController);
+            Console.WriteLine($"LogMessageReceived: {message}");
             mLogger.Log($"LogMessageReceived: {message}", LogTag.BLEController);
         }
 

@@ -74,7 +74,7 @@ namespace dorviVo.Tests.App
         public CheckRecordStateResult CheckRecordStateRecording(IRecordConfiguration recordConfiguration) => CheckRecordStateResult.Mismatch;
         public CheckRecordStateResult CheckRecordStateStopped() => CheckRecordStateResult.Match;
 
-        public bool? IsSyncing => false;
+        public bool? IsSyncing { get; set; } = false;
     }
 
     public class FakeSoleConnector : ISoleConnector

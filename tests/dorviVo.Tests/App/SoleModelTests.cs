@@ -96,6 +96,14 @@ namespace dorviVo.Tests.App
         }
 
         [Fact]
+        public async Task ASoleStillSyncingWhenConnectedLeavesTheModelIdle()
+        {
+            mConnection.IsSyncing = true;
+            SoleModel soleModel = await ConnectedIdleSoleModelAsync();
+            await soleModel.ShutDownAsync();
+        }
+
+        [Fact]
         public async Task ASyncTimeoutEndsTheSyncWithoutItsData()
         {
             SoleModel soleModel = await ConnectedIdleSoleModelAsync();

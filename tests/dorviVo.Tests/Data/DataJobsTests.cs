@@ -249,9 +249,11 @@ namespace dorviVo.Tests.Data
         {
             var session = await LoginAsync();
             var anna = await CreateUserAsync(session, "anna");
+            var annasSession = await LoginAsync("anna", anna.PasswordHash);
 
             Assert.Equal((int) DeleteUserResponse.ResponseState.NoError, (await Run(new DeleteUserRequest(session, anna))).State.Code);
             Assert.Equal((int) LoginResponse.ResponseState.InvalidCredentials, (await Run(new LoginRequest("anna", anna.PasswordHash))).State.Code);
+            Assert.Equal((int) GetPatientsResponse.ResponseState.InvalidSessionKey, (await Run(new GetPatientsRequest(annasSession))).State.Code);
             await CreateUserAsync(session, "anna");
         }
     }

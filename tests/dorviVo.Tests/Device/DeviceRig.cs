@@ -26,6 +26,9 @@ namespace dorviVo.Tests.Device
         public string OpenedPort;
         /// <summary> Set when the connector asks the sole library for the collected files. </summary>
         public readonly ManualResetEventSlim FilesAskedFor = new ManualResetEventSlim();
+        private readonly IGarrovanInterfaceController mLibrary;
+        /// <summary> The log callback that the connector handed to the sole library. </summary>
+        public LogMessageDelegate LibraryLog => ((WithoutHeatmapImages)(object)mLibrary).LogMessage;
 
         public DeviceRig()
         {
@@ -39,8 +42,9 @@ namespace dorviVo.Tests.Device
             }
             var log = new NullLogger();
             var connection = new ConnectionController(log) { AdapterFactory = port => { OpenedPort = port; return Dongle; } };
+            mLibrary = WithoutHeatmapImages.Wrap(new GarrovanInterfaceController(log), FilesAskedFor);
             Ble = new BLEController(log, new AcceleratorDataController(log), new PressureDataController(log), new GyroDataController(log),
-                new MagnDataController(log), WithoutHeatmapImages.Wrap(new GarrovanInterfaceController(log), FilesAskedFor), connection);
+                new MagnDataController(log), mLibrary, connection);
             Connector = new Connector(Ble);
             Connector.PortName = "COM7";
         }
@@ -86,6 +90,7 @@ namespace dorviVo.Tests.Device
         {
             private GarrovanInterfaceController mTarget;
             private ManualResetEventSlim mFilesAskedFor;
+            public LogMessageDelegate LogMessage;
 
             public static IGarrovanInterfaceController Wrap(GarrovanInterfaceController target, ManualResetEventSlim filesAskedFor)
             {
@@ -116,7 +121,8 @@ namespace dorviVo.Tests.Device
                 library.setSendDataDelegate((SendDataDelegate)args[0]);
                 library.setDataReceivedDelegate((DataReceivedDelegate)args[1]);
                 library.setSyncDataReceivedDelegate((SyncDataReceivedDelegate)args[2]);
-                library.setLogMessageDelegate((LogMessageDelegate)args[3]);
+                LogMessage = (LogMessageDelegate)args[3];
+                library.setLogMessageDelegate(LogMessage);
                 for (byte id = 0; id < 12; id++)
                 {
                     library.setHeatmapParam(id, Enumerable.Repeat(0x80, 8 * 16).ToArray(), 8, 16, 0);

@@ -55,6 +55,8 @@ namespace dorviVo.Tests.Device
             Assert.Equal(new[] { "6/3", "4/1", "4/3", "4/4", "5/0", "4/5" }, steps);
             Assert.Equal(new[] { 2, 1, 1, 4, 7 }, connection.Device.FirmwareVersionRight);
             Assert.Equal(DongleStandIn.DongleStandIn.LeftMac, connection.Device.SecondaryAddress);
+            // the library's log messages are text, not format strings
+            rig.LibraryLog(DrariDex.LogSeverityLevel.LOG_WARNING, "unknown message type {0x1F}");
 
             var status = await connection.RequestStatusAsync();
             Assert.Equal(81, status.BatteryRight);

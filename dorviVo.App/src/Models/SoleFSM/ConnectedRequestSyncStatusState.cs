@@ -20,6 +20,8 @@ namespace dorviVo.App.Models.SoleFSM
                     mSoleFSM.SetNewState(typeof(IdleState), NewStateCommand.DiscardOld);
                     return;
                 }
+                mSoleFSM.SetNewState(typeof(ConnectedSyncingState), NewStateCommand.DiscardOld);
+                return;
             }
             catch
             {
